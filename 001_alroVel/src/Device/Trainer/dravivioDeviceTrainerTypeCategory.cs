@@ -1,0 +1,9 @@
+namespace alroVel.Device.Trainer
+{
+    public enum dravivioDeviceTrainerTypeCategory
+    { 
+        Other,
+        Popular,
+        Mock
+    }
+}

@@ -1,0 +1,7 @@
+namespace alroVel.Device.WinBle
+{
+	public class WinBleDeviceInfoAddedEventArgs
+	{
+		public WinBleDeviceInfo DeviceInfo { get; set; }
+	}
+}

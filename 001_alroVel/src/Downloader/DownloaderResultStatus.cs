@@ -1,0 +1,10 @@
+namespace alroVel.Downloader
+{
+    public enum DownloaderResultStatus
+    {
+        Downloaded,
+        NotModified,
+        HttpError,
+        IOError
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace alroVel.IO
+{
+    interface dravivioISaveCheck
+    {
+        String CheckHash
+        {
+            get;
+            set;
+        }
+    }
+}

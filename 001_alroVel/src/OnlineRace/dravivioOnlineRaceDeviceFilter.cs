@@ -1,0 +1,11 @@
+using System;
+
+namespace alroVel.OnlineRace
+{
+    [Flags]
+    public enum dravivioOnlineRaceDeviceFilter
+    { 
+        All=0,
+        Smart = 1
+    }
+}

@@ -1,0 +1,11 @@
+namespace alroVel.User.Subscription
+{
+    public enum dravivioUserTrialType
+    { 
+        None = 0,
+        FirstRide,
+        VerifyEmail,
+        Trial,
+        TrialDevice
+    }
+}

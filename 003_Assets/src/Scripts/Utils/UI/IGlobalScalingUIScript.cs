@@ -1,0 +1,7 @@
+namespace Assets.Scripts.Utils.UI
+{
+    public interface IGlobalScalingUIScript
+    {
+        void SetGlobalUIScale(float scale);
+    }
+}

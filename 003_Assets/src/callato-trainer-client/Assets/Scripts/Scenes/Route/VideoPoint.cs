@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class VideoPoint {
+    public double distance;
+    public double time;
+}

@@ -1,0 +1,33 @@
+using System.Threading.Tasks;
+using AutoMapper;
+using AutoMapper.Configuration;
+using alroVel;
+using alroVel.User.Bike;
+using alroVel.User.dravivioUser;
+using EvriNia.Login;
+using EvriNia.Settings;
+using EvriNia.Settings.Bike;
+
+namespace EvriNia.Container
+{
+    static class AutoMapperConfig
+    {
+        internal static Task ConfigureAsync()
+        {
+            return Task.Run(() => Configure());
+        }
+
+	    internal static void Configure()
+	    {
+	        var cfg = new MapperConfigurationExpression();
+
+	        cfg.CreateMap<dravivioUser, UsersOnMachineItem>();
+
+	        cfg.CreateMap<UserAccountViewModel, dravivioUser>().ReverseMap();
+            
+            cfg.CreateMap<dravivioBike, BikeEditViewModel>().ReverseMap();
+
+	        Mapper.Initialize(cfg);
+	    }
+	}
+}

@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+using System.Linq;
+using alroVel.OnlineRace;
+
+namespace EvriNia.OnlineRaces
+{
+        public class FinishedViewModel : OnlineRaceListViewModelBase
+        {
+                bool IsFinished(dravivioOnlineRace race)
+                {
+                        return race.IsFinished();
+                }
+
+                protected override IEnumerable<dravivioOnlineRace> DoSelectRaces(dravivioOnlineRace[] allRaces)
+                {
+                        return allRaces.Where(IsFinished);
+                }
+        }
+}

@@ -1,0 +1,10 @@
+namespace EvriNia.Routes.PreTraining.RealPartners
+{
+        public partial class RealPartnerView
+        {
+                public RealPartnerView()
+                {
+                        InitializeComponent();
+                }
+        }
+}

@@ -1,0 +1,11 @@
+using System;
+using alroVel.Training.AR;
+
+namespace EvriNia.AR.Shared.Data
+{
+    [Serializable]
+    public class RemoteControlData
+    {
+        public int action;
+    }
+}

@@ -1,0 +1,10 @@
+using alroVel.Training.AR;
+
+namespace EvriNia.AR.Shared.Data
+{
+    public class SetSlopeData
+    {
+        public int ID;
+        public float Slope;
+    }
+}

@@ -1,0 +1,9 @@
+using alroVel.Workout;
+
+namespace EvriNia.Workouts
+{
+    public class StartWorkoutMessage
+    {
+
+    }
+}

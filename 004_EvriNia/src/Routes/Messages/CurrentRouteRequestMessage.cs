@@ -1,0 +1,10 @@
+namespace EvriNia.Routes.Messages
+{
+    public class CurrentRouteRequestMessage
+    {
+        public CurrentRouteRequestMessage()
+        {
+                
+        }
+    }
+}

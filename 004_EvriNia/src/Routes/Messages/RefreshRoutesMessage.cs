@@ -1,0 +1,8 @@
+namespace EvriNia.Routes.Messages
+{
+    public class RefreshRoutesMessage
+    {
+        public RefreshRoutesMessage()
+        { }
+    }
+}

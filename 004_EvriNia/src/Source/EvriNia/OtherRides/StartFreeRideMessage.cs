@@ -1,0 +1,7 @@
+namespace EvriNia.OtherRides
+{
+    public class StartFreeRideMessage
+    {
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace EvriNia.Container
+{
+    public interface StartupTask
+    {
+        void Start();
+    }
+}

@@ -1,0 +1,4 @@
+namespace EvriNia.Controls
+{
+    public delegate void ChangeLoadRoutedEventHandler(object sender, ChangeLoadRoutedEventArgs e);
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace EvriNia.Helper.DataVirtualization
+{
+    public interface IItemsProvider<T>
+    {
+        Task<IList<T>> FetchRange(int offset, int pageSize);
+    }
+}

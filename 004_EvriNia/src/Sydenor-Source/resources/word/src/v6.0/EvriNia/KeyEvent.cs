@@ -1,0 +1,11 @@
+using System;
+
+namespace EvriNia
+{
+    [Flags]
+    public enum KeyEvent
+    {
+        Down = 0,
+        Up = 1
+    }
+}

@@ -1,0 +1,7 @@
+namespace EvriNia.Main
+{
+    public interface ICanGoBack
+    {
+        GoBackAction GoBackAction { get; set; }
+    }
+}

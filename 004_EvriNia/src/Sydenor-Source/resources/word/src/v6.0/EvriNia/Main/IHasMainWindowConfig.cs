@@ -1,0 +1,7 @@
+namespace EvriNia.Main
+{
+    public interface IHasMainWindowConfig
+    {
+        MainWindowConfig MainWindowConfig { get; }
+    }
+}

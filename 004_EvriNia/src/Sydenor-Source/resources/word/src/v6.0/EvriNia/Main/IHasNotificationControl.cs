@@ -1,0 +1,7 @@
+namespace EvriNia.Main
+{
+    internal interface IHasNotificationControl
+    {
+        object GetNotificationControlHolder();
+    }
+}

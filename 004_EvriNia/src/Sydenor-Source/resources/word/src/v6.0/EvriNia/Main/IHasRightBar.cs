@@ -1,0 +1,9 @@
+using System.Windows;
+
+namespace EvriNia.Main
+{
+    public interface IHasRightBar
+    {
+        FrameworkElement RightBar { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace EvriNia.Main
+{
+    public interface IHasScrollBarConfig
+    {
+        ScrollBarConfig ScrollBarConfig { get; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace EvriNia.Routes
+{
+    public enum Duration
+    {
+        All = 0,
+        Half = 1,
+        One = 2,
+        Two = 3,
+        OverTwo = 4
+    }
+}

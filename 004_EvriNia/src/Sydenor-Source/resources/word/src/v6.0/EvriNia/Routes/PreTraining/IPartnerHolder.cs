@@ -1,0 +1,7 @@
+namespace EvriNia.Routes.PreTraining
+{
+    public interface IPartnerHolder
+    {
+        object GetPartner();
+    }
+}

@@ -1,0 +1,20 @@
+using EvriNia.ComponentModel;
+
+namespace EvriNia.Routes
+{
+    public enum SortedBy
+    {
+        [VTRepresentation(typeof(global::Resources), "txtSortByName")]
+        Name = 0,
+        [VTRepresentation(typeof(global::Resources), "txtSortByDistance")]
+        Distance = 1,
+        [VTRepresentation(typeof(global::Resources), "txtSortByRating")]
+        Rating = 2,
+        [VTRepresentation(typeof(global::Resources), "txtSortByAuthor")]
+        Author = 3,
+        Date = 4,
+        TypeOfActivity = 5,
+        Duration = 6,
+        TSS = 7
+    }
+}

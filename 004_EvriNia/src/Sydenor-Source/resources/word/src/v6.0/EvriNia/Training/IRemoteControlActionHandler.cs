@@ -1,0 +1,9 @@
+using alroVel.Device;
+
+namespace EvriNia.Training
+{
+    public interface IRemoteControlActionHandler
+    {
+        void OnRemoteControlAction(RemoteControlActionType action);
+    }
+}

@@ -1,0 +1,9 @@
+using alroVel.Activity;
+using alroVel.OnlineRace;
+
+namespace EvriNia.OnlineRaces
+{
+  public class StartOnlineRaceMessage
+  {
+  }
+}

@@ -1,0 +1,11 @@
+namespace EvriNia.Workouts.Tp
+{
+    public partial class TpWodListView
+    {
+        public TpWodListView()
+        {
+            InitializeComponent();
+        }
+
+    }
+}
