@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace EvriNia
+{
+    public partial class App : Application
+    {
+    }
+}
