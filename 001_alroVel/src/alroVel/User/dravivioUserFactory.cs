@@ -37,7 +37,7 @@ namespace alroVel.User
             result.BirthDate = dravivioJsonConvertor.GetDate(json, "birthdate");
             result.LanguageCode = dravivioJsonConvertor.GetString(json, "lang", "en");
             string unitSystem = dravivioJsonConvertor.GetString(json, "units");
-            result.UnitSystem = unitSystem == "metric" ? dravivioUser.dravivioUserUnitSystem.Metric : dravivioUser.dravivioUserUnitSystem.Imperial;
+            result.UnitSystem = unitSystem == "metric" ? dravivioUser.dravivioUserUnitSystem.Metric : dravivioUser.dravivioUserUnitSystem.English;
             result.PreferedSportID = dravivioJsonConvertor.GetInt(json, "sportid", 8);
 
             result.Email = dravivioJsonConvertor.GetString(json, "email");

@@ -41,7 +41,7 @@ namespace alroVel.User
 
         protected override dravivioUser ParseResult(JObject json)
         {
-            return dravivioUserFactory.CreateUserFromApiResult(json);
+            return dravivioUserFactory.CreateUserFromApiResult(json, null);
         }
     }
 }

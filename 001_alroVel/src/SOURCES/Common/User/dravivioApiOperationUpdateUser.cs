@@ -44,9 +44,9 @@ namespace alroVel.User
 			parameters.Add(new QueryParameter("birthdate", (user.BirthDate == DateTime.MinValue) ? "1980-01-01" : user.BirthDate.ToString("yyyy-MM-dd")));
 			parameters.Add(new QueryParameter("lastname", string.IsNullOrEmpty(user.LastName) ? user.UserName : user.LastName));
 			parameters.Add(new QueryParameter("firstname", string.IsNullOrEmpty(user.FirstName) ? "-" : user.FirstName));
-			parameters.Add(new QueryParameter("units", (user.UnitSystem == UnitSystem.Metric) ? "metric" : "english-US"));
+			parameters.Add(new QueryParameter("units", (user.UnitSystem == dravivioUser.dravivioUserUnitSystem.Metric) ? "metric" : "english-US"));
 			parameters.Add(new QueryParameter("countryid", string.IsNullOrEmpty(user.CountryCode) ? "us" : user.CountryCode));
-			parameters.Add(new QueryParameter("sex", (user.Gender == Gender.Male) ? "male" : "female"));
+			parameters.Add(new QueryParameter("sex", (user.Gender == dravivioUser.dravivioUserGender.Male) ? "male" : "female"));
 			parameters.Add(new QueryParameter("weight", dravivioJsonConvertor.Format(user.Weight)));
 			parameters.Add(new QueryParameter("height", dravivioJsonConvertor.Format(user.Height)));
 			parameters.Add(new QueryParameter("ftp", dravivioJsonConvertor.Format(user.FTP)));

@@ -46,7 +46,7 @@ namespace alroVel.User
         }        
 
         [XmlIgnore]
-        [dravivioSynchronizationMark(useForETag: false)]
+        [dravivioSynchronizationMark(synchronize: false)]
         public dravivioUserCareerTaskType Type
         {
             set
