@@ -1,5 +1,5 @@
 // Stands in for the Sydenor API server's account endpoints: the sign-in page and code exchange,
-// the profile, year stats, the verification e-mail, vouchers (always refused) and the state of
+// the profile, year stats, friends, the verification e-mail, vouchers (always refused) and the state of
 // the user's asynchronous server processes.
 using System;
 using System.Linq;
@@ -73,6 +73,11 @@ namespace ApiServer
                 r.Account["verifyemailsent"] = ((int?)r.Account["verifyemailsent"] ?? 0) + 1;
                 return true;
             });
+
+            // The accounts whose ids the account lists in "friends".
+            server.Map("GET", "user/friendsinfo", r => new JArray(((JArray)r.Account["friends"] ?? new JArray())
+                .Select(id => store.Account((int)id)).Where(f => f != null)
+                .Select(f => new JObject { ["userid"] = f["userid"], ["username"] = f["username"], ["countrycode"] = f["countryid"], ["avatar"] = f["avatar"], ["careerlevel"] = f["careerlevel"] })));
 
             // No voucher is valid here.
             server.Map("POST", "user/voucher", r =>
