@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using alroVel.DAL;
-using alroVel.Api;
 using alroVel.Synchronization;
-using alroVel.Selection;
 using System.Xml.Serialization;
 
 namespace alroVel.Synchronization

@@ -11,7 +11,7 @@ namespace alroVel.Synchronization
 		/// <summary>
 		/// Updateuje tento objekt ze vstupnim stejnym objektem tak, aby byly objekty skoro identicke. 
 		/// </summary>
-		public static void UpdateFromObject(object thiz, object obj)
+		public static void UpdateFromObject(this object thiz, object obj)
 		{
 			var query =
 				from thisProp in thiz.GetType().GetProperties()

@@ -14,7 +14,7 @@ namespace alroVel.IO
             return JsonConvert.SerializeObject(obj);
         }
 
-        public static void SaveJsonToFile(object obj, string file)
+        public static void SaveJsonToFile(this object obj, string file)
         {
             if (obj == null)
             {

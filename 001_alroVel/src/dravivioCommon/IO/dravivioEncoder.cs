@@ -47,7 +47,7 @@ namespace alroVel.IO
             }
         }
 
-        public static string ToBase64GzipString(string str, Encoding encoding = null)
+        public static string ToBase64GzipString(this string str, Encoding encoding = null)
         {
             if (str == null)
                 return null;

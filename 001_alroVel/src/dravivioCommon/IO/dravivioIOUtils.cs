@@ -13,7 +13,7 @@ namespace alroVel.IO
         public const int LargeBufferSize = 81920;
         public const int DefaultBufferSize = 4096;
 
-        public static FileInfo GenerateNewFile(DirectoryInfo dir, Func<int, string> format)
+        public static FileInfo GenerateNewFile(this DirectoryInfo dir, Func<int, string> format)
         {
             int i = 0;
             FileInfo fi;
@@ -69,7 +69,7 @@ namespace alroVel.IO
             return (T)serializer.Deserialize(reader);
         }
 
-        public static T LoadXmlFromString<T>(string xmlStr)
+        public static T LoadXmlFromString<T>(this string xmlStr)
         {
             if(string.IsNullOrWhiteSpace(xmlStr))
             {
@@ -81,7 +81,7 @@ namespace alroVel.IO
             }
         }
 
-        public static void SaveXmlToFile(object obj, string file)
+        public static void SaveXmlToFile(this object obj, string file)
         {
             if(obj == null)
             {
@@ -118,7 +118,7 @@ namespace alroVel.IO
             return sb.ToString();
         }
 
-        public static string SaveXmlToStringNoException(object obj)
+        public static string SaveXmlToStringNoException(this object obj)
         {
             try
             {
@@ -143,7 +143,7 @@ namespace alroVel.IO
             return true; 
         }
 
-        public static bool FileNotEmpty(FileInfo file)
+        public static bool FileNotEmpty(this FileInfo file)
         {
             if (!file.Exists)
                 return false;
@@ -162,7 +162,7 @@ namespace alroVel.IO
             return true;
         }
 
-        public static void MoveErrorFileToBak(string filePath)
+        public static void MoveErrorFileToBak(this string filePath)
         {
             try
             {
@@ -179,7 +179,7 @@ namespace alroVel.IO
             }
         }
 
-        public static void DeleteFileSilently(string filePath)
+        public static void DeleteFileSilently(this string filePath)
         {
             if (string.IsNullOrEmpty(filePath))
             {
@@ -194,7 +194,7 @@ namespace alroVel.IO
                 log.Error("Delete file error, file: " + filePath, ex); 
             }
         }
-        public static void DeleteFileSilently(FileInfo file)
+        public static void DeleteFileSilently(this FileInfo file)
         {
             if (file == null)
             {

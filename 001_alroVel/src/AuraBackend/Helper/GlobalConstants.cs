@@ -1,0 +1,10 @@
+namespace alroVel
+{
+    public static class GlobalConstants
+    {
+        public enum Categories
+        {
+            Favourites = 3
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace alroVel.Message
+{
+    public enum alroVelMessageLevel
+    {
+        Info,
+        Warn,
+        Error,
+        Fatal
+    }
+}
