@@ -139,7 +139,7 @@ namespace Assets.Scripts.Network
                 riderInfo.Username = realRider.Name;
                 riderInfo.Id = realRider.UserID;
                 riderInfo.IsRace = trainingController.RaceMode;
-                riderInfo.Gender = (realRider.Sex == TrainingSensors.RiderSex.Male ? MPCommon.Messages.RiderGender.Male : MPCommon.Messages.RiderGender.Female);
+                riderInfo.Gender = (realRider.Sex == Sex.Male ? MPCommon.Messages.RiderGender.Male : MPCommon.Messages.RiderGender.Female);
                 riderInfo.Color = GetMPColor(realRider.Color);
                 riderInfo.AvatarUrl = realRider.AvatarURL;
                 riderInfo.Ftp = realRider.FTP;

@@ -1402,7 +1402,7 @@ public class RouteTrainingController : BaseTrainingController<RouteRealRider>
         return list;
     }
 
-    private Dictionary<int, IRouteRider> GetAllRiders()
+    public Dictionary<int, IRouteRider> GetAllRiders()
     {
         Dictionary<int, IRouteRider> dictionary = new Dictionary<int, IRouteRider>();
         foreach (var rider in realRiders.Values)

@@ -1,5 +1,4 @@
 using Assets.Scripts;
-using Assets.Scripts.Consts;
 using MPCommon;
 using MPCommon.Messages;
 using System;

@@ -18,6 +18,7 @@ public class RiderMath
     {
         double speed = 0;
         double powerForSpeed = 0;
+        slope /= 100; // route slopes are in percent
 
         // in order not to start with max speed
         if (slope < 0)

@@ -75,7 +75,7 @@ public class RouteNetRider : Rider, IRouteRider
         Color = GetColorFromMPColor(info.Color);
         FTP = info.Ftp;
         Name = info.Username;
-        Sex = info.Gender == MPCommon.Messages.Sex.Female? Sex.Female: Sex.Male ;
+        Sex = info.Gender == RiderGender.Female? Sex.Female: Sex.Male ;
 
         lastNetUpdate = DateTime.UtcNow;
     }

@@ -1,5 +1,5 @@
-using Assets.Tests.Core;
 using Assets.Scripts.UI;
+using Assets.Scripts.UI.Results;
 using Assets.Scripts.Utils;
 using System;
 using System.Collections.Generic;

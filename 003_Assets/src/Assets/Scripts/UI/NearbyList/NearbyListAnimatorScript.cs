@@ -1,6 +1,4 @@
-using Assets.Scripts.Riders;
 using Assets.Scripts.Utils.UI;
-using Assets.Scripts.Volume;
 using Assets.Scripts.Network;
 using System;
 using System.Collections;

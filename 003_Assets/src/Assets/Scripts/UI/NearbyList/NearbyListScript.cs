@@ -1,11 +1,5 @@
 using Assets.Scripts.Network;
-using Assets.Scripts.Riders;
-using Assets.Scripts.Settings;
-using Assets.Scripts.Trainings.Controllers;
-using Assets.Scripts.Trainings.Samples;
-using Assets.Scripts.Utils.Formatters;
 using Assets.Scripts.Utils.UI;
-using Assets.Scripts.Volume;
 using AssetPackage;
 using System.Collections.Generic;
 using System.Linq;

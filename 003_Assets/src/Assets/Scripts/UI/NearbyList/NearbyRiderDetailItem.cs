@@ -1,4 +1,3 @@
-using ModelData;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,9 +1,8 @@
 using System;
 using System.Collections;
 using System.Linq;
-using Assets.Scripts.UI.Splits;
+using Assets.Scripts.UI;
 using Assets.Scripts.Utils;
-using RollerCoaster.Input;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using UnityEngine.Networking;
 using UnityEngine.Video;
-using static MapNavigator;
 
 
 [ ExecuteInEditMode ]

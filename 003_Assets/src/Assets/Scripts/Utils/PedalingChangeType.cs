@@ -1,0 +1,7 @@
+public enum PedalingChangeType
+{
+    None,
+    AutoPause,
+    AutoResume,
+    AutoStop
+}
