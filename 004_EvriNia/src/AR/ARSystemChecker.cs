@@ -12,7 +12,7 @@ namespace EvriNia.AR
 {
     public class ARSystemChecker
     {
-        private static readonly ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
+        private static readonly log4net.ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
         private static bool skipCheckVideoCodecs;
 
         private readonly DialogService dialogService;

@@ -62,7 +62,7 @@ namespace EvriNia.Main {
 			}
 		}
 
-		static readonly ILog log = dravivioLogger.GetLogger(MethodInfo.GetCurrentMethod());
+		static readonly log4net.ILog log = dravivioLogger.GetLogger(MethodInfo.GetCurrentMethod());
 
 		public object MainContent {
 			get { return _mainContent; }

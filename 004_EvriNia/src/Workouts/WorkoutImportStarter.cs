@@ -14,7 +14,7 @@ namespace EvriNia.Workouts
     [ContainerObject]
     public class WorkoutImportStarter : StartupTask
     {
-        private static readonly ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
+        private static readonly log4net.ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
 
         protected readonly IEventAggregator _messenger;
         private readonly CommandLineParser _cmdParser;

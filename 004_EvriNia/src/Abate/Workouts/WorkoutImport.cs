@@ -19,7 +19,7 @@ namespace EvriNia.Workouts
     public class WorkoutImportViewModel : SubscribedViewModelBase,
         Caliburn.Micro.IHandle<OnExitMessage>
     {
-        static ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
+        static log4net.ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
 
         const long MAX_FILE_SIZE = 10 * 1024 * 1024;
 

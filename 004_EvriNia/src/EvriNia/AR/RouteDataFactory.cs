@@ -156,7 +156,7 @@ namespace EvriNia.AR
         private readonly dravivioRouteVideoManager videoManager;
         private readonly dravivioARDataManager arDataManager;
 
-        private static readonly ILog log = dravivioLogger.GetLogger(System.Reflection.MethodBase.GetCurrentMethod());
+        private static readonly log4net.ILog log = dravivioLogger.GetLogger(System.Reflection.MethodBase.GetCurrentMethod());
 
     }
 }

@@ -43,6 +43,6 @@ namespace EvriNia.OnlineRaces
                         _messenger.PublishOnUIThread(NotificationMessage.Error(err));
                 }
 
-                static ILog log = dravivioLogger.GetLogger(MethodInfo.GetCurrentMethod());
+                static log4net.ILog log = dravivioLogger.GetLogger(MethodInfo.GetCurrentMethod());
         }
 }

@@ -65,7 +65,7 @@ public abstract class TrainingViewModelBase<TLocalTraining> : TrainingViewModelB
     ResistanceControlDisconnectControlViewModel _resistanceControlDisconnectPanel;
     WindowHotkeys _hotkeys;
 
-    static readonly ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
+    static readonly log4net.ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
 
     public TrainingViewModelBase(TLocalTraining localTraining) {
         if(localTraining == null) {

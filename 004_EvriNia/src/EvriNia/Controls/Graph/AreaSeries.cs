@@ -37,8 +37,9 @@ namespace EvriNia.Controls.Graph
         #endregion
 
         #region Methods
-        protected override void RenderLineAndMarkers(IRenderContext rc, OxyRect clippingRect, IList<ScreenPoint> pointsToRender)
+        protected override void RenderLineAndMarkers(IRenderContext rc, IList<ScreenPoint> pointsToRender)
         {
+            var clippingRect = GetClippingRect();
             // draw filled
             if (_fillOpacity > 0.0d && pointsToRender.Count > 1)
             {
@@ -58,7 +59,7 @@ namespace EvriNia.Controls.Graph
             // draw line and markers
             if (_fillOpacity < 1.0d)
             {
-                base.RenderLineAndMarkers(rc, clippingRect, pointsToRender);
+                base.RenderLineAndMarkers(rc, pointsToRender);
             }
             // draw markers
             else if (MarkerType != MarkerType.None)

@@ -68,7 +68,7 @@ namespace EvriNia.Controls.Graph
             MinY = 0d;
         }
 
-        public override void Render(IRenderContext rc, PlotModel model)
+        public override void Render(IRenderContext rc)
         {
             var count = _values.Count;
 

@@ -11,7 +11,7 @@ namespace EvriNia.Settings
 {
     public class CloudViewModel : ViewModelBase
     {
-        private static ILog log = dravivioLogger.GetLogger(MethodInfo.GetCurrentMethod());
+        private static log4net.ILog log = dravivioLogger.GetLogger(MethodInfo.GetCurrentMethod());
 
         private dravivioUser _user;
         private WebControl _webControl;

@@ -38,7 +38,7 @@ namespace EvriNia.Settings
 {
 	public class SystemInfoViewModel : ViewModelBase
 	{
-		private static readonly ILog log = dravivioLogger.GetLogger(MethodInfo.GetCurrentMethod());
+		private static readonly log4net.ILog log = dravivioLogger.GetLogger(MethodInfo.GetCurrentMethod());
 		private string _systemInfo;
 		private bool isProgress = true;
 		private readonly dravivioUser _user;

@@ -20,7 +20,7 @@ namespace EvriNia.Settings.Bike
         }
 
         bool _passkeyDialogVisible = false;
-        private readonly static ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
+        private readonly static log4net.ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
 
         private object _passkeyDialogLock = new object();
 

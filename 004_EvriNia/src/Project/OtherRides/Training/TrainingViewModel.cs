@@ -19,7 +19,7 @@ namespace EvriNia.OtherRides.Training
 	{
 		private const double FREE_ACCESS_TIME = 60 * 60;
 
-		private static readonly ILog log = dravivioLogger.GetLogger(MethodInfo.GetCurrentMethod());
+		private static readonly log4net.ILog log = dravivioLogger.GetLogger(MethodInfo.GetCurrentMethod());
 
 		private readonly CurrentPreviousLapViewModel _lap;
 

@@ -33,7 +33,7 @@ namespace EvriNia
 {
     public class AppBootstrapper : BootstrapperBase
     {
-        private static readonly ILog log = dravivioLogger.GetLogger(MSystem.Reflection.MethodBase.GetCurrentMethod());
+        private static readonly log4net.ILog log = dravivioLogger.GetLogger(MSystem.Reflection.MethodBase.GetCurrentMethod());
         private static readonly string RUNNING_MUTEX_NAME = "sydenor";
 
         private CefSharpConfig _cefSharpConfig = null;

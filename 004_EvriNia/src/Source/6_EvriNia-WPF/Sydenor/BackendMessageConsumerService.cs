@@ -24,7 +24,7 @@ namespace EvriNia
         private readonly DialogService _dialogService;
         private readonly BleService _bleService;
 
-        private static readonly ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
+        private static readonly log4net.ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
 
         public BackendMessageConsumerService(IEventAggregator messenger, dravivioApplicationBackend appBackend, DialogService dialogService, BleService bleService)
         {

@@ -11,7 +11,7 @@ namespace EvriNia
 {
     public class IpcHandler : System.MarshalByRefObject
     {
-        private static ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
+        private static log4net.ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
 
         [DllImport("USER32.dll")]
         public static extern void SwitchToThisWindow(IntPtr hWnd, bool fAltTab);

@@ -32,7 +32,7 @@ namespace EvriNia.OtherRides
 {
     public class FtpTestViewModel : PretrainingViewModelBase, IHandle<StartFTPTestMessage>
     {
-        private static readonly ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
+        private static readonly log4net.ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
 
         private bool _useCustomFTP;
         private int _customFTP;

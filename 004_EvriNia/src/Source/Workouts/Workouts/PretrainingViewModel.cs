@@ -39,7 +39,7 @@ namespace EvriNia.Workouts
         private readonly dravivioUser user;
         private readonly dravivioActivityManager activityManager;
         private readonly TrainingWindowsHolder _windowsHolder = new TrainingWindowsHolder();
-        static readonly ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
+        static readonly log4net.ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
 
         public PretrainingViewModel(dravivioWorkout workout)
         {

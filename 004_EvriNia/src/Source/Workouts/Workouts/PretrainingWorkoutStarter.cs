@@ -12,7 +12,7 @@ namespace EvriNia.Workouts
 {
     public class PretrainingWorkoutStarter
     {
-        static ILog log = dravivioLogger.GetLogger(System.Reflection.MethodBase.GetCurrentMethod());
+        static log4net.ILog log = dravivioLogger.GetLogger(System.Reflection.MethodBase.GetCurrentMethod());
 
         readonly IEventAggregator _messenger;
 

@@ -28,7 +28,7 @@ namespace EvriNia.Routes.PreTraining
 
     public class PretrainingViewModel : PretrainingViewModelBase, IHandle<CurrentRouteRequestMessage>, IHandle<StartRouteTrainingRequest>, ICanGoBack
     {
-        private static readonly ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
+        private static readonly log4net.ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
 
 
         /// <summary>

@@ -30,7 +30,7 @@ namespace EvriNia.AR
         /// </summary>
         private const int HealthCheckTime = 60000;
 
-        private static readonly ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
+        private static readonly log4net.ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
 
         private readonly IEventAggregator messenger;
         private readonly dravivioActivityManager activityManager;

@@ -18,7 +18,6 @@ using alroVel.Training.Profile;
 using alroVel.Training.VirtualPartner;
 using alroVel.User;
 using log4net;
-using RecordingAPI.Devices.Wahoo.Fitness;
 using EvriNia.Controls.Video;
 using EvriNia.Properties;
 using EvriNia.Routes.GoogleMapsComponent;
@@ -1180,6 +1179,6 @@ namespace EvriNia.Routes.Training
       }
     }
 
-    private static readonly ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
+    private static readonly log4net.ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
   }
 }
