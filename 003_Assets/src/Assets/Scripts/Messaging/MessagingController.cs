@@ -38,6 +38,11 @@ namespace Assets.Scripts.Messaging
         private void Start()
         {
             int port = new CommandLineArgsParser().AppPort;
+            if (port == 0)
+            {
+                logger.Info("No app port: riding without the app");
+                return;
+            }
             logger.Info("Connecting to the app on port {0}", port);
             client = new TcpClient();
             client.Connect(IPAddress.Loopback, port);
@@ -149,6 +154,8 @@ namespace Assets.Scripts.Messaging
             lock (lastSend)
             {
                 lastSend[command] = DateTime.UtcNow;
+                if (stream == null)
+                    return;
                 try
                 {
                     stream.Write(bytes, 0, bytes.Length);
