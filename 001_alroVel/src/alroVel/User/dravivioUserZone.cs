@@ -1,6 +1,6 @@
 using alroVel.Synchronization;
 using System;
-using System.Windows.Media;
+using System.Drawing;
 using System.Xml.Serialization;
 
 namespace alroVel.User
@@ -27,7 +27,7 @@ namespace alroVel.User
             _thresholdValue = thresholdValue;
         }
 
-        public static Color DefaultColor = Colors.White;
+        public static Color DefaultColor = Color.White;
 
         private Color _color;
         private int _thresholdValue;
@@ -72,7 +72,7 @@ namespace alroVel.User
             set
             {
                 var color = System.Drawing.Color.FromArgb(value);
-                _color = new Color { A = color.A, B = color.B, G = color.G, R = color.R };
+                _color = color;
             }
         }
 

@@ -2,7 +2,6 @@ using System.Web;
 
 namespace alroVel.User
 {
-    using GoogleAnalyticsTracker.Simple;
     using System;
     using System.Collections.Generic;
     using System.Collections.Specialized;
@@ -11,7 +10,6 @@ namespace alroVel.User
     using alroVel.Api;
     using alroVel.Device;
     using alroVel.Synchronization;
-    using alroVel.Tracking;
     using alroVel.User.Bike;
     using log4net;
     using Newtonsoft.Json.Linq;

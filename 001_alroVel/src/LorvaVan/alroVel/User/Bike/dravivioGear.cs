@@ -1,5 +1,4 @@
 using System;
-using alroVel.Sound.Speech;
 using System.Xml.Serialization;
 
 namespace alroVel.User.Bike

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
-using alroVel.Sound.Speech;
 using System.Xml.Serialization;
 
 namespace alroVel.User.Bike
