@@ -31,7 +31,7 @@ namespace alroVel.Device.Controller
             if (refreshing)
                 return;
 
-            if (this.Device.ConnectionStatus != dravivioDevice.dravivioDeviceConnectionStatus.Connected)
+            if (this.Device.ConnectionStatus != dravivioDeviceConnectionStatus.Connected)
                 return;
 
             refreshing = true;

@@ -21,7 +21,16 @@ namespace alroVel.Device.Controller
             Calibration_Coast      = 4,
             Calibration_Progress   = 5,
             Calibration_CapabilityTest  = 6,
-            Calibration_NotSupported = 7
+            Calibration_NotSupported = 7,
+
+            Idle = Not_Calibrated,
+            Failed = Calibration_Failed,
+            Success = Calibration_Success,
+            WaitingStartOfCalibration = Calibration_Init,
+            Rolling = Calibration_Coast,
+            Sprint = Calibration_Progress,
+            Checking = Calibration_CapabilityTest,
+            StatusNotSupported = Calibration_NotSupported
         }
 
         dravivioDeviceCommand cmdStartCalibration;

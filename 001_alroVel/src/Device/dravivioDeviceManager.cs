@@ -1,6 +1,5 @@
 using alroVel.Collections;
 using alroVel.Device.Command;
-using alroVel.Device.Log;
 using alroVel.Device.Trainer;
 using alroVel.Device.ValueReader;
 using System;

@@ -1,5 +1,3 @@
-using alroVel.Resources;
-
 namespace alroVel.Device.Trainer
 {
     //Device status ready for traning, need widely for indoor
@@ -10,6 +8,8 @@ namespace alroVel.Device.Trainer
         OK,
         MissingSpeed,
         MissingPower,
-        MissingSecondPedal
+        MissingSecondPedal,
+
+        Ready = OK
     }
 }

@@ -51,7 +51,7 @@ namespace alroVel.Device.Trainer
         public double[] PowerCurve { get; set; }
 
         [XmlIgnore]
-        public IDictionary<string, string> Parameters { get; set; }
+        public IReadOnlyDictionary<string, string> Parameters { get; set; }
 
         [XmlElement("Params"),
         dravivioSynchronizationMark(false),

@@ -33,11 +33,11 @@ namespace alroVel.Device.BLE
         }
 
         public abstract void ReadCharacteristicData(System.Guid characteristic);
-        public override alroVel.Device.Controller.dravivioIDeviceRemoteControl RemoteControl
+        public override alroVel.Device.dravivioIDeviceRemoteControl RemoteControl
         {
             get
             {
-                return this.Controller as alroVel.Device.Controller.dravivioIDeviceRemoteControl;
+                return this.Controller as alroVel.Device.dravivioIDeviceRemoteControl;
             }
         }
         public override alroVel.Device.PedalData.IPedalDataProvider PedalDataProvider

@@ -136,7 +136,7 @@ namespace alroVel.Device.BLE
             }
 
             //Setup source specific
-            if (sensorLocation != dravivioDevInfoSensorLocation.SensorLocationType.OtherOrUnspecified)
+            if (sensorLocation != dravivioDevInfoSensorLocation.SensorLocationType.Other)
             {
                 switch (sensorLocation)
                 {

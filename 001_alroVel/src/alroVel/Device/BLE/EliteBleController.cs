@@ -273,7 +273,7 @@ namespace alroVel.Device.BLE
 
         private void SetSystemWeight(double userWeight, double bikeWeight)
         {
-            if (Device.ConnectionStatus == dravivioBleConnectionStatus.CONNECTED)
+            if (Device.ConnectionStatus == dravivioDeviceConnectionStatus.CONNECTED)
             {
                 lastResistanceSetTimestamp = Clock.ElapsedMilliseconds;
                 var command = SystemWeightCommand(userWeight, bikeWeight);
@@ -287,7 +287,7 @@ namespace alroVel.Device.BLE
 
         private void SetTargetPower(int targetPower)
         {
-            if (Device.ConnectionStatus == dravivioBleConnectionStatus.CONNECTED)
+            if (Device.ConnectionStatus == dravivioDeviceConnectionStatus.CONNECTED)
             {
                 lastResistanceSetTimestamp = Clock.ElapsedMilliseconds;
                 var command = TargetPowerCommand(targetPower);
@@ -301,7 +301,7 @@ namespace alroVel.Device.BLE
 
         private void SetTargetSlope(double targetSlope)
         {
-            if (Device.ConnectionStatus == dravivioBleConnectionStatus.CONNECTED)
+            if (Device.ConnectionStatus == dravivioDeviceConnectionStatus.CONNECTED)
             {
                 lastResistanceSetTimestamp = Clock.ElapsedMilliseconds;
                 var command = SimulationModeCommand(targetSlope, 0.004, 0.51, 0, 1f);

@@ -1,5 +1,4 @@
 using alroVel.Device.Trainer;
-using alroVel.EventMessage;
 using System;
 using System.Threading.Tasks;
 

@@ -274,7 +274,7 @@ namespace alroVel.Device.BLE
                         }
                     }
 
-                    FinishCommandWithResult(cmd, new dravivioDeviceCommandResult());
+                    FinishCommandWithResult(cmd, new dravivioDeviceCommandResult(true));
                     break;
                 }
 
@@ -297,7 +297,7 @@ namespace alroVel.Device.BLE
                         }
                     }
 
-                    FinishCommandWithResult(cmd, new dravivioDeviceCommandResult());
+                    FinishCommandWithResult(cmd, new dravivioDeviceCommandResult(true));
                     break;
                 }
 
@@ -328,7 +328,7 @@ namespace alroVel.Device.BLE
 
                     lastResistanceSetTimestamp = 0;
                     currentControlMode = (dravivioDeviceTrainerControlMode)cmd.Parameter;
-                    FinishCommandWithResult(cmd, new dravivioDeviceCommandResult());
+                    FinishCommandWithResult(cmd, new dravivioDeviceCommandResult(true));
                     break;
                 }
 
@@ -378,7 +378,7 @@ namespace alroVel.Device.BLE
                         }
 
                         calibrationStatus = dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Calibration_Init;
-                    FinishCommandWithResult(cmd, new dravivioDeviceCommandResult());
+                    FinishCommandWithResult(cmd, new dravivioDeviceCommandResult(true));
                     break;
                 }
 
@@ -391,7 +391,7 @@ namespace alroVel.Device.BLE
                     }
 
                     CancelCalibration();
-                    FinishCommandWithResult(cmd, new dravivioDeviceCommandResult());
+                    FinishCommandWithResult(cmd, new dravivioDeviceCommandResult(true));
                     break;
                 }
 
@@ -434,7 +434,7 @@ namespace alroVel.Device.BLE
 
         private bool CanSendCPCommand(bool needControlPermission)
         {
-            var canSend = Device != null && Device.ConnectionStatus == CommunicationStatus.Connected && runningCPOperation == null && Device.SupportCharacterictic(BleApi.GUID_CHAR_FITNESS_MACHINE_CONTROL_POINT);
+            var canSend = Device != null && Device.ConnectionStatus == dravivioDeviceConnectionStatus.Connected && runningCPOperation == null && Device.SupportCharacterictic(BleApi.GUID_CHAR_FITNESS_MACHINE_CONTROL_POINT);
 
             return needControlPermission ? (canSend && ControlPermissionGranted) : canSend;
         }
@@ -699,7 +699,7 @@ namespace alroVel.Device.BLE
 
         private void SetWeight(double userWeight, double bikeWeight)
         {
-            if (Device.ConnectionStatus == CommunicationStatus.Connected)
+            if (Device.ConnectionStatus == dravivioDeviceConnectionStatus.Connected)
             {
                 var message = EliteBleController.SystemWeightCommand(userWeight, bikeWeight);
 

@@ -205,7 +205,7 @@ namespace alroVel.User
                     _deviceManager = null;
                 }
                 Bike.EnsureDeviceConfiguration();
-                _deviceManager = new dravivioDeviceMockMainManager(Bike.DeviceConfiguration);
+                _deviceManager = new dravivioDeviceMainManager(Bike.DeviceConfiguration);
                 _deviceManager.Settings = new alroVel.Device.dravivioDeviceUserDefinedEnvironment(this, Bike);
                 _deviceManager.Initialized = true;
                 Bike.EnsureGears();
