@@ -8,7 +8,7 @@ namespace EvriNia.Controls
     public class GraphAreaSeries : OxyPlot.Wpf.LineSeries
     {
         public static readonly DependencyProperty FillOpacityProperty =
-              DependencyProperty.Register("FillOpacity", typeof(double), typeof(GraphAreaSeries), new PropertyMetadata(1.0, Series.AppearanceChanged));
+              DependencyProperty.Register("FillOpacity", typeof(double), typeof(GraphAreaSeries), new PropertyMetadata(1.0, AppearanceChanged));
 
         public double FillOpacity
         {

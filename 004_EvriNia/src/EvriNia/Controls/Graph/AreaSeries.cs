@@ -39,7 +39,6 @@ namespace EvriNia.Controls.Graph
         #region Methods
         protected override void RenderLineAndMarkers(IRenderContext rc, IList<ScreenPoint> pointsToRender)
         {
-            var clippingRect = GetClippingRect();
             // draw filled
             if (_fillOpacity > 0.0d && pointsToRender.Count > 1)
             {
@@ -53,7 +52,7 @@ namespace EvriNia.Controls.Graph
                 var fillColor = GetSelectableFillColor(ActualColor);
                 fillColor = OxyColor.FromAColor(Convert.ToByte(255.0d * _fillOpacity), fillColor);
 
-                rc.DrawClippedPolygon(clippingRect, points, 1.0d, fillColor, fillColor, StrokeThickness, LineStyle, LineJoin, false);
+                rc.DrawPolygon(points, fillColor, fillColor, StrokeThickness, EdgeRenderingMode, LineStyle.GetDashArray(), LineJoin);
             }
 
             // draw line and markers
@@ -64,9 +63,9 @@ namespace EvriNia.Controls.Graph
             // draw markers
             else if (MarkerType != MarkerType.None)
             {
-                var markerStartPoint = MarkerResolution > 0 ? Transform(MinX, MinY) : default(ScreenPoint);
+                var markerStartPoint = MarkerResolution > 0 ? this.Transform(MinX, MinY) : default(ScreenPoint);
                 
-                rc.DrawMarkers(clippingRect, pointsToRender, MarkerType, MarkerOutline, new double[] { MarkerSize }, ActualMarkerFill, MarkerStroke, MarkerStrokeThickness, MarkerResolution, markerStartPoint);
+                rc.DrawMarkers(pointsToRender, MarkerType, MarkerOutline, MarkerSize, ActualMarkerFill, MarkerStroke, MarkerStrokeThickness, EdgeRenderingMode, MarkerResolution, markerStartPoint);
             }
         }
 

@@ -49,15 +49,15 @@ namespace EvriNia.Controls.Graph
             {
                 var rect = Transform(value);
 
-                if (!rect.IntersectsWith(_clippingRect))
+                if (rect.Intersect(_clippingRect).Width <= 0d)
                     return;
                 if (rect.Height < 1d)
                     return;
 
-                rect.Width = Math.Ceiling(rect.Width);
-                rect.Bottom = Math.Ceiling(rect.Bottom) - 1d;
+                rect = new OxyRect(rect.Left, rect.Top, Math.Ceiling(rect.Width), rect.Height);
+                rect = OxyRect.Create(rect.Left, rect.Top, rect.Right, Math.Ceiling(rect.Bottom) - 1d);
 
-                _context.DrawClippedRectangle(_clippingRect, rect, fill, fill, 0d);
+                _context.DrawRectangle(rect.Clip(_clippingRect), fill, fill, 0d, _series.EdgeRenderingMode);
             }
 
             public override void Render(ProfileValue value)
@@ -131,7 +131,7 @@ namespace EvriNia.Controls.Graph
             {
                 var rect = Transform(value);
 
-                if (!rect.IntersectsWith(_clippingRect))
+                if (rect.Intersect(_clippingRect).Width <= 0d)
                     return;
 
                 var height = Convert.ToInt32(rect.Height);
@@ -142,9 +142,9 @@ namespace EvriNia.Controls.Graph
                 var imageParams = new GradientImageParams(1, height, _capHeight);
                 var image = _imageFactory.GetImage(imageParams);
 
-                rect.Width = Math.Ceiling(rect.Width);
+                rect = new OxyRect(rect.Left, rect.Top, Math.Ceiling(rect.Width), rect.Height);
 
-                _context.DrawClippedImage(_clippingRect, image, rect.Left, rect.Top, rect.Width, rect.Height, 1d, false);
+                using (_context.AutoResetClip(_clippingRect)) _context.DrawImage(image, rect.Left, rect.Top, rect.Width, rect.Height, 1d, false);
             }
             #endregion
         }

@@ -8,7 +8,7 @@ namespace EvriNia.Controls
     public class GraphProfileSeries : OxyPlot.Wpf.XYAxisSeries
     {
         public static readonly DependencyProperty FillProperty =
-              DependencyProperty.Register("Fill", typeof(Color?), typeof(GraphProfileSeries), new PropertyMetadata(null, Series.AppearanceChanged));
+              DependencyProperty.Register("Fill", typeof(Color?), typeof(GraphProfileSeries), new PropertyMetadata(null, AppearanceChanged));
 
         public Color? Fill
         {
@@ -17,7 +17,7 @@ namespace EvriNia.Controls
         }
 
         public static readonly DependencyProperty FillHistoryProperty =
-              DependencyProperty.Register("FillHistory", typeof(Color?), typeof(GraphProfileSeries), new PropertyMetadata(null, Series.AppearanceChanged));
+              DependencyProperty.Register("FillHistory", typeof(Color?), typeof(GraphProfileSeries), new PropertyMetadata(null, AppearanceChanged));
 
         public Color? FillHistory
         {
@@ -26,7 +26,7 @@ namespace EvriNia.Controls
         }
 
         public static readonly DependencyProperty ElapsedTimeProperty =
-               DependencyProperty.Register("ElapsedTime", typeof(System.TimeSpan?), typeof(GraphProfileSeries), new PropertyMetadata(null, Series.AppearanceChanged));
+               DependencyProperty.Register("ElapsedTime", typeof(System.TimeSpan?), typeof(GraphProfileSeries), new PropertyMetadata(null, AppearanceChanged));
 
         public System.TimeSpan? ElapsedTime
         {
@@ -35,7 +35,7 @@ namespace EvriNia.Controls
         }
 
         public static readonly DependencyProperty ThresholdSizeProperty =
-              DependencyProperty.Register("ThresholdSize", typeof(double), typeof(GraphProfileSeries), new PropertyMetadata(100.0, Series.AppearanceChanged));
+              DependencyProperty.Register("ThresholdSize", typeof(double), typeof(GraphProfileSeries), new PropertyMetadata(100.0, AppearanceChanged));
 
         public double ThresholdSize
         {
