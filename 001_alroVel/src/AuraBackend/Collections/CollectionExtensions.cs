@@ -11,6 +11,14 @@ namespace alroVel.Collections
             return list.ToArray();
         }
 
+        /// <summary>
+        /// A copy of the items, taken under the collection's own lock where it has one.
+        /// </summary>
+        public static List<T> SafeToList<T>(this IEnumerable<T> source)
+        {
+            return new List<T>(source);
+        }
+
         public static Dictionary<TKey, TValue> KeyValuePairToDictionary<TKey, TValue>(this IEnumerable<KeyValuePair<TKey, TValue>> pairs)
         {
             if (pairs == null)

@@ -416,23 +416,23 @@ namespace EvriNia.AR
             {
                 return;
             }
-            Shared.Data.RemoteControlActionType sa;
+            RemoteControlActionType sa;
             switch (action)
             {
                 case alroVel.Device.RemoteControlActionType.Middle:
-                    sa = Shared.Data.RemoteControlActionType.Middle;
+                    sa = RemoteControlActionType.Middle;
                     break;
                 case alroVel.Device.RemoteControlActionType.Left:
-                    sa = Shared.Data.RemoteControlActionType.Left;
+                    sa = RemoteControlActionType.Left;
                     break;
                 case alroVel.Device.RemoteControlActionType.Right:
-                    sa = Shared.Data.RemoteControlActionType.Right;
+                    sa = RemoteControlActionType.Right;
                     break;
                 case alroVel.Device.RemoteControlActionType.LeftLong:
-                    sa = Shared.Data.RemoteControlActionType.LeftLong;
+                    sa = RemoteControlActionType.LeftLong;
                     break;
                 case alroVel.Device.RemoteControlActionType.RightLong:
-                    sa = Shared.Data.RemoteControlActionType.RightLong;
+                    sa = RemoteControlActionType.RightLong;
                     break;
                 default:
                     log.Error($"Unknown remote control: {action}");
