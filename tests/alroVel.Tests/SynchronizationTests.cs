@@ -14,16 +14,23 @@ namespace alroVel.Tests
         private class ServerSynchronizer : dravivioSynchronizer
         {
             private readonly Func<bool> answer;
+            private readonly int delay;
             private volatile bool running;
 
-            public ServerSynchronizer(dravivioISynchronizable obj, Func<bool> answer) : base(obj)
+            public ServerSynchronizer(dravivioISynchronizable obj, Func<bool> answer, int delay) : base(obj)
             {
                 this.answer = answer;
+                this.delay = delay;
             }
 
             public int Calls;
 
             public override bool SynchronizationRunning => running;
+
+            protected override void DeallocOperations()
+            {
+                running = false;
+            }
 
             public override bool Synchronize()
             {
@@ -33,8 +40,7 @@ namespace alroVel.Tests
                 running = true;
                 Task.Run(() =>
                 {
-                    Thread.Sleep(20);
-                    running = false;
+                    Thread.Sleep(delay);
                     if (answer()) SynchronizationSucceed(); else SynchronizationFail();
                 });
                 return true;
@@ -44,17 +50,18 @@ namespace alroVel.Tests
         private class SyncedItem : dravivioSynchronizationIdObject
         {
             public Func<bool> Answer = () => true;
+            public int Delay = 20;
             public ServerSynchronizer Server => (ServerSynchronizer)_synchronizer;
 
             protected override void CreateSynchronizer()
             {
-                _synchronizer = new ServerSynchronizer(this, Answer);
+                _synchronizer = new ServerSynchronizer(this, Answer, Delay);
             }
         }
 
         private class SyncedContainer : dravivioSynchronizationContainer
         {
-            public SyncedItem[] Items = { new SyncedItem(), new SyncedItem() };
+            public SyncedItem[] Items = { new SyncedItem(), new SyncedItem { Delay = 300 } };
             public override dravivioISynchronizable[] SubSyncObjects => Items;
         }
 
