@@ -9,7 +9,6 @@ using System.Threading;
 using Assets.Scripts.Messaging.Data;
 using Assets.Scripts.Network;
 using Assets.Scripts.Utils;
-using EvriNia.AR.Shared;
 using MPCommon;
 using UnityEngine;
 
@@ -17,7 +16,8 @@ namespace Assets.Scripts.Messaging
 {
     /// <summary>
     /// The link to the desktop app: a TCP client on 127.0.0.1 at the -app-port the app passes, UTF-16 messages
-    /// framed as UnityMessage. Received commands go to the controllers on the frame loop.
+    /// framed as the app frames them: command, data length and data, each followed by a space.
+    /// Received commands go to the controllers on the frame loop.
     /// </summary>
     public class MessagingController : MonoBehaviourWithLog
     {
@@ -30,7 +30,7 @@ namespace Assets.Scripts.Messaging
         public NetworkController networkController;
         public UIContainer uiContainer;
 
-        private readonly ConcurrentQueue<UnityMessage> received = new ConcurrentQueue<UnityMessage>();
+        private readonly ConcurrentQueue<KeyValuePair<string, string>> received = new ConcurrentQueue<KeyValuePair<string, string>>();
         private readonly Dictionary<string, DateTime> lastSend = new Dictionary<string, DateTime>();
         private TcpClient client;
         private NetworkStream stream;
@@ -48,7 +48,7 @@ namespace Assets.Scripts.Messaging
             client.Connect(IPAddress.Loopback, port);
             stream = client.GetStream();
             new Thread(Read) { IsBackground = true, Name = "MessagingController" }.Start();
-            Send(UnityMessage.ConnectedCommand, null);
+            Send("connected", null);
         }
 
         private void OnDestroy()
@@ -58,16 +58,15 @@ namespace Assets.Scripts.Messaging
 
         private void Read()
         {
-            var parser = new UnityMessageParser();
+            string input = "";
             var reader = new StreamReader(stream, MessageEncoding);
             var buffer = new char[4096];
             try
             {
                 for (int read = reader.Read(buffer, 0, buffer.Length); read > 0; read = reader.Read(buffer, 0, buffer.Length))
                 {
-                    parser.AddInput(new string(buffer, 0, read));
-                    foreach (UnityMessage message in parser.ParseAll())
-                        received.Enqueue(message);
+                    input += new string(buffer, 0, read);
+                    input = Parse(input);
                 }
             }
             catch (IOException ex)
@@ -81,7 +80,7 @@ namespace Assets.Scripts.Messaging
 
         private void Update()
         {
-            UnityMessage message;
+            KeyValuePair<string, string> message;
             while (received.TryDequeue(out message))
             {
                 try
@@ -90,48 +89,71 @@ namespace Assets.Scripts.Messaging
                 }
                 catch (Exception ex)
                 {
-                    logger.Error("Message {0} skipped: {1}", message.Command, ex.Message);
+                    logger.Error("Message {0} skipped: {1}", message.Key, ex.Message);
                 }
             }
         }
 
-        private void Process(UnityMessage message)
+        // queues each whole message of the input and returns what is left; a part that is no length is skipped
+        private string Parse(string input)
         {
-            logger.Debug("Processing message: {0}", message.Command);
-            switch (message.Command)
+            while (true)
             {
-                case UnityMessage.SetEnvironmentCommand:
-                    SetEnvironment(JsonUtility.FromJson<EnvironmentData>(message.Data));
+                input = input.TrimStart(' ');
+                int commandEnd = input.IndexOf(' ');
+                int lengthEnd = commandEnd < 0 ? -1 : input.IndexOf(' ', commandEnd + 1);
+                if (lengthEnd < 0)
+                    return input;
+                int length;
+                if (!int.TryParse(input.Substring(commandEnd + 1, lengthEnd - commandEnd - 1), out length))
+                {
+                    input = input.Substring(commandEnd + 1);
+                    continue;
+                }
+                if (lengthEnd + length + 1 > input.Length)
+                    return input;
+                received.Enqueue(new KeyValuePair<string, string>(input.Substring(0, commandEnd), length == 0 ? null : input.Substring(lengthEnd + 1, length)));
+                input = input.Substring(lengthEnd + length + 1);
+            }
+        }
+
+        private void Process(KeyValuePair<string, string> message)
+        {
+            logger.Debug("Processing message: {0}", message.Key);
+            switch (message.Key)
+            {
+                case "set_environment":
+                    SetEnvironment(JsonUtility.FromJson<EnvironmentData>(message.Value));
                     break;
-                case UnityMessage.SetRouteCommand:
-                    var routeData = JsonUtility.FromJson<SetRouteData>(message.Data);
+                case "set_route":
+                    var routeData = JsonUtility.FromJson<SetRouteData>(message.Value);
                     warmUpTrainingContoller.RouteName = routeData.routeName;
                     coolDownTrainingController.RouteName = routeData.routeName;
                     routeTrainingController.Initialize(routeData);
                     break;
-                case UnityMessage.RouteSplitsCommand:
-                    routeTrainingController.SetSplits(JsonUtility.FromJson<RouteSplitsData>(message.Data).splits ?? new SplitResult[0]);
+                case "route_splits":
+                    routeTrainingController.SetSplits(JsonUtility.FromJson<RouteSplitsData>(message.Value).splits ?? new SplitResult[0]);
                     break;
-                case UnityMessage.AddRiderCommand:
-                    var riderData = JsonUtility.FromJson<AddRiderData>(message.Data);
+                case "add_rider":
+                    var riderData = JsonUtility.FromJson<AddRiderData>(message.Value);
                     routeTrainingController.AddRealRider(new RouteRealRider(riderData));
                     warmUpTrainingContoller.AddRealRider(new FreeRideRealRider(riderData));
                     coolDownTrainingController.AddRealRider(new FreeRideRealRider(riderData));
                     break;
-                case UnityMessage.UpdateRiderCommand:
-                    var update = JsonUtility.FromJson<UpdateRiderData>(message.Data);
+                case "update_rider":
+                    var update = JsonUtility.FromJson<UpdateRiderData>(message.Value);
                     routeTrainingController.UpdateRealRiderByUserID(update.ID, update.samples);
                     warmUpTrainingContoller.UpdateRealRiderByUserID(update.ID, update.samples);
                     coolDownTrainingController.UpdateRealRiderByUserID(update.ID, update.samples);
                     break;
-                case UnityMessage.AddVirtualRiderCommand:
-                    routeTrainingController.AddVirtualRider(new VirtualRider(JsonUtility.FromJson<AddVirtualRiderData>(message.Data)));
+                case "add_virtual_rider":
+                    routeTrainingController.AddVirtualRider(new VirtualRider(JsonUtility.FromJson<AddVirtualRiderData>(message.Value)));
                     break;
-                case UnityMessage.RemoteControlCommand:
-                    uiContainer.OnRemoteControl(JsonUtility.FromJson<RemoteControlData>(message.Data).action);
+                case "remote_control":
+                    uiContainer.OnRemoteControl(JsonUtility.FromJson<RemoteControlData>(message.Value).action);
                     break;
                 default:
-                    logger.Error("Unknown command: {0}", message.Command);
+                    logger.Error("Unknown command: {0}", message.Key);
                     break;
             }
         }
@@ -150,7 +172,8 @@ namespace Assets.Scripts.Messaging
 
         public void Send(string command, string json)
         {
-            byte[] bytes = MessageEncoding.GetBytes(UnityMessage.BuildMessage(command, json));
+            json = json ?? "";
+            byte[] bytes = MessageEncoding.GetBytes(command + " " + json.Length + " " + json + " ");
             lock (lastSend)
             {
                 lastSend[command] = DateTime.UtcNow;
@@ -180,7 +203,7 @@ namespace Assets.Scripts.Messaging
         public void Quit()
         {
             logger.Info("Quit");
-            Send(UnityMessage.QuitCommand, null);
+            Send("quit", null);
             Application.Quit();
         }
     }
