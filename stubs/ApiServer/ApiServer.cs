@@ -75,6 +75,7 @@ namespace ApiServer
             Store = new ApiStore(dataDir ?? Path.Combine(AppContext.BaseDirectory, "ApiServerData"));
             UserEndpoints.Map(this);
             WorkoutEndpoints.Map(this);
+            TrainerEndpoints.Map(this);
         }
 
         /// <summary>Adds an endpoint; by default it needs a request signed with a valid user token.</summary>
