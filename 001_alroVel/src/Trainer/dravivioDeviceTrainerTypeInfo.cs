@@ -1,5 +1,3 @@
-using alroVel.Device.Communication;
-
 using System;
 
 namespace alroVel.Device.Trainer

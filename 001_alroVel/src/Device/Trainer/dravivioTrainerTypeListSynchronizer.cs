@@ -1,8 +1,6 @@
 using alroVel.Api;
-using alroVel.Api.Pairing;
 using alroVel.Collections;
 using alroVel.Synchronization;
-using alroVel.Events;
 
 namespace alroVel.Device.Trainer
 {
