@@ -151,7 +151,7 @@ namespace EvriNia.Main
         public void SystemInfo()
         {
             var content = new SystemInfoView();
-            _dialogService.ShowOkDialog(content, Resources.menuSystemInfo);
+            _dialogService.ShowOkDialog(content, Settings.Resources.txtSystemInfo);
         }
 
         public void About()

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Caliburn.Micro;
 using alroVel;
-using alroVel.File;
 using EvriNia.Properties;
 using System.ComponentModel;
 using System.Linq;

@@ -273,6 +273,78 @@ namespace EvriNia.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Choose a program.
+        /// </summary>
+        public static string dlgChooseExeFile {
+            get {
+                return ResourceManager.GetString("dlgChooseExeFile", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Choose a file.
+        /// </summary>
+        public static string dlgChooseFile {
+            get {
+                return ResourceManager.GetString("dlgChooseFile", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Choose an image.
+        /// </summary>
+        public static string dlgChooseImageFile {
+            get {
+                return ResourceManager.GetString("dlgChooseImageFile", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Choose a video.
+        /// </summary>
+        public static string dlgChooseVideoFile {
+            get {
+                return ResourceManager.GetString("dlgChooseVideoFile", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to All files.
+        /// </summary>
+        public static string dlgFilterAllFiles {
+            get {
+                return ResourceManager.GetString("dlgFilterAllFiles", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Programs.
+        /// </summary>
+        public static string dlgFilterExeFiles {
+            get {
+                return ResourceManager.GetString("dlgFilterExeFiles", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Images.
+        /// </summary>
+        public static string dlgFilterImageFiles {
+            get {
+                return ResourceManager.GetString("dlgFilterImageFiles", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Videos.
+        /// </summary>
+        public static string dlgFilterVideoFiles {
+            get {
+                return ResourceManager.GetString("dlgFilterVideoFiles", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Exit code: {0}.
         /// </summary>
         public static string errCode {

@@ -89,7 +89,7 @@ namespace EvriNia.Helper
 		/// </summary>
 		public static CultureInfo GetSavedCulture()
 		{
-			string cultureName = Settings.Default.Culture;
+			string cultureName = Properties.Settings.Default.Culture;
 			CultureInfo culture = null;
 
 			if (!string.IsNullOrEmpty(cultureName))
@@ -133,8 +133,8 @@ namespace EvriNia.Helper
 					log.Error("Unsupported language=" + lang);
 			}
 
-			Settings.Default.Culture = culture == null ? null : culture.Name;
-			Settings.Default.SaveQuietly();
+			Properties.Settings.Default.Culture = culture == null ? null : culture.Name;
+			Properties.Settings.Default.SaveQuietly();
 		}
 
 		/// <summary>

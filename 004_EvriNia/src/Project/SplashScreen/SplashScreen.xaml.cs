@@ -36,8 +36,7 @@ namespace EvriNia.SplashScreen
 		{
 			resetEvent.Set();
 
-			if (!updateThread.Join(100))
-				updateThread.Abort();
+			updateThread.Join(100);
 		}
 
 		void UpdateProgress()

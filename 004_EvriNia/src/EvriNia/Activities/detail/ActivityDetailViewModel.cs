@@ -29,7 +29,7 @@ namespace EvriNia.Activities.Detail
         {
             Preconditions.CheckArgumentNotNull(activity, "activity");
             _activity = activity;
-            RatingEnabled = Settings.Default.DoNotShowRouteRating == false && activity.VirtualRouteId != 0;
+            RatingEnabled = Properties.Settings.Default.DoNotShowRouteRating == false && activity.VirtualRouteId != 0;
             FromRouteTraining = fromRouteTraining;
         }
 

@@ -47,11 +47,11 @@ namespace EvriNia.Activities.Detail
 
         public bool DoNotShow
         {
-            get { return Settings.Default.DoNotShowRouteRating; }
+            get { return Properties.Settings.Default.DoNotShowRouteRating; }
             set
             {
-                Settings.Default.DoNotShowRouteRating = value;
-                Settings.Default.SaveQuietly();
+                Properties.Settings.Default.DoNotShowRouteRating = value;
+                Properties.Settings.Default.SaveQuietly();
                 NotifyOfPropertyChange(() => this.DoNotShow);
             }
         }
@@ -87,7 +87,7 @@ namespace EvriNia.Activities.Detail
 
             this.ratingCompletedAction.Invoke("summary");
 
-            _messenger.PublishOnUIThread(success ? NotificationMessage.Info(Translations.Resources.txtCommentAdded) : NotificationMessage.Error(Translations.Resources.txtCommentError));
+            _messenger.PublishOnUIThread(success ? NotificationMessage.Info(Resources.txtCommentAdded) : NotificationMessage.Error(Resources.txtCommentError));
         }
 
         public void Handle(SetRateRouteMessage message)

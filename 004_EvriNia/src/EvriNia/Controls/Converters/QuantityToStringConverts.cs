@@ -1,6 +1,6 @@
 using System;
 using System.Globalization;
-using alroVel.User.dravivioUser;
+using static alroVel.User.dravivioUser;
 using EvriNia.Helper;
 using EvriNia.Properties;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using System.Windows.Data;
-using alroVel.User.dravivioUser;
+using static alroVel.User.dravivioUser;
 using EvriNia.Helper;
 
 namespace EvriNia.Controls.Converters

@@ -6,7 +6,7 @@ using System.Windows.Data;
 using System.Windows.Media;
 using Caliburn.Micro;
 
-using alroVel.User.dravivioUser;
+using static alroVel.User.dravivioUser;
 using EvriNia.Helper;
 
 namespace EvriNia.Controls.Converters

@@ -1,16 +1,23 @@
-using msr = System.Runtime.Remoting;
-using msrc = System.Runtime.Remoting.Channels;
-using msrci = System.Runtime.Remoting.Channels.Ipc;
 using System;
-using System.Collections;
-using System.Runtime.Serialization.Formatters;
-using System.Security.Principal;
+using System.IO;
+using System.IO.Pipes;
+using System.Reflection;
+using System.Threading.Tasks;
+using alroVel;
 
 namespace EvriNia
 {
+    /// <summary>
+    /// A second start of the program hands its command line to the running one (<see cref="IpcHandler.Ping"/>)
+    /// over a named pipe that only the current user can open.
+    /// </summary>
     public class AppIpc
     {
+        private static readonly log4net.ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
+
         public static readonly string PROXY_OBJECT_NAME = "IpcHandler";
+
+        private const int CONNECT_TIMEOUT = 2000;
 
         public AppIpc(string channelName)
         {
@@ -20,31 +27,88 @@ namespace EvriNia
 
         private string ChannelName { get; set; }
 
+        private string PipeName
+        {
+            get { return ChannelName + "_" + PROXY_OBJECT_NAME; }
+        }
+
         public void RegisterServer()
         {
-            IDictionary properties = new Hashtable();
-            properties["portName"] = ChannelName;
-            properties["authorizedGroup"] = GetCurrentUserAccountName();
-
-            var serverProvider = new msrc.BinaryServerFormatterSinkProvider();
-            serverProvider.TypeFilterLevel = TypeFilterLevel.Low;
-
-            msrc.ChannelServices.RegisterChannel(new msrci.IpcServerChannel(properties, serverProvider), false);
-            msr.RemotingConfiguration.RegisterWellKnownServiceType(typeof(IpcHandler), PROXY_OBJECT_NAME, msr.WellKnownObjectMode.SingleCall);
+            NamedPipeServerStream pipe = CreateServerPipe();
+            Task.Run(() => Serve(pipe));
         }
 
         public IpcHandler GetClientHandler()
         {
-            msrc.ChannelServices.RegisterChannel(new msrci.IpcClientChannel(), false);
-            var url = string.Format("ipc://{0}/{1}", ChannelName, PROXY_OBJECT_NAME);
-            return (IpcHandler)msr.RemotingServices.Connect(typeof(IpcHandler), url);
+            return new ClientHandler(PipeName);
         }
 
-        private static string GetCurrentUserAccountName()
+        private NamedPipeServerStream CreateServerPipe()
         {
-            using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
+            return new NamedPipeServerStream(PipeName, PipeDirection.In, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous | PipeOptions.CurrentUserOnly);
+        }
+
+        // one call a connection, each on a new handler
+        private async Task Serve(NamedPipeServerStream pipe)
+        {
+            try
             {
-                return identity.Name;
+                while (true)
+                {
+                    string[] args;
+                    using (pipe)
+                    {
+                        await pipe.WaitForConnectionAsync();
+                        args = ReadArgs(pipe);
+                    }
+                    pipe = CreateServerPipe();
+                    try
+                    {
+                        new IpcHandler().Ping(args);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error("IPC call failed.", ex);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                log.Error("IPC server stopped.", ex);
+            }
+        }
+
+        private static string[] ReadArgs(Stream stream)
+        {
+            using (var reader = new BinaryReader(stream))
+            {
+                var args = new string[reader.ReadInt32()];
+                for (int i = 0; i < args.Length; i++)
+                    args[i] = reader.ReadString();
+                return args;
+            }
+        }
+
+        // the running program's handler as this one sees it: a call goes over the pipe
+        private class ClientHandler : IpcHandler
+        {
+            private readonly string _pipeName;
+
+            public ClientHandler(string pipeName)
+            {
+                _pipeName = pipeName;
+            }
+
+            public override void Ping(string[] args)
+            {
+                using (var pipe = new NamedPipeClientStream(".", _pipeName, PipeDirection.Out, PipeOptions.CurrentUserOnly))
+                using (var writer = new BinaryWriter(pipe))
+                {
+                    pipe.Connect(CONNECT_TIMEOUT);
+                    writer.Write(args.Length);
+                    foreach (string arg in args)
+                        writer.Write(arg);
+                }
             }
         }
     }

@@ -16,7 +16,7 @@ namespace EvriNia
         [DllImport("USER32.dll")]
         public static extern void SwitchToThisWindow(IntPtr hWnd, bool fAltTab);
 
-        public void Ping(string[] args)
+        public virtual void Ping(string[] args)
         {
             log.Info("Ping with args: " + (args == null ? "" : string.Join(" ", args)));
             BringToFront();

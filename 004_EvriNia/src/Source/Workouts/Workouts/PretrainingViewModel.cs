@@ -317,8 +317,8 @@ namespace EvriNia.Workouts
 
         private void SaveEnableVideoStream()
         {
-            Settings.Default.EnablePremiumContentStream = EnableVideoStream;
-            Settings.Default.SaveQuietly();
+            Properties.Settings.Default.EnablePremiumContentStream = EnableVideoStream;
+            Properties.Settings.Default.SaveQuietly();
         }
 
     }

@@ -7,7 +7,6 @@ using System.Windows.Media;
 using System.Linq;
 using System.Windows.Controls;
 using alroVel.User;
-using alroVel.Time;
 using EvriNia.Controls;
 using EvriNia.Settings;
 using System.Windows.Data;
@@ -57,7 +56,7 @@ namespace EvriNia.Helper
             }
         }
 
-        public static Window GetWindow(DependencyObject dependencyObject)
+        public static Window GetWindow(this DependencyObject dependencyObject)
         {
             return dependencyObject != null ? Window.GetWindow(dependencyObject) : null;
         }
@@ -97,7 +96,7 @@ namespace EvriNia.Helper
             throw new ArgumentException("Unknown type of fe: " + fe.GetType());
         }
 
-        public static TabItem FindTabItemByName(TabControl tabControl, String name)
+        public static TabItem FindTabItemByName(this TabControl tabControl, String name)
         {
             return tabControl.Items.Cast<TabItem>().FirstOrDefault(i => i.Name == name);
         }
@@ -129,7 +128,7 @@ namespace EvriNia.Helper
             VTHelper.SetHtmlText(textBlock, html);
             return textBlock;
         }
-        public static TextBlock CreateHtmlTextBlock(String html, IDictionary<String, Action> actions = null)
+        public static TextBlock CreateHtmlTextBlock(String html, IReadOnlyDictionary<String, Action> actions = null)
         {
             var textBlock = CreateHtmlTextBlock(html);
 

@@ -17,6 +17,7 @@ namespace EvriNia.Routes.PreTraining
     using Messages;
     using Properties;
     using Sydenor.Translations;
+    using Resources = EvriNia.Routes.Resources;
     using Training;
     using AR;
     using System.Collections.Generic;
@@ -284,7 +285,7 @@ namespace EvriNia.Routes.PreTraining
 
                     if (arFileRoute == null)
                     {
-                        NotificationError(Routes.arFileDownloadError + " " + Resources.errInternetTryAgain);
+                        NotificationError(Routes.arFileDownloadError + " " + Properties.Resources.errInternetTryAgain);
 
                         // Dont allow AR without AR file
                         return;

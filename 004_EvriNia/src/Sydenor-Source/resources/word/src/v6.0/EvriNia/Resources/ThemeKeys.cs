@@ -1,4 +1,4 @@
-namespace EvriNia.Resources
+namespace EvriNia.Themes
 {
     public static class ThemeKeys
     {

@@ -4,13 +4,13 @@ namespace EvriNia.Routes
 {
     public enum SortedBy
     {
-        [VTRepresentation(typeof(global::Resources), "txtSortByName")]
+        [VTRepresentation(typeof(Resources), "txtSortByName")]
         Name = 0,
-        [VTRepresentation(typeof(global::Resources), "txtSortByDistance")]
+        [VTRepresentation(typeof(Resources), "txtSortByDistance")]
         Distance = 1,
-        [VTRepresentation(typeof(global::Resources), "txtSortByRating")]
+        [VTRepresentation(typeof(Resources), "txtSortByRating")]
         Rating = 2,
-        [VTRepresentation(typeof(global::Resources), "txtSortByAuthor")]
+        [VTRepresentation(typeof(Resources), "txtSortByAuthor")]
         Author = 3,
         Date = 4,
         TypeOfActivity = 5,

@@ -4,9 +4,9 @@ namespace EvriNia.Settings
 {
     public enum Difference
     {
-        [VTRepresentation(typeof(global::Resources), "txtDifferenceDistance")]
+        [VTRepresentation(typeof(Resources), "txtDifferenceDistance")]
         Distance = 0,
-        [VTRepresentation(typeof(global::Resources), "txtDifferenceTime")]
+        [VTRepresentation(typeof(Resources), "txtDifferenceTime")]
         Time = 1
     }
 }

@@ -4,9 +4,9 @@ namespace EvriNia.Routes.GoogleMapsComponent
 {
     public enum GoogleMapType
     {
-        [VTRepresentation(typeof(global::Resources), "GoogleMapType_Map")]
+        [VTRepresentation(typeof(Resources), "GoogleMapType_Map")]
         Map = 0,
-        [VTRepresentation(typeof(global::Resources), "GoogleMapType_Satellite")]
+        [VTRepresentation(typeof(Resources), "GoogleMapType_Satellite")]
         Satellite = 1
     }
 }

@@ -1,0 +1,69 @@
+using System;
+using System.Configuration;
+using System.Reflection;
+using System.Threading.Tasks;
+using System.Windows.Media;
+using System.Windows.Threading;
+using alroVel;
+using OxyPlot;
+
+namespace EvriNia
+{
+    public static class ExtensionMethods
+    {
+        private static readonly log4net.ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
+
+        /// <summary>
+        /// Saves the settings; a failure is logged, not thrown.
+        /// </summary>
+        public static void SaveQuietly(this ApplicationSettingsBase settings)
+        {
+            try
+            {
+                settings.Save();
+            }
+            catch (Exception ex)
+            {
+                log.Error("Cannot save settings " + settings.GetType().Name, ex);
+            }
+        }
+
+        /// <summary>
+        /// The task's result, or a <see cref="TimeoutException"/> when it takes longer than the given time.
+        /// </summary>
+        public static Task<T> TimeoutAfter<T>(this Task<T> task, int millisecondsTimeout)
+        {
+            return task.WaitAsync(TimeSpan.FromMilliseconds(millisecondsTimeout));
+        }
+
+        public static async Task<object> ToTaskT(this Task task)
+        {
+            await task;
+            return null;
+        }
+
+        /// <summary>
+        /// Runs the action now when on the object's thread, else on it and waits.
+        /// </summary>
+        public static void InvokeImmediately(this DispatcherObject dispatcherObject, Action action)
+        {
+            if (dispatcherObject.CheckAccess())
+                action();
+            else
+                dispatcherObject.Dispatcher.Invoke(action);
+        }
+
+        public static OxyColor ToOxy(this Color color)
+        {
+            return OxyColor.FromArgb(color.A, color.R, color.G, color.B);
+        }
+
+        /// <summary>
+        /// The value's enum type is a set of flags.
+        /// </summary>
+        public static bool HasFlags(this Enum value)
+        {
+            return value.GetType().IsDefined(typeof(FlagsAttribute), false);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace EvriNia
+{
+    /// <summary>
+    /// Published when the application exits.
+    /// </summary>
+    public class OnExitMessage
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace EvriNia.Controls
+{
+    /// <summary>
+    /// Asks the open detail popup to close.
+    /// </summary>
+    public class CloseDetailMessage
+    {
+    }
+}

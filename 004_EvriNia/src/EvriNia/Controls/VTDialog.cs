@@ -1,0 +1,26 @@
+using System.Windows;
+
+namespace EvriNia.Controls
+{
+    /// <summary>
+    /// A modal dialog over its owner window (the main window when none is given).
+    /// </summary>
+    public class VTDialog : Window
+    {
+        public VTDialog()
+            : this(null)
+        {
+        }
+
+        public VTDialog(Window owner)
+        {
+            owner = owner ?? Application.Current?.MainWindow;
+            if (owner != null && owner != this && owner.IsVisible)
+                Owner = owner;
+            WindowStartupLocation = Owner != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
+            SizeToContent = SizeToContent.WidthAndHeight;
+            ResizeMode = ResizeMode.NoResize;
+            ShowInTaskbar = false;
+        }
+    }
+}
