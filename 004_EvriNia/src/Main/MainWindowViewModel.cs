@@ -16,7 +16,6 @@ using EvriNia.Controls;
 using EvriNia.Settings;
 using EvriNia.Properties;
 using alroVel.Logging.GA;
-using EvriNia.Message;
 
 namespace EvriNia.Main {
 	public class MainWindowViewModel : ViewAware, IHandle<MainNavigateMessage>, IHandle<MainProgressMessage>, IHandle<EnableRightBarMessage> {

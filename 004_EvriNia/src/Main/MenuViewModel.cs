@@ -2,25 +2,19 @@ using System.Windows;
 using Caliburn.Micro;
 using alroVel;
 using alroVel.Category;
-using alroVel.Logging.User;
 using alroVel.Route;
 using alroVel.User;
 using EvriNia.Activities;
 using EvriNia.Challenges;
 using EvriNia.Dashboard;
-using EvriNia.Helpers;
-using EvriNia.Message;
 using EvriNia.OnlineRaces;
 using EvriNia.OtherRides;
-using EvriNia.PerformanceMetric;
 using EvriNia.Routes;
 using EvriNia.Routes.Created;
 using EvriNia.Settings;
-using EvriNia.Splash;
 using EvriNia.User;
 using EvriNia.Workouts;
 using EvriNia.Workouts.Tp;
-using EvriNia.Logging;
 using alroVel.Logging.GA;
 
 namespace EvriNia.Main {

@@ -3,7 +3,7 @@ using System.Security;
 using System.Windows;
 using Caliburn.Micro;
 
-using alroVel.API;
+using alroVel.Api;
 using EvriNia.Challenges;
 using EvriNia.Helper;
 using EvriNia.Main;

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Navigation;
-using alroVel.ExceptionHandling;
 
 namespace EvriNia.Settings
 {
