@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -51,6 +52,12 @@ namespace EvriNia
                 action();
             else
                 dispatcherObject.Dispatcher.Invoke(action);
+        }
+
+        public static void Apply<T>(this IEnumerable<T> items, Action<T> action)
+        {
+            foreach (T item in items)
+                action(item);
         }
 
         public static OxyColor ToOxy(this Color color)

@@ -53,7 +53,7 @@ namespace EvriNia.Challenges
         private void DownloadFail(int id)
         {
             log.Warn("Not found downloaded ChallengeInfo id=" + id);
-            _messenger.PublishOnUIThread(NotificationMessage.Error(Properties.Resources.txtChallengeDownloadFailed));
+            _messenger.PublishOnUIThread(NotificationMessage.Error(Resources.txtChallengeDownloadFailed));
         }
 
         private void NotifyError(string err)

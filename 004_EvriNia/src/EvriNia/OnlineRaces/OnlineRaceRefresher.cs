@@ -64,7 +64,7 @@ namespace EvriNia.OnlineRaces
 
                 public string GetDownloadError()
                 {
-                        return Sydenor.Translations.OnlineRaces.raceDownloadError +" "+ Resources.errInternetTryAgain;
+                        return Sydenor.Translations.OnlineRaces.raceDownloadError +" "+ Properties.Resources.errInternetTryAgain;
                 }
 
                 async Task RunPeriodically(TimeSpan period, CancellationToken ct)

@@ -125,7 +125,7 @@ namespace EvriNia.Routes
 			_routeManager.CancelFindRoutes();
 			StopSearching();
 
-			_messenger.PublishOnUIThread(NotificationMessage.Info(EvriNia.Resources.txtSearchingCanceled, this));
+			_messenger.PublishOnUIThread(NotificationMessage.Info(Resources.txtSearchingCanceled, this));
 			_routes = new dravivioRouteOverview[0];
 		}
 		public void Handle(SortBrowseRoutesMessage message)

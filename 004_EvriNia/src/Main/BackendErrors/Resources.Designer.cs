@@ -42,6 +42,15 @@ namespace EvriNia.Main.BackendErrors {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Your sign-in is no longer valid. Please sign in again..
+        /// </summary>
+        internal static string OAuthFail {
+            get {
+                return ResourceManager.GetString("OAuthFail", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Communication with the server failed..
         /// </summary>
         internal static string ServerCommunicationFailed {

@@ -42,7 +42,7 @@ namespace EvriNia.Routes.Training
 			_partnerPowerOptions = new string[]
 			{
 				Resources.txtPower,
-				Resources.txtPowerPerKg
+				Settings.Resources.txtPowerPerKg
 			};
 
 			ShowRealityLevelSettings = !parent.IsRace;
@@ -59,11 +59,11 @@ namespace EvriNia.Routes.Training
 					return Resources.txtPower;
 				}
 
-				return Resources.txtPowerPerKg;
+				return Settings.Resources.txtPowerPerKg;
 			}
 			set
 			{
-				RideSettings.Default.PartnerPower = (value == Resources.txtPowerPerKg);
+				RideSettings.Default.PartnerPower = (value == Settings.Resources.txtPowerPerKg);
 			}
 		} 
 

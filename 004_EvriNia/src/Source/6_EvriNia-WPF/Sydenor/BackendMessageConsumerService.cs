@@ -63,7 +63,7 @@ namespace EvriNia
                 Execute.BeginOnUIThread(() =>
                     {
                         usersManager.Logout();
-                        _messenger.PublishOnUIThread(NotificationMessage.Error(Resources.OAuthFail, null, true));
+                        _messenger.PublishOnUIThread(NotificationMessage.Error(Main.BackendErrors.Resources.OAuthFail, null, true));
                     });
             }
         }
