@@ -51,6 +51,27 @@ namespace CefSharp.Wpf
 
         public BrowserSettings BrowserSettings { get; set; }
 
+        /// <summary>The browser is disposed when this element unloads.</summary>
+        public FrameworkElement CleanupElement
+        {
+            get { return _cleanupElement; }
+            set
+            {
+                if (_cleanupElement != null)
+                    _cleanupElement.Unloaded -= CleanupElement_Unloaded;
+                _cleanupElement = value;
+                if (_cleanupElement != null)
+                    _cleanupElement.Unloaded += CleanupElement_Unloaded;
+            }
+        }
+
+        private FrameworkElement _cleanupElement;
+
+        private void CleanupElement_Unloaded(object sender, RoutedEventArgs e)
+        {
+            Dispose();
+        }
+
         public IResourceHandlerFactory ResourceHandlerFactory { get; set; }
 
         public IJavascriptObjectRepository JavascriptObjectRepository { get; } = new ObjectRepository();
