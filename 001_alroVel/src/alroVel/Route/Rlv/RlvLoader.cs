@@ -44,7 +44,7 @@ namespace alroVel.Route.Rlv
                 if (rlvRoute == null)
                     return null;
                 var dravivioRoute = CreateRoute();
-                dravivioRoute.OverView.Name = rlvRoute.Title.GetText();
+                dravivioRoute.OverView.Name = rlvRoute.Title.GetText(null);
                 var size = rlvRoute.AltitudePoints.Count;
                 if (size <= 0)
                     throw new ArgumentException("No altitudes.");

@@ -317,7 +317,7 @@ namespace alroVel.Route.Rlv
 
             for (int i = 0; i < points; i++)
             {
-                double grade = BitConverter.ToInt16(data, i * 6) / 100;
+                double grade = BitConverter.ToInt16(data, i * 6) / 100.0;
                 double dist = BitConverter.ToUInt16(data, i * 6 + 2) / 100.0;
                 double slope = dist * (grade / 100.0);
 
@@ -345,7 +345,7 @@ namespace alroVel.Route.Rlv
             List<dravivioRouteGeometryPoint> list = new List<dravivioRouteGeometryPoint>(points);
             for (int i = 0; i < points; i++)
             {
-                double distance = BitConverter.ToUInt32(data, i * 16) / 100;
+                double distance = BitConverter.ToUInt32(data, i * 16) / 100.0;
                 float lat = BitConverter.ToSingle(data, i * 16 + 4);
                 float lon = BitConverter.ToSingle(data, i * 16 + 8);
                 double alt = BitConverter.ToSingle(data, i * 16 + 12);
@@ -375,7 +375,7 @@ namespace alroVel.Route.Rlv
             VideoPoints = new List<dravivioRouteVideoPoint>(points);
             for (int i = 0; i < points; i++)
             {
-                double dist = BitConverter.ToUInt32(data, i * 8) / 100;
+                double dist = BitConverter.ToUInt32(data, i * 8) / 100.0;
                 double video = BitConverter.ToUInt32(data, i * 8 + 4) / frameRate;
 
                 VideoPoints.Add(new dravivioRouteVideoPoint { Distance = dist, VideoTime = video });
