@@ -1,7 +1,6 @@
 using log4net;
 
 using alroVel.Notification;
-using alroVel.Settings;
 using alroVel.User;
 
 namespace alroVel.Route

@@ -4,7 +4,6 @@ using System.Reflection;
 
 using log4net;
 
-using alroVel.Helper;
 using alroVel.User;
 
 namespace alroVel.Route

@@ -2,7 +2,6 @@ using alroVel.Synchronization;
 using alroVel.Api;
 using alroVel.User;
 using System.Diagnostics.Contracts;
-using alroVel.Container;
 
 namespace alroVel.Route
 {

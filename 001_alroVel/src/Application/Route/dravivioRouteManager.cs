@@ -9,7 +9,6 @@ using alroVel.Synchronization;
 using alroVel.User;
 using alroVel.IO;
 using alroVel.Category;
-using alroVel.Event;
 
 namespace alroVel.Route
 {

@@ -1,5 +1,4 @@
 using alroVel.Category;
-using alroVel.Event;
 using alroVel.IO;
 using alroVel.Route.RouteVideo;
 using alroVel.Synchronization;

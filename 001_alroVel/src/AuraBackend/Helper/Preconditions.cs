@@ -4,7 +4,7 @@ namespace alroVel
 {
     public static class Preconditions
     {
-        public static void CheckArgumentNotNull(object argument, string name)
+        public static void CheckArgumentNotNull(object argument, string name = null)
         {
             if (argument == null)
             {

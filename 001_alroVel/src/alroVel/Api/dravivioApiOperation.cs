@@ -88,8 +88,12 @@ namespace alroVel.Api
 			return new dravivioErrorEventArgs(Error);
 		}
 
+		/// <summary>
+		/// Sends the call; onFinish comes later on another turn, never inside this call (the synchronizers rely on that).
+		/// </summary>
 		public async Task Start()
 		{
+			await Task.Yield();
 			parameters.Clear();
 			try
 			{

@@ -1,4 +1,3 @@
-using alroVel.Container;
 using alroVel.Route.RouteVideo;
 using alroVel.User;
 

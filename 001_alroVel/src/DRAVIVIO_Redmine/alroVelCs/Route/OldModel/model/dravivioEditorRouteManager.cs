@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using alroVel.Api;
 using alroVel.IO;
-using alroVel.Network;
 using alroVel.Route.RoutePoint;
 using alroVel.Route.RouteVideo;
 using alroVel.Synchronization;
