@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using alroVel.Activity.Statistic;
+using alroVel.Api;
 using alroVel.IO;
 using alroVel.Synchronization;
 using alroVel.Training;

@@ -90,7 +90,7 @@ namespace alroVel.Route.Rlv
                             {
                                 GeometryPoints.Add(new dravivioRouteGeometryPoint()
                                 {
-                                    Distance = currentDistance,
+                                    Distance = 0d,
                                     Altitude = initialHeight,
                                 });
                             }
@@ -206,7 +206,7 @@ namespace alroVel.Route.Rlv
             String val = Encoding.Unicode.GetString(bytes);
             if (val.Contains("\0"))
             {
-                val = val.Substring(0, val.IndexOf("\0"));
+                val = val.Substring(0, val.IndexOf('\0'));
             }
             return val;
         }
