@@ -76,6 +76,7 @@ namespace ApiServer
             UserEndpoints.Map(this);
             WorkoutEndpoints.Map(this);
             TrainerEndpoints.Map(this);
+            RouteEndpoints.Map(this);
         }
 
         /// <summary>Adds an endpoint; by default it needs a request signed with a valid user token.</summary>
@@ -122,6 +123,11 @@ namespace ApiServer
             try
             {
                 var call = new ApiRequest { Method = req.HttpMethod, Path = req.Url.AbsolutePath.Trim('/'), Server = this };
+                if (call.Method == "GET" && call.Path.StartsWith(FilesPath, StringComparison.Ordinal))
+                {
+                    SendFile(req, res, Path.Combine(Store.DataDir, Path.GetFileName(call.Path)));
+                    return;
+                }
                 Collect(req.QueryString, call.Params);
                 if (req.HasEntityBody)
                 {
@@ -157,6 +163,45 @@ namespace ApiServer
             res.ContentLength64 = bytes.Length;
             res.OutputStream.Write(bytes, 0, bytes.Length);
             res.Close();
+        }
+
+        /// <summary>The address of a file of the data dir (a route's video), served as it is, from a byte on when asked for a range.</summary>
+        public string FileUrl(string name) => name == null ? null : Url + FilesPath + Uri.EscapeDataString(name);
+
+        const string FilesPath = "files/";
+
+        static void SendFile(HttpListenerRequest req, HttpListenerResponse res, string file)
+        {
+            if (!File.Exists(file))
+            {
+                res.StatusCode = 404;
+                res.Close();
+                return;
+            }
+            using (var stream = File.OpenRead(file))
+            {
+                long from = 0;
+                string range = req.Headers["Range"];
+                if (range != null && range.StartsWith("bytes=", StringComparison.Ordinal) && long.TryParse(range.Substring(6).TrimEnd('-'), out from) && from < stream.Length)
+                {
+                    res.StatusCode = 206;
+                    res.AddHeader("Content-Range", $"bytes {from}-{stream.Length - 1}/{stream.Length}");
+                }
+                else
+                    from = 0;
+                stream.Position = from;
+                res.ContentType = "application/octet-stream";
+                res.ContentLength64 = stream.Length - from;
+                try
+                {
+                    stream.CopyTo(res.OutputStream);
+                    res.Close();
+                }
+                catch (Exception)
+                {
+                    res.Abort();
+                }
+            }
         }
 
         static void Collect(NameValueCollection values, Dictionary<string, string> into)

@@ -28,6 +28,9 @@ namespace ApiServer
             this.dataDir = dataDir;
         }
 
+        /// <summary>The folder of the seed data files.</summary>
+        public string DataDir => dataDir;
+
         /// <summary>A collection by name; loaded from data/&lt;name&gt;.json the first time, empty without one.</summary>
         public JArray this[string name]
         {

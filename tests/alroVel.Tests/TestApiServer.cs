@@ -1,6 +1,7 @@
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
+using alroVel.Synchronization;
 using alroVel.User;
 
 namespace alroVel.Tests
@@ -45,6 +46,26 @@ namespace alroVel.Tests
             users.UserAuthenticationFailed -= failed;
             users.LoggedUser = user;
             return user;
+        }
+
+        /// <summary>
+        /// Synchronizes the object (or waits for its running synchronization) and tells whether it succeeded.
+        /// </summary>
+        public static async Task<bool> Synchronize(dravivioISynchronizable syncObject, bool force = true)
+        {
+            var finished = new TaskCompletionSource<bool>();
+            dravivioSynchronizableFinishAction done = (o, success) => finished.TrySetResult(success);
+            syncObject.SynchronizationFinished += done;
+            try
+            {
+                if (!syncObject.SynchronizationRunning && !(force ? syncObject.ForceSynchronize() : syncObject.Synchronize()))
+                    throw new InvalidOperationException("The synchronization did not start.");
+                return await finished.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            }
+            finally
+            {
+                syncObject.SynchronizationFinished -= done;
+            }
         }
 
         public void Dispose()

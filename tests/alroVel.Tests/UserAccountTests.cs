@@ -12,15 +12,6 @@ namespace alroVel.Tests
     [Collection(TestDataDir.Collection)]
     public class UserAccountTests
     {
-        private static Task<bool> Synchronize(dravivioUser user)
-        {
-            var finished = new TaskCompletionSource<bool>();
-            dravivioSynchronizableFinishAction done = (o, success) => finished.TrySetResult(success);
-            user.SynchronizationFinished += done;
-            user.ForceSynchronize();
-            return finished.Task.WaitAsync(TimeSpan.FromSeconds(30)).ContinueWith(t => { user.SynchronizationFinished -= done; return t.Result; });
-        }
-
         [Fact]
         public async Task SignsInWithACodeGetsTheProfileKeepsTheUserAndSignsOut()
         {
@@ -57,7 +48,7 @@ namespace alroVel.Tests
                 user.FirstName = "Benjamin";
                 user.FTP = 255;
                 user.Save();
-                Assert.True(await Synchronize(user));
+                Assert.True(await TestApiServer.Synchronize(user));
 
                 var read = new dravivioApiOperationGetUserProfile(user, null, null);
                 await read.Start();
@@ -94,7 +85,7 @@ namespace alroVel.Tests
                 user.OAuthTokenSecret = secret;
                 api.Store.Tokens.Remove(user.OAuthTokenKey);
                 message = null;
-                Assert.False(await Synchronize(user));
+                Assert.False(await TestApiServer.Synchronize(user));
                 Assert.Same(user, Assert.IsType<dravivioApiOAuthFailedMessage>(message).User);
                 GC.KeepAlive(onMessage);
             }
@@ -111,7 +102,7 @@ namespace alroVel.Tests
                 var refused = await Assert.ThrowsAsync<dravivioApiException>(() => users.ApplyVoucher("PREMIUM-YEAR"));
                 Assert.Equal("api4070", refused.Error.Key);
 
-                Assert.True(await Synchronize(user));
+                Assert.True(await TestApiServer.Synchronize(user));
                 Assert.Equal(dravivioUserSubscriptionType.None, user.Subscription.Type);
                 Assert.False(user.Subscription.IsValidPremium);
             }
