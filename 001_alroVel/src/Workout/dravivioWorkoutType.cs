@@ -8,12 +8,24 @@ namespace alroVel.Workout
     public enum dravivioWorkoutType
     {
         All = -1,
+        Any = All,
+        Unknown = All,
         Power = 000, //W
         PowerWeight = 001, //W per Kg
+        PowerKg = PowerWeight,
         FTP = 002, //Percentage at FTP watt
+        FTP_in_Watts = FTP,
         /// <summary>
         /// Workout by course's gradient
         /// </summary>
-        Slope = 003 //% gradient of course
+        Slope = 003, //% gradient of course
+        /// <summary>
+        /// Free ride, power in W
+        /// </summary>
+        Free = 004,
+        /// <summary>
+        /// Ramp test, power in W
+        /// </summary>
+        Ramp = 005
     }
 }

@@ -14,6 +14,14 @@ namespace alroVel
             return string.IsNullOrEmpty(str) ? null : str;
         }
 
+        /// <summary>
+        /// The trimmed string, or null when nothing is left.
+        /// </summary>
+        public static string TrimOrNull(this string str)
+        {
+            return str?.Trim().EmptyToNull();
+        }
+
         public static string ToUpper(string str)
         {
             return str?.ToUpper();

@@ -10,7 +10,10 @@ namespace alroVel.Workout
         public enum dravivioApiOperationFavouriteWorkoutType
         {
             Add,
-            Remove
+            Remove,
+            Favourite = Add,
+            NotFavourite = Remove,
+            Delete = Remove
         }
 
         private dravivioApiOperationFavouriteWorkoutType type = dravivioApiOperationFavouriteWorkoutType.Add;
