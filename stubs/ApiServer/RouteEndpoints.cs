@@ -170,10 +170,10 @@ namespace ApiServer
             };
         }
 
-        static bool Contains(JToken value, string part) =>
+        internal static bool Contains(JToken value, string part) =>
             part == null || ((string)value ?? "").IndexOf(part, StringComparison.OrdinalIgnoreCase) >= 0;
 
-        static bool Within(JToken value, string from, string to)
+        internal static bool Within(JToken value, string from, string to)
         {
             double v = value == null || value.Type == JTokenType.Null ? 0 : (double)value;
             return (from == null || v >= double.Parse(from, CultureInfo.InvariantCulture)) && (to == null || v <= double.Parse(to, CultureInfo.InvariantCulture));
