@@ -162,7 +162,7 @@ namespace alroVel
         public int RemoveAll(Predicate<T> match)
         {
             int count = 0;
-            foreach (T item in ToSnapshot())
+            foreach (T item in ToArray())
             {
                 if (match(item) && Remove(item))
                 {
@@ -174,7 +174,7 @@ namespace alroVel
 
         public void Clear()
         {
-            foreach (T item in ToSnapshot())
+            foreach (T item in ToArray())
             {
                 Remove(item);
             }
@@ -216,12 +216,12 @@ namespace alroVel
 
         public void CopyTo(T[] array, int arrayIndex)
         {
-            ToSnapshot().CopyTo(array, arrayIndex);
+            ToArray().CopyTo(array, arrayIndex);
         }
 
         public IEnumerator<T> GetEnumerator()
         {
-            return ((IEnumerable<T>)ToSnapshot()).GetEnumerator();
+            return ((IEnumerable<T>)ToArray()).GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
@@ -234,7 +234,7 @@ namespace alroVel
             CallEvent(_ItemChanged, sender, e);
         }
 
-        private T[] ToSnapshot()
+        public T[] ToArray()
         {
             rwLockList.EnterReadLock();
             try
