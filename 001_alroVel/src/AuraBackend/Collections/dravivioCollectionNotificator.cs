@@ -172,6 +172,11 @@ namespace alroVel
             return count;
         }
 
+        public bool Exists(Predicate<T> match)
+        {
+            return Array.Exists(ToSnapshot(), match);
+        }
+
         public void Clear()
         {
             foreach (T item in ToArray())

@@ -28,5 +28,24 @@ namespace alroVel
                 return lockObject;
             }
         }
+
+        /// <summary>
+        /// The text of the file, or null when it does not exist or cannot be read.
+        /// </summary>
+        public static string LoadFileAsString(string filePath)
+        {
+            lock (GetLockObjectForPath(filePath))
+            {
+                try
+                {
+                    return File.Exists(filePath) ? File.ReadAllText(filePath) : null;
+                }
+                catch (IOException ex)
+                {
+                    log.Error("LoadFileAsString error, file: " + filePath, ex);
+                    return null;
+                }
+            }
+        }
     }
 }

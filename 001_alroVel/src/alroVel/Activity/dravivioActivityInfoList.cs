@@ -1,5 +1,4 @@
 using alroVel.IO;
-using alroVel.Settings;
 using alroVel.Synchronization;
 using alroVel.User;
 
