@@ -174,7 +174,7 @@ namespace alroVel
 
         public bool Exists(Predicate<T> match)
         {
-            return Array.Exists(ToSnapshot(), match);
+            return Array.Exists(ToArray(), match);
         }
 
         public void Clear()
