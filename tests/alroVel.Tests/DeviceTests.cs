@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -50,6 +51,49 @@ namespace alroVel.Tests
             var devices = manager.DiscoveredDevices.Where(i => i.SupportedAttributes.Count > 0).Select(manager.CreateDevice).ToArray();
             manager.Trainer = new dravivioDeviceTrainer(Simulator, manager);
             return devices;
+        }
+
+        /// <summary>Keeps the last value of each attribute handed on by a manager.</summary>
+        private class ValueRecorder
+        {
+            public readonly ConcurrentDictionary<dravivioAttribute, dravivioDeviceAttributeValue> Last = new ConcurrentDictionary<dravivioAttribute, dravivioDeviceAttributeValue>();
+
+            public void NewValue(dravivioDeviceAttributeValue value)
+            {
+                Last[value.Attribute] = value;
+            }
+        }
+
+        [Fact]
+        public void SimulatorTrainerIsFoundAndConnectedItsValuesComeThroughAndTheBikeKeepsIt()
+        {
+            var user = new dravivioUser();
+            user.SetDeviceManagerEnable(true);
+            var manager = user.DeviceManager;
+            var recorder = new ValueRecorder();
+            manager.NewValue += recorder.NewValue;
+
+            var trainer = Assert.Single(ConnectSimulator(manager));
+            Assert.Equal(dravivioDeviceConnectionStatus.Connected, trainer.ConnectionStatus);
+            Assert.Same(trainer, manager.Trainer.ResistanceControllerDevice);
+            Assert.True(manager.Trainer.IsMock);
+            foreach (var attribute in new[] { dravivioAttribute.Power, dravivioAttribute.Cadence, dravivioAttribute.Speed })
+            {
+                WaitFor(() => recorder.Last.GetValueOrDefault(attribute), v => v != null && v.IsValid && v.Device == trainer);
+            }
+
+            // the next start of the devices restores the trainer from the bike's device configuration
+            user.SetDeviceManagerEnable(false);
+            user.SetDeviceManagerEnable(true);
+            manager = user.DeviceManager;
+            var restored = Assert.Single(manager.Devices);
+            Assert.Equal(trainer.DeviceInfo.DeviceID.IDValue, restored.DeviceInfo.DeviceID.IDValue);
+            Assert.Same(restored, manager.Trainer.ResistanceControllerDevice);
+
+            Assert.True(manager.DestroyDevice(restored));
+            Assert.Empty(manager.Devices);
+            Assert.Null(manager.Trainer.ResistanceControllerDevice);
+            Assert.Empty(user.Bike.DeviceConfiguration.Devices);
         }
 
         [Fact]
