@@ -77,6 +77,8 @@ namespace ApiServer
             WorkoutEndpoints.Map(this);
             TrainerEndpoints.Map(this);
             RouteEndpoints.Map(this);
+            ChallengeEndpoints.Map(this);
+            DashboardEndpoints.Map(this);
         }
 
         /// <summary>Adds an endpoint; by default it needs a request signed with a valid user token.</summary>

@@ -79,5 +79,14 @@ namespace ApiServer
                 Account(userId)["premiumuntil"] = until.ToUniversalTime();
             }
         }
+
+        /// <summary>Gives the account a trial (FIRSTRIDE, VERIFYEMAIL, TRIAL, TRIAL_DEVICE) until the given time. Only a test's own code calls this.</summary>
+        public void GiveTrial(int userId, string type, DateTime until)
+        {
+            lock (Lock)
+            {
+                Account(userId)["trial"] = new JObject { ["type"] = type, ["until"] = until.ToUniversalTime() };
+            }
+        }
     }
 }

@@ -134,7 +134,7 @@ namespace ApiServer
             r.Account != null && store.All("favouriteroutes").Any(f => (int)f["userid"] == r.UserId && (int)f["routeid"] == (int)route["id"]);
 
         /// <summary>The overview of a route as lists send it: its lengths and slopes worked out from its geometry.</summary>
-        static JObject Overview(ApiServer server, ApiRequest r, JObject route)
+        internal static JObject Overview(ApiServer server, ApiRequest r, JObject route)
         {
             var points = ((JArray)route["geometry"] ?? new JArray()).Select(p => (d: (double)p["distance"], a: (double)p["altitude"])).ToList();
             var slopes = points.Zip(points.Skip(1), (p, q) => q.d > p.d ? (q.a - p.a) / (q.d - p.d) * 100 : 0).ToList();

@@ -1,5 +1,5 @@
 // Stands in for the Sydenor API server's account endpoints: the sign-in page and code exchange,
-// the profile, year stats, friends, the verification e-mail, vouchers (always refused) and the state of
+// the profile, year stats, zones, friends, the verification e-mail, vouchers (always refused) and the state of
 // the user's asynchronous server processes.
 using System;
 using System.Linq;
@@ -79,6 +79,13 @@ namespace ApiServer
                 .Select(id => store.Account((int)id)).Where(f => f != null)
                 .Select(f => new JObject { ["userid"] = f["userid"], ["username"] = f["username"], ["countrycode"] = f["countryid"], ["avatar"] = f["avatar"], ["careerlevel"] = f["careerlevel"] })));
 
+            // The account's heart rate ("heart") or power ("watt") zones.
+            server.Map("GET", "user/zone", r =>
+            {
+                var zones = (JArray)r.Account["zones"]?[r.Require("zonetypeid") == "heart" ? "hr" : "power"] ?? new JArray();
+                return new JArray(zones.Select((z, i) => new JObject { ["id"] = i + 1, ["thresholdvalue"] = z["abs"], ["color"] = z["color"] }));
+            });
+
             // No voucher is valid here.
             server.Map("POST", "user/voucher", r =>
             {
@@ -99,6 +106,7 @@ namespace ApiServer
         {
             var profile = (JObject)account.DeepClone();
             profile.Remove("premiumuntil");
+            profile.Remove("trial");
             var subscription = new JObject { ["deviceallowed"] = true, ["isowner"] = true };
             var until = (DateTime?)account["premiumuntil"];
             if (until > DateTime.UtcNow)
@@ -106,6 +114,8 @@ namespace ApiServer
                 subscription["type"] = "PREMIUM";
                 subscription["remainingtime"] = (long)(until.Value - DateTime.UtcNow).TotalSeconds;
             }
+            if (account["trial"] is JObject trial)
+                subscription["trial"] = new JObject { ["type"] = trial["type"], ["remainingtime"] = (long)Math.Max(0, ((DateTime)trial["until"] - DateTime.UtcNow).TotalSeconds) };
             profile["subscription"] = subscription;
             return profile;
         }

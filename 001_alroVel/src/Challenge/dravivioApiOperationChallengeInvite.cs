@@ -1,7 +1,6 @@
 using System.Net.Http;
 using alroVel.User;
 using alroVel.Api;
-using alroVel.Selection;
 
 namespace alroVel.Challenge
 {

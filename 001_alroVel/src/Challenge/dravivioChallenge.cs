@@ -4,7 +4,6 @@ using alroVel.Api;
 using alroVel.User;
 using alroVel.Synchronization;
 using System.Xml.Serialization;
-using alroVel.Selection;
 
 namespace alroVel.Challenge
 {

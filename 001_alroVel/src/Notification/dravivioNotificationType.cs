@@ -96,7 +96,28 @@ namespace alroVel.Notification
         /// <summary>
         /// Career progress
         /// </summary>
-        CareerProgress = 28
-        
+        CareerProgress = 28,
+        AlertFailMaintenance = 29,
+        InformationPromotion = 30,
+        FriendshipRequestRejected = 31,
+        ChatGroupMessage = 32,
+        OnlineRaceJoinedReminder = 33,
+        ChallengeJoinReminder = 34,
+        ChallengeStartReminder = 35,
+        ChallengeEnd = 36,
+        ChallengeEndReminder = 37,
+        ChallengeNextStage = 38,
+        CareerTrophyGained = 39,
+        CareerLastRecordReminder = 40,
+        RoutePretraining = 41,
+        RouteReadyForRide = 42,
+        WorkoutPretraining = 43,
+        scoreLevelUp = 44,
+        FriendshipRequestReceived = FriendshipRequest,
+        FriendshipRequestAccepted = FriendshipAccept,
+        ChatMessage = PrivateMessage,
+        OnlineRaceStartReminder = OnlineRaceReminder,
+        FtpEstimate = FTPChangedMessage,
+        CareerLevelAchieved = CareerCongratulation
     }
 }

@@ -10,6 +10,15 @@ namespace alroVel.User
         Ascended = 6,
         Points = 7,
         MultiOnlinerace =8,
-        MultiChallenge = 9
+        MultiChallenge = 9,
+        FTP_TEST = FTP_Test,
+        ROUTE = Route,
+        WORKOUT = Workout,
+        CHALLENGE = Challenge,
+        ELITERACE = Onlinerace,
+        ASCEND = Ascended,
+        PERFORMANCE_MODEL = Points,
+        TURBOLEAGUE = MultiOnlinerace,
+        FORMULA_1 = MultiChallenge
     }
 }

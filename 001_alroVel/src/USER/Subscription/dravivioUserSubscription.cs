@@ -4,14 +4,17 @@ using alroVel.Synchronization;
 namespace alroVel.User.Subscription
 {
     /// <summary>
-    /// The user's subscription as the server last gave it with the profile.
+    /// The user's subscription as the server last gave it with the profile. Until the server gives it, the subscription
+    /// is offline: no type, not premium.
     /// </summary>
     public class dravivioUserSubscription : dravivioSynchronizationObject
     {
         private dravivioUserSubscriptionType _type = dravivioUserSubscriptionType.None;
-        private TimeSpan _remainingTime;
+        private DateTime _end;
         private bool _deviceAllowed;
         private bool _isOwner;
+        private DateTime _lastVerified;
+        private bool _updateFailed;
 
         public dravivioUserSubscription()
         {
@@ -22,6 +25,8 @@ namespace alroVel.User.Subscription
         {
             User = user;
             DeviceId = deviceId;
+            _deviceAllowed = true;
+            user.SynchronizationFinished += User_SynchronizationFinished;
         }
 
         public dravivioUser User { get; private set; }
@@ -36,10 +41,18 @@ namespace alroVel.User.Subscription
             set { _type = value; OnPropertyChanged("Type"); }
         }
 
+        /// <summary>
+        /// Time to the end of the subscription: it follows the end the server gave, down to zero.
+        /// </summary>
         public TimeSpan RemainingTime
         {
-            get { return _remainingTime; }
-            set { _remainingTime = value; OnPropertyChanged("RemainingTime"); }
+            get { return dravivioUserTrial.Remaining(_end); }
+            set { _end = DateTime.Now + value; OnPropertyChanged("RemainingTime"); }
+        }
+
+        public int RemainingDays
+        {
+            get { return dravivioUserTrial.Days(RemainingTime); }
         }
 
         public bool DeviceAllowed
@@ -54,20 +67,87 @@ namespace alroVel.User.Subscription
             set { _isOwner = value; OnPropertyChanged("IsOwner"); }
         }
 
+        /// <summary>
+        /// When the server last gave the subscription (never: MinValue).
+        /// </summary>
+        public DateTime LastVerified
+        {
+            get { return _lastVerified; }
+        }
+
+        /// <summary>
+        /// The subscription has not been loaded from the server.
+        /// </summary>
+        public bool IsOffline
+        {
+            get { return _lastVerified == DateTime.MinValue; }
+        }
+
+        /// <summary>
+        /// Offline and the last try to load the user from the server failed.
+        /// </summary>
+        public bool IsOfflineAndUpdateApi
+        {
+            get { return IsOffline && _updateFailed; }
+        }
+
+        /// <summary>
+        /// A paid subscription whose time ran out.
+        /// </summary>
+        public bool IsExpired
+        {
+            get { return Type != dravivioUserSubscriptionType.None && RemainingTime <= TimeSpan.Zero; }
+        }
+
+        /// <summary>
+        /// Expired, and nothing else makes it invalid.
+        /// </summary>
+        public bool IsExpiredOnly
+        {
+            get { return IsExpired && DeviceAllowed && !IsOffline; }
+        }
+
+        /// <summary>
+        /// Loaded from the server, not expired and allowed on this device.
+        /// </summary>
+        public bool IsValid
+        {
+            get { return !IsOffline && !IsExpired && DeviceAllowed; }
+        }
+
         public bool IsValidPremium
         {
-            get { return Type == dravivioUserSubscriptionType.Premium && RemainingTime > TimeSpan.Zero && DeviceAllowed; }
+            get { return Type == dravivioUserSubscriptionType.Premium && IsValid; }
+        }
+
+        /// <summary>
+        /// Neither a valid paid subscription nor a valid trial: the free plan's limits apply.
+        /// </summary>
+        public bool IsFreeAccess
+        {
+            get { return !(IsValid && Type != dravivioUserSubscriptionType.None) && !Trial.IsValid; }
         }
 
         public void UpdateFromApi(dravivioUserSubscription downloaded)
         {
+            _lastVerified = DateTime.Now;
             Type = downloaded.Type;
-            RemainingTime = downloaded.RemainingTime;
+            _end = downloaded._end;
             DeviceAllowed = downloaded.DeviceAllowed;
             IsOwner = downloaded.IsOwner;
             Trial.Type = downloaded.Trial.Type;
             Trial.RemainingTime = downloaded.Trial.RemainingTime;
+            OnPropertyChanged("RemainingTime");
             OnPropertyChanged("IsValidPremium");
+        }
+
+        private void User_SynchronizationFinished(dravivioISynchronizable syncObject, bool success)
+        {
+            if (_updateFailed == success)
+            {
+                _updateFailed = !success;
+                OnPropertyChanged("IsOfflineAndUpdateApi");
+            }
         }
     }
 }

@@ -17,6 +17,7 @@ namespace alroVel.User.Subscription
     {
         None=1,
         Standard = 2, //Previouy it is Stardard 
-        Premium =3
+        Premium =3,
+        Basic = Standard
     }
 }

@@ -6,6 +6,9 @@ namespace alroVel.User.Subscription
         FirstRide,
         VerifyEmail,
         Trial,
-        TrialDevice
+        TrialDevice,
+        BeginnerConvert,
+        Beginner = FirstRide,
+        VerifiedEmail = VerifyEmail
     }
 }

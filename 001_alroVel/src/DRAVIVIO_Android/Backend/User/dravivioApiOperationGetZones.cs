@@ -53,7 +53,7 @@ namespace alroVel.User
             var color = dravivioJsonConvertor.GetString(json, "color");
             if (string.IsNullOrEmpty(color))
             {
-                z.Color = System.Windows.Media.Colors.White;
+                z.Color = dravivioUserZone.DefaultColor;
             }
             else
             {

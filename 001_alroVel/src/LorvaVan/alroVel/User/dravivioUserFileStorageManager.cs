@@ -25,6 +25,7 @@ namespace alroVel.User
             foreach (var user in users)
             {
                 user.RemoveSurplusZoneSettings();
+                user.Subscription = new Subscription.dravivioUserSubscription(user, dravivioHwFingerPrint.FingerPrint());
             }
         }
         private string GetUserFile(dravivioUser user)

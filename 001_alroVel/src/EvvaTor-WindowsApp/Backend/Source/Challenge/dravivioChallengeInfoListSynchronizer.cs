@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using alroVel.Api;
 using alroVel.Synchronization;
-using alroVel.Track;
 
 namespace alroVel.Challenge {
   public class dravivioChallengeInfoListSynchronizer : dravivioSynchronizer {

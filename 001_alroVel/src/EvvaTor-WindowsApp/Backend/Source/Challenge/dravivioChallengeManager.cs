@@ -1,6 +1,5 @@
 using alroVel.Api;
 using alroVel.Synchronization;
-using alroVel.Track;
 using alroVel.User;
 using System;
 using System.Linq;

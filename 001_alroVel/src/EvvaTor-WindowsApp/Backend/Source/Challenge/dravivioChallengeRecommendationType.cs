@@ -1,0 +1,6 @@
+namespace alroVel.Challenge {
+  public enum dravivioChallengeRecommendationType {
+    Route,
+    Workout
+  }
+}
