@@ -32,6 +32,14 @@ namespace alroVel.Properties
 			get { return (string)this["EditorLoadDirectory"]; }
 			set { this["EditorLoadDirectory"] = value; }
 		}
+
+		[UserScopedSetting]
+		[DefaultSettingValue("True")]
+		public bool UpgradeRequired
+		{
+			get { return (bool)this["UpgradeRequired"]; }
+			set { this["UpgradeRequired"] = value; }
+		}
 	}
 }
 

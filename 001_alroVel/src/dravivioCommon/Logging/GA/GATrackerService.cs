@@ -6,6 +6,7 @@ using GoogleAnalyticsTracker.Core.TrackerParameters.Interface;
 using GoogleAnalyticsTracker.Simple;
 using alroVel.Api;
 using alroVel.Threading;
+using Nito.AsyncEx.Synchronous;
 using alroVel;
 
 namespace alroVel.Logging.GA
