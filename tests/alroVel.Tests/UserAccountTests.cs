@@ -69,6 +69,7 @@ namespace alroVel.Tests
                 var users = new dravivioUserFileBasedManager();
                 dravivioUser user = await api.SignIn(users, "anna");
                 var backend = new dravivioApplicationBackend();
+                backend.PublishStartupMessages();
                 object message = null;
                 GenericValueAction<object> onMessage = m => message = m;
                 backend.NewMessage += onMessage;

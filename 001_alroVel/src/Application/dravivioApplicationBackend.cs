@@ -1,13 +1,32 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using alroVel.Cache;
+using alroVel.Route;
+using alroVel.Route.RouteVideo;
+using alroVel.Synchronization;
+using alroVel.User;
+using log4net;
 
 namespace alroVel
 {
     /// <summary>
     /// The whole backend of the application.
     /// </summary>
-    public class dravivioApplicationBackend
+    /// <remarks>
+    /// An area adds its manager here: a manager of the whole program is created in the constructor and registered in
+    /// <see cref="Start"/>; a manager of the logged user is created and registered in <see cref="CreateUserManagers"/>.
+    /// </remarks>
+    public class dravivioApplicationBackend : IDisposable
     {
+        private static readonly ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
+
         private const string UsersDirName = "Users";
+
+        private readonly dravivioSynchronizationManager synchronizationManager = new dravivioSynchronizationManager();
+        private readonly List<dravivioISynchronizable> userSyncObjects = new List<dravivioISynchronizable>();
+        private List<object> startupMessages = new List<object>();
 
         private dravivioWeakEvent<GenericValueAction<object>> _NewMessage;
 
@@ -21,11 +40,129 @@ namespace alroVel
         public dravivioApplicationBackend()
         {
             LastInstance = this;
+
+            URLCache = new dravivioURLCache();
+            Users = new dravivioUserFileBasedManager();
+            RouteVideos = new dravivioRouteFileBasedVideoManager();
+        }
+
+        public dravivioURLCache URLCache { get; private set; }
+
+        public dravivioUsersManager Users { get; private set; }
+
+        public dravivioUser LoggedUser
+        {
+            get { return Users.LoggedUser; }
+        }
+
+        public dravivioRouteVideoManager RouteVideos { get; private set; }
+
+        /// <summary>
+        /// The routes of the logged user (null while nobody is logged in).
+        /// </summary>
+        public dravivioRouteManager Routes { get; private set; }
+
+        /// <summary>
+        /// Starts the synchronization of every manager with the server; the managers of the logged user join when one logs in.
+        /// </summary>
+        public void Start()
+        {
+            log.Info("Start");
+            Register(Users);
+            Register(RouteVideos);
+
+            Users.LoggedUserChanged += Users_LoggedUserChanged;
+            CreateUserManagers(LoggedUser);
+
+            synchronizationManager.StartSynchronization();
+        }
+
+        private void Users_LoggedUserChanged(dravivioUser oldUser, dravivioUser newUser)
+        {
+            lock (synchronizationManager)
+            {
+                foreach (var syncObject in userSyncObjects)
+                {
+                    synchronizationManager.Remove(syncObject);
+                }
+            }
+            userSyncObjects.Clear();
+            CreateUserManagers(newUser);
+        }
+
+        private void CreateUserManagers(dravivioUser user)
+        {
+            Routes = user == null ? null : new dravivioRouteFileBasedManager(user);
+
+            if (user == null)
+                return;
+            RegisterUser(Routes);
+        }
+
+        private void Register(dravivioISynchronizable syncObject)
+        {
+            lock (synchronizationManager)
+            {
+                synchronizationManager.Add(syncObject);
+            }
+        }
+
+        private void RegisterUser(dravivioISynchronizable syncObject)
+        {
+            userSyncObjects.Add(syncObject);
+            Register(syncObject);
+        }
+
+        /// <summary>
+        /// Synchronizes every manager with the server now.
+        /// </summary>
+        public void ForceSynchronizeAll()
+        {
+            lock (synchronizationManager)
+            {
+                foreach (var syncObject in synchronizationManager)
+                {
+                    syncObject.ForceSynchronize();
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            log.Info("Dispose");
+            Users.LoggedUserChanged -= Users_LoggedUserChanged;
+            synchronizationManager.Dispose();
+            LoggedUser?.SetDeviceManagerEnable(false);
         }
 
         public void PublishMessage(object message)
         {
+            lock (this)
+            {
+                if (startupMessages != null)
+                {
+                    startupMessages.Add(message);
+                    return;
+                }
+            }
             _NewMessage?.Call(message);
+        }
+
+        /// <summary>
+        /// The messages published before the application could show them are published now; later ones at once.
+        /// </summary>
+        public void PublishStartupMessages()
+        {
+            List<object> messages;
+            lock (this)
+            {
+                messages = startupMessages;
+                startupMessages = null;
+            }
+            foreach (object message in messages ?? new List<object>())
+            {
+                _NewMessage?.Call(message);
+            }
         }
 
         public static void PublishMessageLastInstance(object message)

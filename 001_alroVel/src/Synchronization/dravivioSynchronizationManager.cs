@@ -47,7 +47,7 @@ namespace alroVel.Synchronization
 
             thController = new Thread(() =>
             {
-                while (true)
+                while (thController != null)
                 {
                     //synchronization for all the objects done on this thread
 
