@@ -79,6 +79,7 @@ namespace ApiServer
             RouteEndpoints.Map(this);
             ChallengeEndpoints.Map(this);
             DashboardEndpoints.Map(this);
+            ActivityEndpoints.Map(this);
         }
 
         /// <summary>Adds an endpoint; by default it needs a request signed with a valid user token.</summary>

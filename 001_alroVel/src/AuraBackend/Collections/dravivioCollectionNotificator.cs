@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
+using System.Linq;
 using System.Threading;
 using alroVel.Synchronization;
 
@@ -177,12 +178,27 @@ namespace alroVel
             return Array.Exists(ToArray(), match);
         }
 
+        /// <summary>
+        /// Empties the list at once: no ItemRemoved for each item, only a reset of the collection.
+        /// </summary>
         public void Clear()
         {
-            foreach (T item in ToArray())
+            T[] items;
+            rwLockList.EnterWriteLock();
+            try
             {
-                Remove(item);
+                items = internalList.ToArray();
+                internalList.Clear();
             }
+            finally
+            {
+                rwLockList.ExitWriteLock();
+            }
+            foreach (var propChanger in items.OfType<INotifyPropertyChanged>())
+            {
+                propChanger.PropertyChanged -= propChanger_PropertyChanged;
+            }
+            CallEvent(_CollectionChanged, this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         /// <summary>

@@ -86,7 +86,6 @@ namespace alroVel.Activity
 
         public DateTime StartTime { get; set; }
 
-        [XmlElement( Type = typeof(dravivioTimeSpanXmlWrapper) )]
         public TimeSpan DurationPrecise { get; set; }
 
         public List<dravivioActivityPause> Pauses { get; set; } = new List<dravivioActivityPause>();

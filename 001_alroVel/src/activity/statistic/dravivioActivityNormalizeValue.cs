@@ -41,7 +41,6 @@ namespace alroVel.Activity.Statistic
       }
     }
 
-    [XmlElement( Type = typeof( dravivioTimeSpanXmlWrapper ) )]
     public TimeSpan ZeroValueTime
     {
       get

@@ -38,7 +38,6 @@ namespace alroVel.Activity.Statistic
       }
     }
 
-    [XmlElement( Type = typeof( dravivioTimeSpanXmlWrapper ) )]
     public TimeSpan Interval
     {
       get

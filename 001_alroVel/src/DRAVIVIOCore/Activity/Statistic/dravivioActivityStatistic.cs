@@ -60,7 +60,6 @@ namespace alroVel.Activity.Statistic
         [System.Xml.Serialization.XmlIgnore]
         public TimeSpan ZeroWatsTime { get { return _powerNormalize != null ? _powerNormalize.ZeroValueTime : TimeSpan.Zero; } }
       
-        [XmlElement(Type=typeof(dravivioTimeSpanXmlWrapper))]
         public TimeSpan CountedTime { get { return TimeSpan.FromSeconds(_countedTime); } set { _countedTime = (int)value.TotalSeconds; } }
 
         #region Constructor

@@ -9,7 +9,7 @@ public enum SampleType
     Cadence = 4,
     HeartRate = 5,
     Power = 6,
-    Altitude = 7,
+    Altitude = 3,
     Latitude = 8,
     Longitude = 9,
     NormalizedPower = 1000
