@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
 using alroVel.Activity;
 using alroVel.Activity.Sponsorship;
+using alroVel.Device.PedalData;
 using alroVel.Training;
 using alroVel.User;
 using Newtonsoft.Json.Linq;
@@ -79,11 +81,16 @@ namespace alroVel.Tests
                 dravivioUser user = await api.SignIn(new dravivioUserFileBasedManager(), "anna");
                 var manager = new dravivioActivityFileBasedManager(user);
                 dravivioActivity activity = Record(manager);
+                activity.PedalData.Add(true, new dravivioBlePedalDataPacket(new[] { new byte[] { 7, 8 }, new byte[] { 9 } }, activity.StartTime));
                 await Upload(manager, activity);
                 Assert.False(activity.CreatedLocaly);
                 JObject stored = api.Store.Find("activities", "activityid", activity.Id);
                 Assert.Equal(28, (int)stored["work"]);
                 Assert.Equal(36, (double)stored["speedavg"], 3);
+                var left = new MemoryStream();
+                using (var gzip = new GZipStream(new MemoryStream(Convert.FromBase64String((string)JObject.Parse((string)stored["pedaldata"])["left"])), CompressionMode.Decompress))
+                    gzip.CopyTo(left);
+                Assert.Equal(new byte[] { 3, 0, 7, 8, 9 }, left.ToArray().Skip(8));      // time, length and the revolution's bytes
 
                 using (new TestDataDir())       // another computer
                 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using alroVel.Activity;
 using alroVel.Cache;
 using alroVel.Route;
 using alroVel.Route.RouteVideo;
@@ -63,6 +64,11 @@ namespace alroVel
         public dravivioRouteManager Routes { get; private set; }
 
         /// <summary>
+        /// The activities of the logged user (null while nobody is logged in).
+        /// </summary>
+        public dravivioActivityManager Activities { get; private set; }
+
+        /// <summary>
         /// Starts the synchronization of every manager with the server; the managers of the logged user join when one logs in.
         /// </summary>
         public void Start()
@@ -93,10 +99,12 @@ namespace alroVel
         private void CreateUserManagers(dravivioUser user)
         {
             Routes = user == null ? null : new dravivioRouteFileBasedManager(user);
+            Activities = user == null ? null : new dravivioActivityFileBasedManager(user);
 
             if (user == null)
                 return;
             RegisterUser(Routes);
+            RegisterUser(Activities);
         }
 
         private void Register(dravivioISynchronizable syncObject)
