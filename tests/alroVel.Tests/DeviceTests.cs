@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -9,6 +8,7 @@ using alroVel.Device.Command;
 using alroVel.Device.Controller;
 using alroVel.Device.Mock;
 using alroVel.Device.Trainer;
+using alroVel.Device.ValueReader;
 using alroVel.User;
 using Xunit;
 using static alroVel.Device.Controller.dravivioDeviceRollDownCalibrationController;
@@ -53,33 +53,23 @@ namespace alroVel.Tests
             return devices;
         }
 
-        /// <summary>Keeps the last value of each attribute handed on by a manager.</summary>
-        private class ValueRecorder
-        {
-            public readonly ConcurrentDictionary<dravivioAttribute, dravivioDeviceAttributeValue> Last = new ConcurrentDictionary<dravivioAttribute, dravivioDeviceAttributeValue>();
-
-            public void NewValue(dravivioDeviceAttributeValue value)
-            {
-                Last[value.Attribute] = value;
-            }
-        }
-
         [Fact]
-        public void SimulatorTrainerIsFoundAndConnectedItsValuesComeThroughAndTheBikeKeepsIt()
+        public void SimulatorTrainerIsFoundAndConnectedItsValuesReachTheReaderAndTheBikeKeepsIt()
         {
             var user = new dravivioUser();
             user.SetDeviceManagerEnable(true);
             var manager = user.DeviceManager;
-            var recorder = new ValueRecorder();
-            manager.NewValue += recorder.NewValue;
 
             var trainer = Assert.Single(ConnectSimulator(manager));
             Assert.Equal(dravivioDeviceConnectionStatus.Connected, trainer.ConnectionStatus);
             Assert.Same(trainer, manager.Trainer.ResistanceControllerDevice);
             Assert.True(manager.Trainer.IsMock);
-            foreach (var attribute in new[] { dravivioAttribute.Power, dravivioAttribute.Cadence, dravivioAttribute.Speed })
+            using (var reader = new dravivioDeviceIndoorValuesReader(manager, manager.Trainer))
             {
-                WaitFor(() => recorder.Last.GetValueOrDefault(attribute), v => v != null && v.IsValid && v.Device == trainer);
+                foreach (var attribute in new[] { dravivioAttribute.Power, dravivioAttribute.Cadence, dravivioAttribute.Speed })
+                {
+                    WaitFor(() => reader.GetCurrectValueByAttribute(attribute), v => v != null && v.IsValid && v.Device == trainer);
+                }
             }
 
             // the next start of the devices restores the trainer from the bike's device configuration
@@ -94,6 +84,32 @@ namespace alroVel.Tests
             Assert.Empty(manager.Devices);
             Assert.Null(manager.Trainer.ResistanceControllerDevice);
             Assert.Empty(user.Bike.DeviceConfiguration.Devices);
+        }
+
+        [Fact]
+        public void OfTwoSourcesTheHigherPriorityWinsUntilItsValueIsStale()
+        {
+            dravivioApplicationBackendConfig.MockDeviceAsReal = true;
+            try
+            {
+                var manager = UserDevices();
+                var devices = ConnectSimulator(manager);
+                Assert.False(manager.Trainer.IsMock);
+                var trainer = manager.Trainer.ResistanceControllerDevice;
+                var powerMeter = devices.Single(d => !d.DeviceInfo.IsTrainer && d.DeviceInfo.SupportedAttributes.Contains(dravivioAttribute.Power));
+                using (var reader = new dravivioDeviceIndoorValuesReader(manager, manager.Trainer))
+                {
+                    WaitFor(() => reader.GetCurrectValueByAttribute(dravivioAttribute.Power), v => v != null && v.Device == powerMeter);
+
+                    // the power meter stops sending: its last value goes stale and the trainer's power takes over
+                    ((dravivioDeviceMockInfo)powerMeter.DeviceInfo).Power = -1;
+                    WaitFor(() => reader.GetCurrectValueByAttribute(dravivioAttribute.Power), v => v != null && v.Device == trainer, 30);
+                }
+            }
+            finally
+            {
+                dravivioApplicationBackendConfig.MockDeviceAsReal = false;
+            }
         }
 
         [Fact]

@@ -40,6 +40,11 @@ namespace alroVel
         {
             CallEvent(theEvent, new object[] { arg1, arg2 });
         }
+
+        protected void CallEvent(dravivioIWeakEvent theEvent, object arg1, object arg2, object arg3)
+        {
+            CallEvent(theEvent, new object[] { arg1, arg2, arg3 });
+        }
     }
 
     public abstract class dravivioPropertyChangeNotificator : dravivioEventRaiser, INotifyPropertyChanged
