@@ -43,7 +43,7 @@ namespace alroVel.Tests
                 api.Store.Add("routecategories", "id", new JObject { ["order"] = 5, ["name"] = "Hills", ["picture"] = null });
                 backend.ForceSynchronizeAll();
                 var managers = new alroVel.Synchronization.dravivioISynchronizable[] { backend.Users, backend.TrainerManager, backend.Routes, backend.Workouts,
-                    backend.Notifications, backend.Challenges, backend.DashboardManager };
+                    backend.Activities, backend.Notifications, backend.Challenges, backend.DashboardManager };
                 await Until(() => HasUsersData(backend) && managers.All(m => !m.SynchronizationRunning));
 
                 backend.Dispose();
