@@ -15,7 +15,7 @@ using EvriNia.Dashboard;
 using EvriNia.Controls;
 using EvriNia.Settings;
 using EvriNia.Properties;
-using alroVel.Logging.GA;
+using alroVel.Logging;
 
 namespace EvriNia.Main {
 	public class MainWindowViewModel : ViewAware, IHandle<MainNavigateMessage>, IHandle<MainProgressMessage>, IHandle<EnableRightBarMessage> {
