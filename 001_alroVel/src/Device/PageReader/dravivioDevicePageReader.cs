@@ -14,38 +14,4 @@ namespace alroVel.Device.PageReader
         {
         }
     }
-
-    /// <summary>
-    /// Revolutions per second from a cumulative revolution count and the time of its last event, both wrapping around.
-    /// </summary>
-    internal class dravivioRevolutionCounter
-    {
-        private readonly uint countMask;
-        private readonly double ticksPerSecond;
-        private uint lastCount;
-        private ushort lastTime;
-        private bool started;
-
-        public dravivioRevolutionCounter(uint countMask, double ticksPerSecond)
-        {
-            this.countMask = countMask;
-            this.ticksPerSecond = ticksPerSecond;
-        }
-
-        /// <summary>
-        /// Null for the first event and for a repeated one.
-        /// </summary>
-        public double? Record(uint count, ushort time)
-        {
-            uint revolutions = (count - lastCount) & countMask;
-            ushort ticks = unchecked((ushort)(time - lastTime));
-            bool first = !started;
-            started = true;
-            lastCount = count;
-            lastTime = time;
-            if (first || ticks == 0)
-                return null;
-            return revolutions * ticksPerSecond / ticks;
-        }
-    }
 }
