@@ -23,7 +23,7 @@ namespace alroVel.Tests
     {
         private static readonly dravivioTrainerType Simulator = dravivioMockTrainerTypeFactory.CreateTrainerTypes()[0];
 
-        private static T WaitFor<T>(Func<T> get, Func<T, bool> done, int seconds = 20)
+        internal static T WaitFor<T>(Func<T> get, Func<T, bool> done, int seconds = 20)
         {
             var end = DateTime.Now.AddSeconds(seconds);
             T value = get();
@@ -44,7 +44,7 @@ namespace alroVel.Tests
         }
 
         /// <summary>Scans for the simulator, creates the devices found with attributes and sets the trainer of that type.</summary>
-        private static dravivioDevice[] ConnectSimulator(dravivioDeviceMainManager manager)
+        internal static dravivioDevice[] ConnectSimulator(dravivioDeviceMainManager manager)
         {
             Assert.True(manager.ScanForNewDevices(Simulator));
             WaitFor(() => manager.ScanInProgress, scanning => !scanning);

@@ -23,7 +23,21 @@ namespace alroVel.Training
         Workout = 2,
         FTPTest = 3,
         OnlineRace = 4,
-        Outdoor = 5
+        Outdoor = 5,
+        OtherRide = 6,
+        RallyRide = 7,
+        Zwift = 8,
+        GarminWorkout = 9,
+
+        Any = Unspecify,
+        All = Unspecify,
+        ProfileTraining = Route,
+        VirtualRoute = Route,
+        Virtual = Route,
+        VideoTraining = Workout,
+        FTP = FTPTest,
+        Race = OnlineRace,
+        Manual = Outdoor
     }
 
     public delegate void dravivioTrainingAction(dravivioTraining training);

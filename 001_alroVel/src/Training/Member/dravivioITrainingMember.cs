@@ -54,7 +54,10 @@ namespace alroVel.Training.Member
         None,
         AutoPause,
         AutoResume,
-        AutoStop
+        AutoStop,
+        Start = AutoResume,
+        Stop = AutoPause,
+        Break = AutoStop
     }
 
     public delegate void dravivioMemberAttributeValueAction(dravivioITrainingMember member, dravivioAttributeValue val);

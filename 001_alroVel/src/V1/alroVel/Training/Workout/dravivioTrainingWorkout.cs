@@ -77,7 +77,7 @@ namespace alroVel.Training.Workout
             }
 
             CallEvent(_SkipMediaTime, lastSkipMediaTime);
-            OnSegmentSkipped();
+            OnSegmentSkipped?.Invoke();
         }
 
         public override bool Start()
