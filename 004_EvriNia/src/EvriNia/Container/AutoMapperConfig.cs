@@ -3,7 +3,7 @@ using AutoMapper;
 using AutoMapper.Configuration;
 using alroVel;
 using alroVel.User.Bike;
-using alroVel.User;
+using static alroVel.User.dravivioUser;
 using EvriNia.Login;
 using EvriNia.Settings;
 using EvriNia.Settings.Bike;

@@ -1,6 +1,5 @@
 using Caliburn.Micro;
 using alroVel;
-using alroVel.Iteration;
 using alroVel.Route;
 using alroVel.Synchronization;
 using alroVel.User;

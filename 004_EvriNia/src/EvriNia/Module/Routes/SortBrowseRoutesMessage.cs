@@ -1,4 +1,3 @@
-using alroVel.Backend;
 
 namespace EvriNia.Routes.Messages
 {

@@ -16,6 +16,6 @@ public partial class SearchBarView : IHasScrollBarConfig
 		{
 			VerticalScrollBar = false
 		};
-		VTBind.BindModel(this, new SearchBarViewModel(useSimpleSearch: true));
+		VTBind.BindModel(this, new SearchBarViewModel(showMapButton: true));
 	}
 }

@@ -3,6 +3,7 @@ namespace EvriNia.Routes
     public enum DefaultViewMode
     {
         Details = 0,
+        Thumbnail = Details,
         Table = 1,
         Map = 2
     }
