@@ -35,7 +35,8 @@ namespace alroVel.Tests
             {
                 page = await browser.GetAsync(Server.Url + "oauth/authorize?account=" + account + "&redirect_uri=" + Uri.EscapeDataString(Server.Url + "oauthrequest/appcallback"));
             }
-            var signedIn = new TaskCompletionSource<dravivioUser>();
+            // The test goes on on its own thread, as the app does on its UI thread, not inside the user's synchronization event.
+            var signedIn = new TaskCompletionSource<dravivioUser>(TaskCreationOptions.RunContinuationsAsynchronously);
             dravivioUser.dravivioUserAction success = u => signedIn.TrySetResult(u);
             EventHandler failed = (s, e) => signedIn.TrySetException(new InvalidOperationException("sign-in failed"));
             users.UserAuthenticationSuccess += success;
