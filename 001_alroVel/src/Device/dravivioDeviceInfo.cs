@@ -9,6 +9,7 @@ namespace alroVel.Device
     /// What is known of a device before and after it is created; kept in the bike's device configuration.
     /// </summary>
     [XmlInclude(typeof(Mock.dravivioDeviceMockInfo))]
+    [XmlInclude(typeof(WinBle.WinBleDeviceInfo))]
     public class dravivioDeviceInfo
     {
         public delegate void dravivioDeviceInfoAction(dravivioDeviceInfo info);
@@ -69,7 +70,7 @@ namespace alroVel.Device
             supportedAttributes.AddIfNotContains(attribute);
         }
 
-        public void AddSupportedAttributes(IEnumerable<dravivioAttribute> attributes)
+        public void AddSupportedAttributes(params dravivioAttribute[] attributes)
         {
             foreach (var attribute in attributes)
             {

@@ -1,4 +1,5 @@
 using alroVel.Device.Mock;
+using alroVel.Device.WinBle;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -14,6 +15,7 @@ namespace alroVel.Device
 
         private readonly dravivioDeviceMainManagerConfiguration configuration;
         private dravivioDeviceMockManager simulatorManager;
+        private WinBleDeviceManager bleManager;
         private dravivioDeviceTrainer trainer;
         private bool scanning;
         private bool loading;
@@ -52,6 +54,13 @@ namespace alroVel.Device
         {
             simulatorManager = new dravivioDeviceMockManager();
             RegisterManager(simulatorManager);
+
+            bleManager = new WinBleDeviceManager(new WinBleHWController());
+            if (BleManagerUsable)
+            {
+                RegisterManager(bleManager);
+                bleManager.CheckHwEnabled(!SwitchUseBlueGiga);
+            }
         }
 
         protected void RegisterManager(dravivioDeviceManager manager)
@@ -74,7 +83,20 @@ namespace alroVel.Device
 
         public override dravivioDeviceManager[] SubManagers
         {
-            get { return new dravivioDeviceManager[] { simulatorManager }.Where(m => m != null).ToArray(); }
+            get { return new dravivioDeviceManager[] { simulatorManager, BleManagerUsable ? bleManager : null }.Where(m => m != null).ToArray(); }
+        }
+
+        /// <summary>
+        /// The devices connected through Windows' own Bluetooth LE.
+        /// </summary>
+        public WinBleDeviceManager BLEManager
+        {
+            get { return bleManager; }
+        }
+
+        private bool BleManagerUsable
+        {
+            get { return BleManagerSupported && bleManager != null && bleManager.IsBleSupported; }
         }
 
         /// <summary>
@@ -104,6 +126,8 @@ namespace alroVel.Device
                 if (configuration.UseBlueGiga == value)
                     return;
                 configuration.UseBlueGiga = value;
+                if (BleManagerUsable)
+                    bleManager.CheckHwEnabled(!value);
                 OnPropertyChanged();
             }
         }

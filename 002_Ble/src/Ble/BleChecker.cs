@@ -23,7 +23,8 @@ namespace Sydenor.Ble
             {
                 return BleState.NotPresent;
             }
-            return BleState.Off;
+            var radio = await adapter.GetRadioAsync();
+            return radio?.State == Windows.Devices.Radios.RadioState.On ? BleState.On : BleState.Off;
         }
     }
 }

@@ -1,5 +1,4 @@
 using log4net;
-using Sydenor.Ble.Collections;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -13,7 +13,7 @@ namespace Sydenor.Ble
         {
             this.original = original;
             deferal = original.GetDeferral();
-            PairingKind = original.PairingKind;
+            PairingKind = (BleDevicePairingKinds)original.PairingKind;
         }
 
         public string DeviceId => original.DeviceInformation.Id;

@@ -239,6 +239,7 @@ namespace alroVel.Device.WinBle
 				hw.BleStateChanged -= Hw_BleStateChanged;
 				hw.Watcher.Added -= Watcher_Added;
 				hw.Watcher.Updated -= Watcher_Updated;
+				hw.Dispose();
 			}
 		}
 

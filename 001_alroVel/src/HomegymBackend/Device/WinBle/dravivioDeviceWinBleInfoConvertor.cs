@@ -4,7 +4,6 @@ using System.Reflection;
 using log4net;
 using alroVel.Device.BLE;
 using alroVel.ComponentModel;
-using alroVel.ExceptionLogger;
 using System.Collections.Generic;
 
 namespace alroVel.Device.WinBle

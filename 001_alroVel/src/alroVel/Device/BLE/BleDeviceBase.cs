@@ -61,7 +61,7 @@ namespace alroVel.Device.BLE
             }
         }
         public abstract bool WriteCharacteristicData(System.Guid characteristic, byte[] data);
-        public abstract bool WriteCharacteristicData(System.Guid characteristic, byte[] data, bool withResponse, bool wait);
+        public abstract bool WriteCharacteristicData(System.Guid characteristic, byte[] data, bool withResponse, bool wait = false);
         public delegate void CharacteristicDataEvent(alroVel.Device.BLE.BleDeviceBase device, System.Guid characteristic, byte [] data);
     }
 }

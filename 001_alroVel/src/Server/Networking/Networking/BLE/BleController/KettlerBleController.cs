@@ -281,7 +281,7 @@ namespace alroVel.Device.BLE
             Task.Run(() =>
             {
 
-                if (!Device.WriteCharacteristicData(BleApi.GUID_CHAR_KETTLER_Secured_Command, data, write_without_response: true))
+                if (!Device.WriteCharacteristicData(BleApi.GUID_CHAR_KETTLER_Secured_Command, data, withResponse: false))
                 {
                     commandRunning = false;
                     return;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using alroVel.Device.Command;
-using alroVel.Utility;
 
 namespace alroVel.Device.BLE
 {
