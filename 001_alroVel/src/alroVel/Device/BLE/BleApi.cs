@@ -6,6 +6,8 @@ namespace alroVel.Device.BLE
 {    
     public static class BleApi
     {
+        public static readonly HashSet<Guid> ALL_CHARS = new HashSet<Guid>();
+
         public const ushort VID_Brinedex = 0x22BB;
 
         public const byte PID_PowerTapHub = 0x0B;
@@ -137,8 +139,6 @@ namespace alroVel.Device.BLE
         public static Guid GUID_CHAR_KETTLER_Gear = AddChar("638A100C-7BDE-3E25-FFC5-9DE9B2A0197A");
         public static Guid GUID_CHAR_KETTLER_Speed = AddChar("638A1004-7BDE-3E25-FFC5-9DE9B2A0197A");
         public static Guid GUID_CHAR_KETTLER_Buttons = AddChar("638A1010-7BDE-3E25-FFC5-9DE9B2A0197A");
-
-        public static readonly HashSet<Guid> ALL_CHARS = new HashSet<Guid>();
 
         private static Guid AddChar(string uuidString)
         {
