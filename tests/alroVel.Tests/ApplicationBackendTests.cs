@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using alroVel.Message;
-using alroVel.Synchronization;
 using alroVel.User;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -13,6 +12,23 @@ namespace alroVel.Tests
     [Collection(TestDataDir.Collection)]
     public class ApplicationBackendTests
     {
+        private static async Task Until(Func<bool> condition)
+        {
+            for (DateTime end = DateTime.Now.AddSeconds(30); !condition(); await Task.Delay(50))
+                Assert.True(DateTime.Now < end, "timed out");
+        }
+
+        private static bool HasUsersData(dravivioApplicationBackend backend)
+        {
+            return backend.LoggedUser.FirstName == "Anna"
+                && backend.TrainerManager.GetBrands().Any(b => b.Name == "Wahoo")
+                && backend.Routes.Categories.Select(c => c.Name).SequenceEqual(new[] { "Popular", "Created", "Favourites", "Mountains", "Hills" })
+                && backend.Workouts.Categories.Any(c => c.Name == "Endurance")
+                && backend.Notifications.NotificationList.Count == 2
+                && backend.Challenges.ChallengeInfos.Any(c => c.Title == "Summer Climb")
+                && backend.DashboardManager.Dashboard.Promos.Count == 1;
+        }
+
         [Fact]
         public async Task SynchronizesTheSignedInUsersManagersAndLoadsThemAgainWithoutTheServer()
         {
@@ -22,24 +38,13 @@ namespace alroVel.Tests
                 backend.Start();
                 dravivioUser user = await api.SignIn(backend.Users, "anna");
                 Assert.Same(user, backend.LoggedUser);
-                while (backend.Routes.Categories.Length == 0 || backend.Routes.SynchronizationRunning)
-                    await Task.Delay(50).WaitAsync(TimeSpan.FromSeconds(30));
+                await Until(() => backend.Routes.Categories.Length == 4 && !backend.Routes.SynchronizationRunning);
 
                 api.Store.Add("routecategories", "id", new JObject { ["order"] = 5, ["name"] = "Hills", ["picture"] = null });
-                var handlers = new List<dravivioSynchronizableFinishAction>();
-                var finished = new List<Task<bool>>();
-                foreach (dravivioISynchronizable manager in new dravivioISynchronizable[] { backend.Users, backend.Routes })
-                {
-                    var done = new TaskCompletionSource<bool>();
-                    dravivioSynchronizableFinishAction handler = (o, success) => done.TrySetResult(success);
-                    manager.SynchronizationFinished += handler;
-                    handlers.Add(handler);
-                    finished.Add(done.Task);
-                }
                 backend.ForceSynchronizeAll();
-                Assert.All(await Task.WhenAll(finished).WaitAsync(TimeSpan.FromSeconds(30)), Assert.True);
-                Assert.Contains("Hills", backend.Routes.Categories.Select(c => c.Name));
-                GC.KeepAlive(handlers);
+                var managers = new alroVel.Synchronization.dravivioISynchronizable[] { backend.Users, backend.TrainerManager, backend.Routes, backend.Workouts,
+                    backend.Activities, backend.Notifications, backend.Challenges, backend.DashboardManager };
+                await Until(() => HasUsersData(backend) && managers.All(m => !m.SynchronizationRunning));
 
                 backend.Dispose();
                 api.Server.Dispose();
@@ -47,8 +52,7 @@ namespace alroVel.Tests
                 var offline = new dravivioApplicationBackend();
                 offline.Start();
                 offline.Users.LoggedUser = offline.Users.GetUserById(user.Id);
-                Assert.Equal("Anna", offline.LoggedUser.FirstName);
-                Assert.Equal(new[] { "Popular", "Created", "Favourites", "Mountains", "Hills" }, offline.Routes.Categories.Select(c => c.Name));
+                Assert.True(HasUsersData(offline));
                 offline.Users.Logout();
                 Assert.Null(offline.Routes);
                 offline.Dispose();

@@ -4,10 +4,16 @@ using System.IO;
 using System.Reflection;
 using alroVel.Activity;
 using alroVel.Cache;
+using alroVel.Challenge;
+using alroVel.Dashboard;
+using alroVel.Device.Trainer;
+using alroVel.Notification;
 using alroVel.Route;
 using alroVel.Route.RouteVideo;
 using alroVel.Synchronization;
+using alroVel.Training;
 using alroVel.User;
+using alroVel.Workout;
 using log4net;
 
 namespace alroVel
@@ -44,6 +50,7 @@ namespace alroVel
 
             URLCache = new dravivioURLCache();
             Users = new dravivioUserFileBasedManager();
+            TrainerManager = new dravivioTrainerFileBasedManager();
             RouteVideos = new dravivioRouteFileBasedVideoManager();
         }
 
@@ -56,17 +63,42 @@ namespace alroVel
             get { return Users.LoggedUser; }
         }
 
+        public dravivioTrainerManager TrainerManager { get; private set; }
+
         public dravivioRouteVideoManager RouteVideos { get; private set; }
 
-        /// <summary>
-        /// The routes of the logged user (null while nobody is logged in).
-        /// </summary>
+        // The managers of the logged user (null while nobody is logged in).
+
         public dravivioRouteManager Routes { get; private set; }
 
-        /// <summary>
-        /// The activities of the logged user (null while nobody is logged in).
-        /// </summary>
+        public dravivioWorkoutManager Workouts { get; private set; }
+
         public dravivioActivityManager Activities { get; private set; }
+
+        public dravivioNotificationManager Notifications { get; private set; }
+
+        public dravivioChallengeManager Challenges { get; private set; }
+
+        public dravivioDashboardManager DashboardManager { get; private set; }
+
+        /// <summary>
+        /// The training being ridden (null when none): the periodic synchronization waits until it ends.
+        /// </summary>
+        public dravivioTraining RunningTraining { get; private set; }
+
+        public void SetTraining(dravivioTraining training)
+        {
+            RunningTraining = training;
+            synchronizationManager.Enabled = false;
+        }
+
+        public void UnsetTraining(dravivioTraining training)
+        {
+            if (RunningTraining != training)
+                return;
+            RunningTraining = null;
+            synchronizationManager.Enabled = true;
+        }
 
         /// <summary>
         /// Starts the synchronization of every manager with the server; the managers of the logged user join when one logs in.
@@ -75,6 +107,7 @@ namespace alroVel
         {
             log.Info("Start");
             Register(Users);
+            Register(TrainerManager);
             Register(RouteVideos);
 
             Users.LoggedUserChanged += Users_LoggedUserChanged;
@@ -99,12 +132,20 @@ namespace alroVel
         private void CreateUserManagers(dravivioUser user)
         {
             Routes = user == null ? null : new dravivioRouteFileBasedManager(user);
+            Workouts = user == null ? null : new dravivioWorkoutFileBaseManager(user);
             Activities = user == null ? null : new dravivioActivityFileBasedManager(user);
+            Notifications = user == null ? null : new dravivioNotificationFileBasedManager(user);
+            Challenges = user == null ? null : new dravivioChallengeFileBasedManager(user);
+            DashboardManager = user == null ? null : new dravivioDashboardFileBasedManager(user, Notifications.NotificationList);
 
             if (user == null)
                 return;
             RegisterUser(Routes);
+            RegisterUser(Workouts);
             RegisterUser(Activities);
+            RegisterUser(Notifications);
+            RegisterUser(Challenges);
+            RegisterUser(DashboardManager);
         }
 
         private void Register(dravivioISynchronizable syncObject)

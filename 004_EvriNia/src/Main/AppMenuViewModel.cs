@@ -151,7 +151,7 @@ namespace EvriNia.Main
         public void SystemInfo()
         {
             var content = new SystemInfoView();
-            _dialogService.ShowOkDialog(content, Settings.Resources.txtSystemInfo);
+            _dialogService.ShowOkDialog(content, EvriNia.Settings.Resources.txtSystemInfo);
         }
 
         public void About()

@@ -3,7 +3,7 @@ using AutoMapper;
 using AutoMapper.Configuration;
 using alroVel;
 using alroVel.User.Bike;
-using static alroVel.User.dravivioUser;
+using alroVel.User;
 using EvriNia.Login;
 using EvriNia.Settings;
 using EvriNia.Settings.Bike;

@@ -17,7 +17,7 @@ namespace EvriNia.Controls.Converters
                 return Resources.txtAll;
             }
             var logged = Caliburn.Micro.IoC.Get<alroVel.dravivioApplicationBackend>().LoggedUser;
-            var unitSystem = logged == null ? dravivioUserUnitSystem.METRIC : logged.UnitSystem;
+            var unitSystem = logged == null ? dravivioUserUnitSystem.Metric : logged.UnitSystem;
             float uValue = UnitHelper.ConvertUnitFromMetric(quantity, value, unitSystem);
             string uSymbol = UnitHelper.GetUnitSymbol(quantity, unitSystem);
             return string.Format("{0:0} {1}", uValue, uSymbol);
