@@ -36,7 +36,7 @@ namespace alroVel.Tests
             return value;
         }
 
-        private static dravivioDeviceMainManager UserDevices()
+        internal static dravivioDeviceMainManager UserDevices()
         {
             var user = new dravivioUser();
             user.SetDeviceManagerEnable(true);

@@ -50,6 +50,16 @@ namespace alroVel
         public static bool WinBleNotSupported { get; set; }
 
         /// <summary>
+        /// Address of the Cyclus2 ergometer on the local network.
+        /// </summary>
+        public static string Cyclus2Address { get; set; } = "192.168.0.1";
+
+        /// <summary>
+        /// The serial ports looked at for COM trainers; null for those the system lists.
+        /// </summary>
+        public static string[] ComPortNames { get; set; }
+
+        /// <summary>
         /// Web requests go through the system proxy with the user's credentials.
         /// </summary>
         public static void ConfigProxy()

@@ -66,7 +66,12 @@ namespace alroVel.Device
             get { return this as IPedalDataProvider; }
         }
 
-        public dravivioIDeviceEnvironment Settings { get; set; }
+        protected dravivioIDeviceEnvironment settings;
+        public dravivioIDeviceEnvironment Settings
+        {
+            get { return settings; }
+            set { settings = value; }
+        }
 
         public virtual void Connect()
         {

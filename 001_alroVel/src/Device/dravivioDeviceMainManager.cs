@@ -1,3 +1,5 @@
+using alroVel.Device.COM;
+using alroVel.Device.IP;
 using alroVel.Device.Mock;
 using alroVel.Device.WinBle;
 using System.Collections.Generic;
@@ -16,6 +18,8 @@ namespace alroVel.Device
         private readonly dravivioDeviceMainManagerConfiguration configuration;
         private dravivioDeviceMockManager simulatorManager;
         private WinBleDeviceManager bleManager;
+        private dravivioDeviceComManager comManager;
+        private dravivioDeviceIPManager ipManager;
         private dravivioDeviceTrainer trainer;
         private bool scanning;
         private bool loading;
@@ -61,6 +65,11 @@ namespace alroVel.Device
                 RegisterManager(bleManager);
                 bleManager.CheckHwEnabled(!SwitchUseBlueGiga);
             }
+
+            comManager = new dravivioDeviceComManager();
+            RegisterManager(comManager);
+            ipManager = new dravivioDeviceIPManager();
+            RegisterManager(ipManager);
         }
 
         protected void RegisterManager(dravivioDeviceManager manager)
@@ -83,7 +92,7 @@ namespace alroVel.Device
 
         public override dravivioDeviceManager[] SubManagers
         {
-            get { return new dravivioDeviceManager[] { simulatorManager, BleManagerUsable ? bleManager : null }.Where(m => m != null).ToArray(); }
+            get { return new dravivioDeviceManager[] { simulatorManager, BleManagerUsable ? bleManager : null, comManager, ipManager }.Where(m => m != null).ToArray(); }
         }
 
         /// <summary>

@@ -1,9 +1,7 @@
-using alroVel.ExtensionMethods;
 using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Collections.Generic;
-using alroVel.Tools;
 using System.Reflection;
 using System.Linq.Expressions;
 using System.Text;

@@ -3,8 +3,6 @@ using System.Net;
 using System.Xml.Serialization;
 
 using alroVel.Device.Trainer;
-using alroVel.Tools;
-using alroVel.ExtensionMethods;
 
 
 namespace alroVel.Device.IP

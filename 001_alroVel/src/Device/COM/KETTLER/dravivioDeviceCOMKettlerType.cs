@@ -1,6 +1,4 @@
 using alroVel.Device.Trainer;
-using alroVel.Licensing;
-using alroVel.Resources;
 
 namespace alroVel.Device.COM.KETTLER
 {

@@ -10,10 +10,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using alroVel.Attributes;
-using alroVel.Common;
 using alroVel.Device.Command;
-using alroVel.Device.COM.BLE;
 using alroVel.User.Bike;
 
 namespace alroVel.Device.COM.KETTLER
@@ -476,8 +473,16 @@ namespace alroVel.Device.COM.KETTLER
 
                 if (base.OpenCom())
                 {
-                    mainPort.internalPort.RtsEnable = true;
-                    mainPort.internalPort.DtrEnable = true;
+                    try
+                    {
+                        mainPort.internalPort.RtsEnable = true;
+                        mainPort.internalPort.DtrEnable = true;
+                    }
+                    catch (System.IO.IOException ex)
+                    {
+                        // a port without modem lines (a pseudo-terminal)
+                        CatchComOperationException(ex);
+                    }
 
                     if (!ergoNewStateSwitch && !BLETrainer)
                     {

@@ -229,7 +229,7 @@ namespace alroVel.Device.COM
                     {
                         switch (dev.ConnectionStatus)
                         {
-                            case dravivioDeviceConnectionStatus.NOT_CONNECTED:
+                            case dravivioDeviceConnectionStatus.CONNECTED:
                                 if (!discoveredDevices.Contains(dev.DeviceInfo))
                                 {
                                     AddDiscoveredItem(dev.DeviceInfo, discoverTrainerType);
@@ -274,7 +274,7 @@ namespace alroVel.Device.COM
 
             switch (discoverTrainerType.TrainerClass)
             {
-                case dravivioTrainerTypeClass.KETTLER_GENERAL:
+                case var c when c == dravivioTrainerTypeClass.KETTLER_GENERAL:
                     returnDevice = new dravivioDeviceComKettler();
                     break;
                 default:
@@ -364,7 +364,7 @@ namespace alroVel.Device.COM
 
         private void ReloadPorts()
         {
-            List<string> comPortNames = new List<string>(System.IO.Ports.SerialPort.GetPortNames());
+            List<string> comPortNames = new List<string>(dravivioApplicationBackendConfig.ComPortNames ?? System.IO.Ports.SerialPort.GetPortNames());
             List<dravivioSerialPort> lostPorts = new List<dravivioSerialPort>();
 
             if (!bleDiscoverInProgress)
@@ -373,7 +373,7 @@ namespace alroVel.Device.COM
                 bleDiscoverInProgress = true;
                 Thread thr = new Thread(ReloadBLEPorts);
                 thr.Priority = ThreadPriority.Lowest;
-                thr.SetApartmentState(ApartmentState.MTA);
+                thr.TrySetApartmentState(ApartmentState.MTA);
                 thr.Start();
                 return;
             }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using alroVel.Device.Trainer;
-using alroVel.Tools;
 using System.Reflection;
 
 namespace alroVel.Device.IP
@@ -77,7 +76,7 @@ namespace alroVel.Device.IP
 
             switch (discoverTrainerType.TrainerClass)
             {
-                case dravivioTrainerTypeClass.CYCLUS2_GENERAL:
+                case var c when c == dravivioTrainerTypeClass.CYCLUS2_GENERAL:
                     if (internalDeviceList.Count == 0)
                     {
                         taskScanDevices = new Task(()=> 
@@ -103,7 +102,7 @@ namespace alroVel.Device.IP
         static private Cyclus2.dravivioDeviceInfoCyclus2 CreateTrainerInfo()
         {
             Cyclus2.dravivioDeviceInfoCyclus2 devInfo = new Cyclus2.dravivioDeviceInfoCyclus2();
-            devInfo.IPAddress = "192.168.0.1";
+            devInfo.IPAddress = dravivioApplicationBackendConfig.Cyclus2Address;
 
             devInfo.IsRemoteControl = true;
 
