@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using alroVel.Routes.Abstractions;
 using alroVel.Training;
-using alroVel.Utility.iOSLinq;
 using EvriNia.Routes;
 
 namespace EvriNia.Activities

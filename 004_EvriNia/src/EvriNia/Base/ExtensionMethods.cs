@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using System.Windows.Media;
 using System.Windows.Threading;
 using alroVel;
+using alroVel.Activity;
 using OxyPlot;
 
 namespace EvriNia
@@ -35,6 +36,14 @@ namespace EvriNia
         public static Task<T> TimeoutAfter<T>(this Task<T> task, int millisecondsTimeout)
         {
             return task.WaitAsync(TimeSpan.FromMilliseconds(millisecondsTimeout));
+        }
+
+        /// <summary>
+        /// A graph of the ride redraws once a second, and as the ride grows, so seldom that a redraw adds a six-hundredth of it.
+        /// </summary>
+        public static void SetInterval(this DispatcherTimer timer, dravivioActivity activity)
+        {
+            timer.Interval = TimeSpan.FromSeconds(Math.Max(1, activity.TimeseriesDuration().TotalSeconds / 600));
         }
 
         public static async Task<object> ToTaskT(this Task task)

@@ -10,7 +10,6 @@ using alroVel.Challenge;
 using alroVel.Dashboard;
 using alroVel.Notification;
 using alroVel.User;
-using EvriNia.Dashboard.Info;
 using EvriNia.Main;
 using EvriNia.RightBar;
 using EvriNia.Routes.PreTraining;

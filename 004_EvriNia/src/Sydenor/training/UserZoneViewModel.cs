@@ -61,12 +61,12 @@ namespace EvriNia.Training
             Background = GetBackground(zone.Color);
         }
 
-        private static SolidColorBrush GetBackground(Color color)
+        private static SolidColorBrush GetBackground(System.Drawing.Color color)
         {
             if (color == dravivioUserZone.DefaultColor)
                 return GetDefaultBackground();
 
-            return new SolidColorBrush(color);
+            return new SolidColorBrush(Color.FromArgb(color.A, color.R, color.G, color.B));
         }
 
         private static SolidColorBrush GetDefaultBackground()

@@ -1,6 +1,5 @@
 using Caliburn.Micro;
 using alroVel.Activity;
-using alroVel.Extensions;
 
 namespace EvriNia.Activities.Detail
 {

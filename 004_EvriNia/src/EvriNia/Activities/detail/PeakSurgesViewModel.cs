@@ -3,7 +3,6 @@ using System;
 using System.Linq;
 using Caliburn.Micro;
 using EvriNia.Properties;
-using alroVel.Serialization;
 
 namespace EvriNia.Activities.Detail
 {

@@ -1,7 +1,6 @@
 using Caliburn.Micro;
 using alroVel;
 using alroVel.Route;
-using alroVel.Serialization;
 using alroVel.User;
 using log4net;
 using System;

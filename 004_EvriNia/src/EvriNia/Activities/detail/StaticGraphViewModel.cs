@@ -1,6 +1,5 @@
 using alroVel;
 using alroVel.Activity;
-using alroVel.Extensions;
 using alroVel.Training;
 using OxyPlot;
 using System;

@@ -293,7 +293,7 @@ namespace EvriNia.Activities
             bool success;
             if (Route != null)
             {
-                success = await _routeManager.FavouriteOperation(dravivioApiOpeationFavouriteRoute.dravivioApiOpeationFavouriteRouteType.Favourite, Route);
+                success = await _routeManager.FavouriteOperation(dravivioApiOpeationFavouriteRoute.dravivioApiOpeationFavouriteRouteType.Add, Route);
             }
             else {
                  success = await _workoutManager.FavouriteOperation(dravivioApiOperationFavouriteWorkout.dravivioApiOperationFavouriteWorkoutType.Favourite, Workout);
@@ -310,7 +310,7 @@ namespace EvriNia.Activities
             bool success;
             if (Route != null)
             {
-                success = await _routeManager.FavouriteOperation(dravivioApiOpeationFavouriteRoute.dravivioApiOpeationFavouriteRouteType.NotFavourite, Route);
+                success = await _routeManager.FavouriteOperation(dravivioApiOpeationFavouriteRoute.dravivioApiOpeationFavouriteRouteType.Remove, Route);
             }
             else {
                 success = await _workoutManager.FavouriteOperation(dravivioApiOperationFavouriteWorkout.dravivioApiOperationFavouriteWorkoutType.NotFavourite, Workout);
