@@ -80,6 +80,7 @@ namespace ApiServer
             ChallengeEndpoints.Map(this);
             DashboardEndpoints.Map(this);
             ActivityEndpoints.Map(this);
+            RideEndpoints.Map(this);
         }
 
         /// <summary>Adds an endpoint; by default it needs a request signed with a valid user token.</summary>

@@ -1,6 +1,6 @@
 // Stands in for the Sydenor API server's route endpoints: categories, lists and search, detail, favourites,
 // ratings, records and split results, over the collections "routecategories" (id, order, name, picture),
-// "routes" (id, name, countrycode, ownerid, categories, certification, video, location, geometry, videopoints,
+// "routes" (id, name, countrycode, ownerid, categories, certification, video, arfile, location, geometry, videopoints,
 // splits), "favouriteroutes" (userid, routeid), "routeratings" (userid, routeid, rating, comment) and the rides
 // of "activities" on a route (routeid, userid, starttime, duration, speedavg, poweravg, heartavg, devicename,
 // splits: the time at each split of the route).
@@ -153,7 +153,7 @@ namespace ApiServer
                 ["certification"] = route["certification"] ?? "new",
                 ["rating"] = ratings.Count == 0 ? 0 : (int)Math.Round(ratings.Average()),
                 ["favourite"] = IsFavourite(server.Store, r, route),
-                ["location"] = route["location"],
+                ["location"] = route["location"], ["arfileurl"] = server.FileUrl((string)route["arfile"]),
             };
         }
 

@@ -135,7 +135,7 @@ namespace alroVel.Tests
             return bytes;
         }
 
-        private static byte[] Pack(int recordSize, params (int a, int b)[] records)
+        internal static byte[] Pack(int recordSize, params (int a, int b)[] records)
         {
             var bytes = new List<byte>();
             foreach (var r in records)
@@ -150,14 +150,14 @@ namespace alroVel.Tests
 
         // a TTS header: id (<= 20), tag, version, count, size; the data after it is XOR-ed with a key derived from the
         // header's first byte and the format key (a placeholder of zeros in this build).
-        private static void TtsBlock(BinaryWriter w, ushort id, ushort tag, byte[] data, uint size = 1)
+        internal static void TtsBlock(BinaryWriter w, ushort id, ushort tag, byte[] data, uint size = 1, ushort version = 1104)
         {
-            w.Write(id); w.Write(tag); w.Write((ushort)1104); w.Write((uint)(data.Length / size)); w.Write(size);
+            w.Write(id); w.Write(tag); w.Write(version); w.Write((uint)(data.Length / size)); w.Write(size);
             byte key = (byte)(id ^ ((1000170181 + 17 + 1) & 0xFF));
             w.Write(data.Select(b => (byte)(b ^ key)).ToArray());
         }
 
-        private static void TtsString(BinaryWriter w, ushort stringType, string text)
+        internal static void TtsString(BinaryWriter w, ushort stringType, string text)
         {
             TtsBlock(w, stringType, 110, Encoding.Unicode.GetBytes(text), 2);
         }

@@ -1,13 +1,26 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using alroVel.Activity;
+using alroVel.OnlineRace;
 using alroVel.Route;
+using alroVel.Route.RouteRecords;
+using alroVel.Route.Rlv;
+using alroVel.Synchronization;
+using alroVel.Tacx;
 using alroVel.Training;
+using alroVel.Training.FTPTest;
+using alroVel.Training.Freeride;
+using alroVel.Training.NetRace;
 using alroVel.Training.Profile;
+using alroVel.Training.VirtualPartner;
+using alroVel.Training.Workout;
 using alroVel.User;
+using alroVel.Workout;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using static alroVel.Tests.DeviceTests;
 
@@ -76,6 +89,171 @@ namespace alroVel.Tests
                 Assert.Same(activity.Info, info);
                 Assert.True(File.Exists(Path.Combine(dravivioApplicationBackend.CreateUserDataSubdir(user.Id, "Activities").FullName, activity.FileName)));
                 training.Dispose();
+            }
+        }
+
+        [Fact]
+        public async Task VirtualPartnerFromARouteRecordIsWhereItsRecordedRideWas()
+        {
+            using (var api = new TestApiServer())
+            {
+                dravivioUser user = await api.SignIn(new dravivioUserFileBasedManager(), "anna");
+                dravivioRoute route = await new dravivioRouteFileBasedManager(user).GetOrDownloadRoute(1);
+                IList<dravivioRouteRecord> records = await new dravivioVirtualPartnerManager(1, user).SearchAsync(new dravivioApiOperationGetRouteRecords.Filter(), 0, 10);
+                dravivioRouteRecord record = records.First();       // ben's best ride: the first 500 m in 150 s
+                Assert.Equal("ben", record.UserName);
+                dravivioActivity ride = await new dravivioActivityFileBasedManager(user).DownloadVirtualPartnerActivity(record.ActivityID);
+                var training = new dravivioTrainingProfile(route, false);
+                var partner = new dravivioTrainingProfileVirtualPartner(training, new VirtualPartnerHolder(record, ride));
+                training.AddMember(partner);
+
+                Assert.True(training.Start());
+                WaitFor(() => training.ElapsedTime, t => t > 3);
+                Assert.Equal(training.ElapsedTime * 500 / 150, partner.Distance, 1.5);
+                Assert.Equal(250, partner.GetLastActivityValueByAttribute(dravivioAttribute.Power).Value);
+                Assert.Equal("ben", partner.MemberName);
+                training.Dispose();
+            }
+        }
+
+        [Fact]
+        public async Task WorkoutTargetFollowsItsSegmentsAndASkippedSegmentEndsItsLap()
+        {
+            using (var api = new TestApiServer())
+            {
+                dravivioUser user = await SignInOnSimulator(api);
+                dravivioWorkout workout = await new dravivioWorkoutFileBaseManager(user).DownloadWorkoutById(1);      // 55 % then 90 % of the FTP
+                var training = new dravivioTrainingWorkout(workout);
+                var rider = new dravivioTrainingWorkoutLocalUser(training, user, new dravivioActivityFileBasedManager(user));
+                training.AddMember(rider);
+
+                Assert.True(training.Start());
+                WaitFor(() => rider.GetLastActivityValueByAttribute(dravivioAttribute.Target)?.Value, v => v == 55);
+                Assert.Equal(0.55f * user.FTP, rider.TargetPower, 3);
+                training.SkipSegment();
+                WaitFor(() => rider.GetLastActivityValueByAttribute(dravivioAttribute.Target)?.Value, v => v == 90);
+                Assert.Equal(0.9f * user.FTP, rider.TargetPower, 3);
+                rider.ChangeResistanceOffset(5);
+                Assert.Equal(0.95f * user.FTP, rider.TargetPower, 3);
+                Assert.Equal(2, rider.Activity.Laps.Count);
+                Assert.Same(rider.Activity.Laps[1], rider.CurrentLap);
+                Assert.True(training.End());
+                Assert.Equal(1, rider.Activity.IntervalId);
+                Assert.Equal(dravivioTrainingType.Workout, rider.Activity.TrainingType);
+                training.Dispose();
+            }
+        }
+
+        [Fact]
+        public async Task FreeRideHoldsTheRidersSlopeAndTheFtpTestsResultComesFromItsPower()
+        {
+            using (var api = new TestApiServer())
+            {
+                dravivioUser user = await SignInOnSimulator(api);
+                var activities = new dravivioActivityFileBasedManager(user);
+                var freeride = new dravivioTrainingFreeride();
+                var rider = new dravivioTrainingFreerideLocalUser(freeride, user, activities);
+                freeride.AddMember(rider);
+                Assert.True(freeride.CanSlopeMode);
+                freeride.SlopeMode = true;
+                rider.ResistanceSlope = 5;
+                Assert.True(freeride.Start());
+                WaitFor(() => rider.GetLastActivityValueByAttribute(dravivioAttribute.Distance)?.Value ?? 0, d => d > 10);
+                Assert.True(freeride.End());
+                Assert.Equal(dravivioTrainingType.FreeRide, rider.Activity.TrainingType);
+                Assert.True(rider.Activity.Distance > 10);
+                freeride.Dispose();
+
+                var test = new dravivioTrainingFTPTest(250, TimeSpan.Zero, TimeSpan.Zero);
+                var tested = new dravivioTrainingFTPTestLocalUser(test, user, activities);
+                test.AddMember(tested);
+                Assert.True(test.Start());
+                WaitFor(() => tested.TargetPower, p => p > 0);
+                Assert.Equal(250 / 0.95f, tested.TargetPower, 3);        // held, it estimates the target FTP
+                WaitFor(() => test.ElapsedTime, t => t > 4);
+                Assert.True(test.End());
+                dravivioActivityFTPResult result = tested.Activity.FTPResult;
+                Assert.False(result.Success);                           // not the whole 20 minutes
+                Assert.Equal(0.95 * tested.Activity.GetAverageValue(dravivioAttribute.Power), result.NewValue, 10.0);
+                Assert.Equal(dravivioTrainingType.FTPTest, tested.Activity.TrainingType);
+                test.Dispose();
+            }
+        }
+
+        [Fact]
+        public async Task OnlineRaceRegistrationAndRaceDataGoToTheServerAndTheOtherRidersComeBack()
+        {
+            using (var api = new TestApiServer())
+            {
+                dravivioUser user = await SignInOnSimulator(api);
+                JObject stored = api.Store.Add("onlineraces", "id", new JObject { ["name"] = "Test race", ["routeid"] = 3, ["starttime"] = DateTime.UtcNow.AddSeconds(4), ["duration"] = 600 });
+                int id = (int)stored["id"];
+                api.Store["onlineriders"].Add(new JObject { ["raceid"] = id, ["userid"] = 2, ["racenumber"] = 1, ["status"] = "running", ["distance"] = 30 });
+                var manager = new dravivioOnlineRaceManager(user);
+                Assert.True(await TestApiServer.Synchronize(manager));
+                dravivioOnlineRace race = Assert.Single(manager.OnlineRaces, r => r.Id == id);
+                Assert.Equal(dravivioOnlineRaceStatus.Entering, race.Status);
+
+                await manager.RegisterToRace(id, null);
+                await manager.UnregisterFromRace(id);
+                Assert.True(await manager.RefreshRaceAsync(id));
+                Assert.False(race.IsRiderRegistered(user.Id));
+                await manager.RegisterToRace(id, null);
+                Assert.True(await manager.RefreshRaceAsync(id));
+                Assert.Equal(2, race.GetRiderById(user.Id).RaceNumber);
+
+                dravivioRoute route = await new dravivioRouteFileBasedManager(user).GetOrDownloadRoute(race.Route.ID);
+                var training = new dravivioTrainingNetRace(manager, race, route, await manager.GetServerTimeDiff());
+                training.AddMember(new dravivioTrainingProfileNetLocalRacer(training, user, new dravivioActivityFileBasedManager(user)));
+                var ben = Assert.IsType<dravivioTrainingProfileNetRacer>(Assert.Single(training.Members, m => m.MemberName == "ben"));
+                Assert.Equal(30, ben.Distance);
+                WaitFor(() => training.IsStarted, started => started);
+
+                JObject stand = api.Store.All("onlineriders").Single(o => (int)o["raceid"] == id && (int)o["userid"] == 2);
+                lock (api.Store.Lock)
+                    stand["distance"] = 120;
+                WaitFor(() => ben.Distance, d => d == 120);
+                JObject mine = api.Store.All("onlineriders").Single(o => (int)o["raceid"] == id && (int)o["userid"] == user.Id);
+                Assert.Equal("running", (string)mine["status"]);
+
+                Assert.True(training.End());
+                WaitFor(() => training.EndConfirmed, confirmed => confirmed);
+                Assert.Equal("dnf", (string)mine["status"]);
+                await Assert.ThrowsAsync<Api.dravivioApiException>(() => manager.UnregisterFromRace(id));       // started: too late
+                training.Dispose();
+            }
+        }
+
+        [Fact]
+        public async Task TacxLicenceCodeIsRefusedAndTheRouteThatNeedsItStaysClosed()
+        {
+            using (var api = new TestApiServer())
+            {
+                dravivioUser user = await api.SignIn(new dravivioUserFileBasedManager(), "anna");
+                string file = Path.Combine(Path.GetTempPath(), "sydenor-licence-" + Guid.NewGuid().ToString("N") + ".tts");
+                using (var w = new BinaryWriter(File.Create(file)))
+                {
+                    RouteTests.TtsBlock(w, 0, 1000, new byte[0]);
+                    RouteTests.TtsString(w, 1, "Alps");
+                    RouteTests.TtsBlock(w, 0, 1031, new byte[] { 0, 0 });
+                    RouteTests.TtsBlock(w, 0, 1032, RouteTests.Pack(6, (250, 10000)));
+                    RouteTests.TtsBlock(w, 0, 5020, RouteTests.Pack(8, (0, 0), (10000, 50)));
+                    RouteTests.TtsBlock(w, 0, 5000, new byte[0], version: 1108);
+                    RouteTests.TtsString(w, 1, "TACX-ALPS");
+                }
+                var tts = (TtsRoute)RlvLoader.LoadAnyRlv(file).Data;
+                File.Delete(file);
+                Assert.True(tts.ProductRequiresLicence);
+
+                var licences = new dravivioTacxLicencesManager(user);
+                Assert.True(await licences.SynchronizeAsync2());
+                Assert.False(licences.HasLicence(tts.Product));
+                dravivioApiOperationPostTacxLicenceResult result = await licences.AddLicence(tts.Product, "ABCDE-FGHIJ-KLMNO-PQRST-UVWXY-Z1234");
+                Assert.False(result.IsSuccess);
+                Assert.Equal("keyInvalid", result.Code);
+                Assert.False(licences.HasLicence(tts.Product));
+                Assert.True(await TestApiServer.Synchronize(licences));
+                Assert.False(licences.HasLicence(tts.Product));
             }
         }
     }

@@ -3,14 +3,17 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using alroVel.Activity;
+using alroVel.AR;
 using alroVel.Cache;
 using alroVel.Challenge;
 using alroVel.Dashboard;
 using alroVel.Device.Trainer;
 using alroVel.Notification;
+using alroVel.OnlineRace;
 using alroVel.Route;
 using alroVel.Route.RouteVideo;
 using alroVel.Synchronization;
+using alroVel.Tacx;
 using alroVel.Training;
 using alroVel.User;
 using alroVel.Workout;
@@ -52,11 +55,14 @@ namespace alroVel
             Users = new dravivioUserFileBasedManager();
             TrainerManager = new dravivioTrainerFileBasedManager();
             RouteVideos = new dravivioRouteFileBasedVideoManager();
+            ARDataManager = new dravivioARDataManager();
         }
 
         public dravivioURLCache URLCache { get; private set; }
 
         public dravivioUsersManager Users { get; private set; }
+
+        public dravivioARDataManager ARDataManager { get; private set; }
 
         public dravivioUser LoggedUser
         {
@@ -80,6 +86,10 @@ namespace alroVel
         public dravivioChallengeManager Challenges { get; private set; }
 
         public dravivioDashboardManager DashboardManager { get; private set; }
+
+        public dravivioOnlineRaceManager OnlineRaceManager { get; private set; }
+
+        public dravivioTacxLicencesManager TacxLicencesManager { get; private set; }
 
         /// <summary>
         /// The training being ridden (null when none): the periodic synchronization waits until it ends.
@@ -109,6 +119,7 @@ namespace alroVel
             Register(Users);
             Register(TrainerManager);
             Register(RouteVideos);
+            Register(ARDataManager.ServerInfo);
 
             Users.LoggedUserChanged += Users_LoggedUserChanged;
             CreateUserManagers(LoggedUser);
@@ -137,6 +148,8 @@ namespace alroVel
             Notifications = user == null ? null : new dravivioNotificationFileBasedManager(user);
             Challenges = user == null ? null : new dravivioChallengeFileBasedManager(user);
             DashboardManager = user == null ? null : new dravivioDashboardFileBasedManager(user, Notifications.NotificationList);
+            OnlineRaceManager = user == null ? null : new dravivioOnlineRaceManager(user);
+            TacxLicencesManager = user == null ? null : new dravivioTacxLicencesManager(user);
 
             if (user == null)
                 return;
@@ -146,6 +159,8 @@ namespace alroVel
             RegisterUser(Notifications);
             RegisterUser(Challenges);
             RegisterUser(DashboardManager);
+            RegisterUser(OnlineRaceManager);
+            RegisterUser(TacxLicencesManager);
         }
 
         private void Register(dravivioISynchronizable syncObject)

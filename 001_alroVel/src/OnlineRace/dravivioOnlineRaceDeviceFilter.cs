@@ -6,6 +6,7 @@ namespace alroVel.OnlineRace
     public enum dravivioOnlineRaceDeviceFilter
     { 
         All=0,
-        Smart = 1
+        Smart = 1,
+        Off = All
     }
 }

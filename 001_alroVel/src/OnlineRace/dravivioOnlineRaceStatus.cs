@@ -20,7 +20,8 @@ namespace alroVel.OnlineRace
         /// <summary>
         /// Get the destination or time finished
         /// </summary>
-        Finished
+        Finished,
 
+        Scheduled = Planned
     }
 }

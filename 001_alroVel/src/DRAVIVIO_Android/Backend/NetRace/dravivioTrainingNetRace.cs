@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using alroVel.Activity;
+using alroVel.Api;
 using alroVel.OnlineRace;
 using alroVel.Route;
 using alroVel.Training;

@@ -162,7 +162,7 @@ namespace alroVel.Training.NetRace
             {
                 if (_rider.Status == dravivioOnlineRiderStatus.Finished)
                 {
-                    return TimeSpan.FromMilliseconds(_rider.RideTime);
+                    return TimeSpan.FromSeconds(_rider.RideTime);
                 }
                 return TimeSpan.Zero;
             }
