@@ -60,6 +60,11 @@ namespace alroVel
         public static string[] ComPortNames { get; set; }
 
         /// <summary>
+        /// The catalogue of the Brinedex devices' firmware (none: a firmware comes only from the user's file).
+        /// </summary>
+        public static Uri FirmwareServiceUrl { get; set; }
+
+        /// <summary>
         /// Web requests go through the system proxy with the user's credentials.
         /// </summary>
         public static void ConfigProxy()

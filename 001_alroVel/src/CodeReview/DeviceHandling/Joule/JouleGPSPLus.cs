@@ -1,4 +1,4 @@
-using alroVel.Device.BLE.BrinedexUpdateFW.FWService;
+using static alroVel.Device.BLE.BrinedexUpdateFW.FWService;
 using alroVel.Device.BLE.BrinedexUpdateFW.IntelHex;
 using alroVel.Device.BLE.BrinedexUpdateFW.Service;
 using System.Collections.Generic;
