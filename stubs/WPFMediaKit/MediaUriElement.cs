@@ -52,6 +52,8 @@ namespace WPFMediaKit.DirectShow.Controls
 
         public MediaState UnloadedBehavior { get; set; } = MediaState.Close;
 
+        public double Volume { get; set; } = 1;
+
         public MediaSeekingPlayer MediaUriPlayer { get; } = new MediaSeekingPlayer();
 
         public long MediaPosition

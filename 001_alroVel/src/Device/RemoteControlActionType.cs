@@ -9,7 +9,15 @@ namespace alroVel.Device
         Left = 1,
         Right = 2,
         LeftLong = 3,
-        RightLong = 4
+        RightLong = 4,
+
+        // the same buttons as the ride window's keys name them, and the key that pauses
+        SHIFT_GEARS = Middle,
+        GEAR_UP = Left,
+        GEAR_DOWN = Right,
+        BRAKE_UP = LeftLong,
+        BRAKE_DOWN = RightLong,
+        PAUSE_RESUME = 5
     }
 
     public delegate void RemoteControlAction(object sender, RemoteControlActionType action);

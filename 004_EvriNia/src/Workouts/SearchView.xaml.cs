@@ -15,12 +15,10 @@ namespace EvriNia.Workouts
     /// <summary>
     /// Interaction logic for SearchView.xaml
     /// </summary>
-    public class SearchView : UserControl, IHasMainWindowConfig, IHasRightBar, IComponentConnector
+    public partial class SearchView : UserControl, IHasMainWindowConfig, IHasRightBar
     {
         private readonly FrameworkElement _rightBar = null;
         private readonly MainWindowConfig _mainWindowConfig;
-        internal VTToggleSwitchButton ViewMode;
-        private bool _contentLoaded;
 
         public SearchView()
         {
@@ -45,35 +43,6 @@ namespace EvriNia.Workouts
         public MainWindowConfig MainWindowConfig
         {
             get { return _mainWindowConfig; }
-        }
-
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (this._contentLoaded)
-            {
-                return;
-            }
-            this._contentLoaded = true;
-            Uri resourceLocator = new Uri("/Sydenor;component/workouts/searchview.xaml", UriKind.Relative);
-            Application.LoadComponent(this, resourceLocator);
-        }
-
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        internal Delegate _CreateDelegate(Type delegateType, string handler)
-        {
-            return Delegate.CreateDelegate(delegateType, this, handler);
-        }
-
-        [DebuggerNonUserCode, EditorBrowsable(EditorBrowsableState.Never), GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            if (connectionId == 1)
-            {
-                this.ViewMode = (VTToggleSwitchButton)target;
-                return;
-            }
-            this._contentLoaded = true;
         }
     }
 }

@@ -1,6 +1,5 @@
 using alroVel.Training.Member;
 using alroVel.Training.Profile;
-using alroVel.Training.Route;
 using alroVel.User;
 using System;
 using System.Windows.Controls;

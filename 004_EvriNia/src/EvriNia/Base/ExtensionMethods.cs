@@ -81,5 +81,14 @@ namespace EvriNia
         {
             return value.GetType().IsDefined(typeof(FlagsAttribute), false);
         }
+
+        /// <summary>
+        /// The enum's next value, after the last its first.
+        /// </summary>
+        public static T Next<T>(this T value) where T : struct, Enum
+        {
+            var values = (T[])Enum.GetValues(typeof(T));
+            return values[(Array.IndexOf(values, value) + 1) % values.Length];
+        }
     }
 }

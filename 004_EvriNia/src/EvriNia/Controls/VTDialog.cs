@@ -22,5 +22,23 @@ namespace EvriNia.Controls
             ResizeMode = ResizeMode.NoResize;
             ShowInTaskbar = false;
         }
+
+        private object _result;
+
+        /// <summary>
+        /// Shows the dialog and returns what it was closed with (null when closed without a result).
+        /// </summary>
+        public object ShowDialogWithResult()
+        {
+            _result = null;
+            ShowDialog();
+            return _result;
+        }
+
+        public void CloseWithResult(object result)
+        {
+            _result = result;
+            Close();
+        }
     }
 }

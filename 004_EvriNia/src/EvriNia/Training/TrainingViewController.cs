@@ -1,15 +1,5 @@
 namespace EvriNia.Training
 {
-    public enum TrainingViewMode
-    {
-        ModeDisabled,
-        ModeWithoutVideo,
-        ModeWithLocalVideo,
-        ModeWithStreamingVideo,
-        ModeWithCasting,
-        ModeExitTraining
-    }
-
     public class GetViewMessage
     {
     }

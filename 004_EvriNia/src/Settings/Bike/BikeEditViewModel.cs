@@ -11,9 +11,6 @@ using alroVel.User.Bike;
 using EvriNia.Controls;
 using EvriNia.Helper;
 using alroVel;
-using alroVel.Generated.DeviceSettings;
-using alroVel.Portable;
-using alroVel.Sync;
 using alroVel.Synchronization;
 using Sydenor;
 

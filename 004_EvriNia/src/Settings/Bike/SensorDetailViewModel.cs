@@ -1,13 +1,8 @@
 using alroVel;
-using alroVel.Attributes;
-using alroVel.Configuration;
 using alroVel.Device;
 using alroVel.Device.BLE.BrinedexUpdateFW;
-using alroVel.Device.Config;
 using alroVel.Device.Controller;
 using alroVel.Device.Controller.DeviceInformation;
-using alroVel.Device.Exceptions;
-using alroVel.Localizing;
 using alroVel.User;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Caliburn.Micro;
-using EvriNia.Service;
 using WPFMediaKit.DirectShow.Controls;
 
 namespace EvriNia.Training

@@ -3,7 +3,6 @@ using alroVel.Device;
 using alroVel.User;
 using System;
 using EvriNia.Controls;
-using alroVel.Security;
 using Caliburn.Micro;
 
 namespace EvriNia.Settings.Bike

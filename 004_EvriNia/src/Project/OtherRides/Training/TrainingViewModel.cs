@@ -1,6 +1,6 @@
 using Caliburn.Micro;
 using alroVel;
-using alroVel.Logging.GA;
+using alroVel.Logging;
 using alroVel.Training.Freeride;
 using log4net;
 using log4net.Repository.Hierarchy;
@@ -8,7 +8,6 @@ using System;
 using System.ComponentModel;
 using System.Reflection;
 using EvriNia.Controls.Video;
-using EvriNia.OtherRides.Training.Intervals;
 using EvriNia.Properties;
 using EvriNia.Training;
 using EvriNia.Training.CurrentDataPanel;

@@ -1,3 +1,4 @@
+using Caliburn.Micro;
 using EvriNia.Settings.Bike;
 using EvriNia.Training;
 

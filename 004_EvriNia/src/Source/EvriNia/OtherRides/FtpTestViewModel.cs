@@ -3,30 +3,16 @@ using System.Reflection;
 using Caliburn.Micro;
 using alroVel;
 using alroVel.Activity;
-using alroVel.Camera;
 using alroVel.Device;
-using alroVel.Device.Ant;
-using alroVel.Device.Ant.Utility;
-using alroVel.Device.Certified;
-using alroVel.Device.Certified.Ergomo;
-using alroVel.Device.CortexImpulse;
-using alroVel.Network.Telemetry;
-using alroVel.Network.Upload;
-using alroVel.Network.Upload.Trainings;
-using alroVel.Settings;
 using alroVel.Training;
 using alroVel.Training.FTPTest;
 using alroVel.User;
 using log4net;
-using EvriNia.Calibration;
 using EvriNia.Controls;
-using EvriNia.Language;
 using EvriNia.Main;
 using EvriNia.OtherRides.Training;
 using EvriNia.Workouts.Training;
 using EvriNia.Training;
-using EvriNia.Settings.EnergyTest;
-using EvriNia.Controls.Bike;
 
 namespace EvriNia.OtherRides
 {

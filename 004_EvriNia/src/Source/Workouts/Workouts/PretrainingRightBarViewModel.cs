@@ -1,3 +1,4 @@
+using Caliburn.Micro;
 using EvriNia.Training;
 
 namespace EvriNia.Workouts

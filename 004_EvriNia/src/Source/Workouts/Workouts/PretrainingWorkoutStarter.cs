@@ -4,7 +4,6 @@ using Caliburn.Micro;
 using alroVel;
 using alroVel.Workout;
 using log4net;
-using EvriNia.Controls.Messages;
 using EvriNia.Main;
 using EvriNia.Training;
 

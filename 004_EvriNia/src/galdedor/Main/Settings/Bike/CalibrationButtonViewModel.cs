@@ -1,5 +1,4 @@
 using System;
-using EvriNia.Messages;
 
 using Caliburn.Micro;
 
@@ -7,7 +6,6 @@ using alroVel;
 using alroVel.User;
 using alroVel.Device;
 using alroVel.Device.Controller;
-using Sydenor.Utils.Window;
 
 namespace EvriNia.Settings.Bike
 {

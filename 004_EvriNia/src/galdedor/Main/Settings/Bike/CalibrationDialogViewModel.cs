@@ -1,7 +1,5 @@
 using Caliburn.Micro;
 
-using EvriNia.Utilities;
-using EvriNia.Stats;
 
 using System;
 using System.Windows;

@@ -8,7 +8,6 @@ using alroVel.User;
 using alroVel.User.Subscription;
 using EvriNia.Controls;
 using EvriNia.Helper;
-using EvriNia.Language;
 using EvriNia.Routes.PreTraining.RealPartners;
 using EvriNia.Routes.PreTraining.VirtualPartners;
 using EvriNia.User;

@@ -4,6 +4,7 @@ namespace EvriNia.Routes
     {
         Details = 0,
         Thumbnail = Details,
+        Graphical = Details,
         Table = 1,
         Map = 2
     }

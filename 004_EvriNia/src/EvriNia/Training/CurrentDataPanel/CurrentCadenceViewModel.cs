@@ -1,0 +1,6 @@
+namespace EvriNia.Training.CurrentDataPanel
+{
+    public class CurrentCadenceViewModel : CurrentValueViewModelBase
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace EvriNia.Training
+{
+    public partial class HotCalibrationView : UserControl
+    {
+        public HotCalibrationView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using System.Windows;
+using System.Windows.Controls;
+using EvriNia.Main;
+
+namespace EvriNia.Workouts
+{
+    /// <summary>
+    /// The workout categories, with the workout search bar on the right.
+    /// </summary>
+    public partial class CategoriesView : UserControl, IHasRightBar, IHasMainWindowConfig
+    {
+        private SearchBarView _searchBar;
+        private MainWindowConfig _config;
+
+        public CategoriesView()
+        {
+            _searchBar = new SearchBarView();
+            _config = new MainWindowConfig
+            {
+                ScrollBarConfig = new ScrollBarConfig { HorizontalScrollBar = false }
+            };
+            InitializeComponent();
+        }
+
+        public MainWindowConfig MainWindowConfig => _config;
+
+        public FrameworkElement RightBar => _searchBar;
+    }
+}
