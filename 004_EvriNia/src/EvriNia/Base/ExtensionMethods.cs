@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows.Media;
@@ -67,6 +68,14 @@ namespace EvriNia
         {
             foreach (T item in items)
                 action(item);
+        }
+
+        /// <summary>
+        /// Sorts by the key, from the largest when <paramref name="descending"/> is set.
+        /// </summary>
+        public static IOrderedEnumerable<T> OrderByWithDirection<T, TKey>(this IEnumerable<T> items, Func<T, TKey> key, bool descending)
+        {
+            return descending ? items.OrderByDescending(key) : items.OrderBy(key);
         }
 
         public static OxyColor ToOxy(this Color color)
