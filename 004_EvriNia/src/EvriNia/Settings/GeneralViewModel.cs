@@ -6,6 +6,7 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using alroVel;
+using Caliburn.Micro;
 using alroVel.Synchronization;
 using alroVel.User;
 using EvriNia.Controls;

@@ -7,6 +7,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows;
 using AutoMapper;
+using Caliburn.Micro;
 using alroVel;
 using alroVel.Cache;
 using alroVel.Synchronization;

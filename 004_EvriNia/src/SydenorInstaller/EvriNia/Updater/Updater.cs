@@ -11,11 +11,6 @@ using EvriNia.Properties;
 
 namespace EvriNia.Updater
 {
-    public enum UpdateMode
-    {
-        Silent, Normal, Debug
-    }
-
     public class Updater
     {
         private static readonly ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
