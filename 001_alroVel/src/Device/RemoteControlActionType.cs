@@ -17,7 +17,12 @@ namespace alroVel.Device
         GEAR_DOWN = Right,
         BRAKE_UP = LeftLong,
         BRAKE_DOWN = RightLong,
-        PAUSE_RESUME = 5
+        PAUSE_RESUME = 5,
+
+        // as the route ride names them: a lap (or gear down), forward (or gear up), a lap
+        Lap = GEAR_DOWN,
+        SeekForward = GEAR_UP,
+        SpoofGpsSpeedUp = RightLong
     }
 
     public delegate void RemoteControlAction(object sender, RemoteControlActionType action);

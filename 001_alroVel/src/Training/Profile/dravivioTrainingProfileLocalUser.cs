@@ -73,6 +73,9 @@ namespace alroVel.Training.Profile
             get { return dravivioRouteMath.GetSlopeInDistance(ProfileTraining.Route.GeometryPoints, _distance); }
         }
 
+        /// <summary>The share of the route's slope the trainer gives in % (100: all of it).</summary>
+        public float RealityMode { get; set; } = 100;
+
         public virtual int RaceNumber
         {
             get { return _raceNumber; }
@@ -183,7 +186,7 @@ namespace alroVel.Training.Profile
         protected override void ControlResistance()
         {
             if (IsOnRoute)
-                SetTrainerSlope((float)Slope);
+                SetTrainerSlope((float)Slope * RealityMode / 100);
             else
                 base.ControlResistance();
         }
