@@ -3,7 +3,6 @@ using alroVel.Route;
 using alroVel.Route.RoutePoint;
 using alroVel.Route.SplitResult;
 using alroVel.Training.Profile;
-using alroVel.Translations;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -31,7 +31,7 @@ namespace EvriNia.Routes.Training
     public AltitudeChartBaseViewModel(dravivioRoute route) : this()
     {
       Points = new List< dravivioRouteGeometryPoint >(route.GeometryPoints.ToArray());
-      Splits = route.Splits.Select(s => s.Distance).ToList();
+      Splits = route.Splits.Select(s => (double)s.Distance).ToList();
     }
 
     public IList< dravivioRouteGeometryPoint > Points

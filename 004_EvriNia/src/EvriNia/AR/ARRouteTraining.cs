@@ -2,7 +2,6 @@ using alroVel;
 using alroVel.AR;
 using alroVel.OnlineRace;
 using alroVel.Route;
-using alroVel.Training.Records;
 using alroVel.Training.VirtualPartner;
 using alroVel.User;
 using log4net;

@@ -28,7 +28,7 @@ namespace EvriNia.Routes.Training
         number = 99;
       }
 
-      return UIImageHelper.GetImageSource($"Pins/p_{number:00}.png");
+      return (BitmapImage)UIImageHelper.GetImageSource($"Pins/p_{number:00}.png");
     }
   }
 }

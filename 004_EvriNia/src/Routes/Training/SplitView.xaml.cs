@@ -1,10 +1,8 @@
 using EvriNia.Controls;
 using System.Windows;
 using System.Windows.Controls;
-using EvriNia.Training.Created;
 using alroVel.Training.Member;
 using alroVel.Training.Profile;
-using EvriNia.User.Langauge;
 
 namespace EvriNia.Routes.Training
 {

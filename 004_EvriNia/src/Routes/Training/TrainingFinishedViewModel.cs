@@ -1,15 +1,12 @@
 using alroVel;
 using alroVel.Device;
 using alroVel.Training.Profile;
-using alroVel.Training.Recording;
 using EvriNia.Routes.Messages;
 using EvriNia.Training.CurrentDataPanel;
 using Caliburn.Micro;
 using alroVel.User;
 using EvriNia.Properties;
 using EvriNia.Training;
-using EvriNia.Training.Detail;
-using EvriNia.Training.Graph;
 
 namespace EvriNia.Routes.Training
 {

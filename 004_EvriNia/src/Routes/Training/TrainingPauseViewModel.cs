@@ -6,8 +6,6 @@ using alroVel.Route;
 using alroVel.Workout;
 using EvriNia.Routes.Messages;
 using alroVel.Training.Profile;
-using EvriNia.Routes.PowerGardient;
-using EvriNia.Routes.Workout;
 
 namespace EvriNia.Routes.Training
 {

@@ -4,7 +4,6 @@ using alroVel.Device;
 using alroVel.Route.RouteVideo;
 using alroVel.Training;
 using alroVel.Training.Member;
-using alroVel.Training.Member.Messages;
 using alroVel.Training.Profile;
 using System;
 using System.Collections.Generic;
@@ -17,9 +16,7 @@ using EvriNia.Helper;
 using EvriNia.Properties;
 using EvriNia.Routes.GoogleMapsComponent;
 using EvriNia.Routes.Messages;
-using EvriNia.Routes.Training.PrimaryWindow.ViewModels;
 using EvriNia.Training;
-using EvriNia.Training.Messages;
 
 namespace EvriNia.Routes.Training
 {

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using EvriNia.Routes.Training.PrimaryWindow.ViewModels;
 using EvriNia.Training;
 
 namespace EvriNia.Routes.Training

@@ -1,9 +1,7 @@
 using Caliburn.Micro;
 using alroVel.Device;
-using alroVel.Training.Member.Messages;
 using System;
 using System.Linq;
-using EvriNia.Routes.BaseDialog;
 using EvriNia.Routes.Messages;
 using EvriNia.Training;
 

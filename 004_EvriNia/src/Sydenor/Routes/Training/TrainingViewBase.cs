@@ -232,7 +232,7 @@ namespace EvriNia.Routes.Training
 
     public void Handle(MapZoomMessage message)
     {
-      if (message.Zoom == MapZoomMessage.ZoomIn)
+      if (message.Zoom == ZoomType.zoomin)
       {
         map.ZoomIn();
       }

@@ -7,7 +7,6 @@ using System.Windows.Threading;
 using Caliburn.Micro;
 using alroVel;
 using alroVel.Activity;
-using alroVel.Branding;
 using alroVel.Device;
 using alroVel.Logging.GA;
 using alroVel.Route;
@@ -22,12 +21,10 @@ using EvriNia.Controls.Video;
 using EvriNia.Properties;
 using EvriNia.Routes.GoogleMapsComponent;
 using EvriNia.Routes.Messages;
-using EvriNia.Routes.Utils;
 using EvriNia.Training;
 using EvriNia.Training.CurrentDataPanel;
 using System.Windows.Forms;
 using alroVel.Logging;
-using Sydenor.Resources.Translation;
 
 namespace EvriNia.Routes.Training
 {

@@ -4,7 +4,6 @@ using alroVel.Challenge;
 using alroVel.Route;
 using EvriNia.Challenges;
 using EvriNia.Controls;
-using EvriNia.Language;
 using EvriNia.Routes.Messages;
 using EvriNia.Training;
 using EvriNia.User;

@@ -3,14 +3,11 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using alroVel;
-using alroVel.CloudSync;
 using alroVel.Route;
 using alroVel.Route.RouteVideo;
 using log4net;
 using EvriNia.Controls;
 using EvriNia.Controls.Video;
-using EvriNia.Core;
-using EvriNia.Language;
 using EvriNia.Routes.Messages;
 using EvriNia.Training;
 using EvriNia.User;
@@ -339,7 +336,7 @@ namespace EvriNia.Routes.PreTraining
             var result = dialog.ShowDialog();
             switch (result)
             {
-                case VideoCompatibilityDialog.VideoCompatibilityDialogResult.Update:
+                case VideoCompatibilityDialog.VideoCompatibilityDialogResult.Redownload:
                     {
                         UpdateVideo();
                         return false;

@@ -1,0 +1,10 @@
+namespace EvriNia.Training.CurrentDataPanel
+{
+    public partial class CurrentDataPanelView
+    {
+        public CurrentDataPanelView()
+        {
+            InitializeComponent();
+        }
+    }
+}
