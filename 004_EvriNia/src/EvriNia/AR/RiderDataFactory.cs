@@ -86,7 +86,7 @@ namespace EvriNia.AR
 
             List<VirtualRiderSamples> samples = new List<VirtualRiderSamples>();
 
-            dravivioAttribute[] attributes = { dravivioAttribute.Power, dravivioAttribute.Speed, dravivioAttribute.Cadence, dravivioAttribute.HeartRate };
+            dravivioAttribute[] attributes = { dravivioAttribute.Power, dravivioAttribute.Speed, dravivioAttribute.Distance, dravivioAttribute.Cadence, dravivioAttribute.HeartRate };
             foreach (dravivioAttribute attribute in attributes)
             {
                 VirtualRiderSamples s = CreateVirtualRiderSamples(activity.GetTimeseries(attribute));
