@@ -1,5 +1,6 @@
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Input;
 
 namespace EvriNia.Controls
 {
@@ -8,9 +9,19 @@ namespace EvriNia.Controls
     {
     }
 
-    /// <summary>A text box for a search text.</summary>
+    /// <summary>A text box for a search text: Enter searches for the text.</summary>
     public class VTAutoCompleteTextBox : TextBox
     {
+        public delegate void SearchInvokedHandler(string keyword);
+
+        public event SearchInvokedHandler OnSearchInvoked;
+
+        protected override void OnKeyUp(KeyEventArgs e)
+        {
+            base.OnKeyUp(e);
+            if (e.Key == Key.Return)
+                OnSearchInvoked?.Invoke(Text);
+        }
     }
 
     /// <summary>A list box of the app's lists.</summary>

@@ -12,7 +12,6 @@ using EvriNia.Helper;
 using alroVel.Route.RouteVideo;
 using alroVel.Route.SplitResult;
 using alroVel.User;
-using Sydenor.Properties;
 
 namespace EvriNia.Routes
 {
