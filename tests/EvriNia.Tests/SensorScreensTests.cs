@@ -1,0 +1,69 @@
+using System;
+using System.Linq;
+using System.Threading;
+using alroVel.Device;
+using alroVel.Device.Mock;
+using alroVel.Device.Trainer;
+using alroVel.Tests;
+using alroVel.User;
+using Caliburn.Micro;
+using EvriNia.Settings.Bike;
+using Xunit;
+
+namespace EvriNia.Tests
+{
+    [Collection(TestDataDir.Collection)]
+    public class SensorScreensTests
+    {
+        private static T WaitFor<T>(Func<T> get, Func<T, bool> done)
+        {
+            var end = DateTime.Now.AddSeconds(20);
+            T value = get();
+            while (!done(value) && DateTime.Now < end)
+            {
+                Thread.Sleep(50);
+                value = get();
+            }
+            Assert.True(done(value), "timed out");
+            return value;
+        }
+
+        [Fact]
+        public void SensorsListFindsTheMockTrainerAndCheckingItConnectsTheBikesTrainer()
+        {
+            using (new TestDataDir())
+            {
+                var messenger = new EventAggregator();
+                IoC.GetInstance = (type, key) => type == typeof(IEventAggregator) ? messenger : null;
+                var user = new dravivioUser();
+                user.SetDeviceManagerEnable(true);
+                var manager = user.DeviceManager;
+                dravivioTrainerType simulator = dravivioMockTrainerTypeFactory.CreateTrainerTypes()[0];
+
+                // the trainer picked in the trainer selection opens the list, which scans for its device
+                var list = new SelectSensorsViewModel();
+                list.SetData(manager, simulator);
+                Assert.Same(simulator, manager.Trainer.TrainerType);
+                list.Load();
+                var found = WaitFor(() => list.Sensors.ToArray(), s => s.Length > 0 && !list.ScanInProgress);
+                var trainer = Assert.Single(found);
+                Assert.False(trainer.Selected);
+
+                trainer.Selected = true;
+                Assert.Equal(dravivioDeviceConnectionStatus.Connected, trainer.Device.ConnectionStatus);
+                Assert.Same(trainer.Device, manager.Trainer.ResistanceControllerDevice);
+                list.Unload();
+
+                // picked again, the list shows the trainer checked; unchecked, its device goes
+                list = new SelectSensorsViewModel();
+                list.SetData(manager, simulator);
+                list.Load();
+                Assert.Same(trainer.Device, list.Sensors.First().Device);
+                list.Sensors.First().Selected = false;
+                Assert.Empty(manager.Devices);
+                Assert.Null(manager.Trainer.ResistanceControllerDevice);
+                list.Unload();
+            }
+        }
+    }
+}
