@@ -1,8 +1,10 @@
 using System.Linq;
 using alroVel.Device;
+using alroVel.Device.ANT;
 using alroVel.Device.COM.KETTLER;
 using alroVel.Device.IP;
 using alroVel.Device.Trainer;
+using ANT_Managed_Library;
 using Cyclus2;
 using Kettler;
 using Xunit;
@@ -19,6 +21,53 @@ namespace alroVel.Tests
         private static dravivioDeviceAttributeValue Value(dravivioDevice device, dravivioAttribute attribute)
         {
             return device.GetCurrectValueByAttribute(attribute);
+        }
+
+        [Fact]
+        public void AntPlusTrainerAndHeartRateStrapGiveTheirValuesAndTheTrainerTakesTheTargetPowerPage()
+        {
+            const ushort trainerNumber = 4242, strapNumber = 77;
+            var type = new dravivioTrainerType { Id = 2, Name = "Smart Trainer (ANT+ FE-C)", Brand = "Other", TrainerClass = dravivioTrainerTypeClass.SMART_ANTFEC_ONLY };
+            // FE-C general page (speed 8.5 m/s), trainer page (85 rpm, 210 W); heart rate page (142 bpm)
+            var general = new byte[] { 0x10, 25, 0, 0, 0x34, 0x21, 0xFF, 0 };
+            var trainerData = new byte[] { 0x19, 1, 85, 0, 0, 210, 0, 0 };
+            var heartRate = new byte[] { 0, 0xFF, 0xFF, 0xFF, 0, 0, 1, 142 };
+            void InRange()
+            {
+                ANT_Common.Transmit(trainerNumber, dravivioDeviceAntDefine.ANT_DEVICE_TYPE_FITNESS_EQUIPMENT, 5, general);
+                ANT_Common.Transmit(trainerNumber, dravivioDeviceAntDefine.ANT_DEVICE_TYPE_FITNESS_EQUIPMENT, 5, trainerData);
+                ANT_Common.Transmit(strapNumber, dravivioDeviceAntDefine.ANT_DEVICE_TYPE_HEARTRATE, 1, heartRate);
+            }
+
+            ANT_Common.SticksPlugged = 1;
+            var manager = UserDevices();
+            try
+            {
+                WaitFor(() => manager.ANTManager.ANTSticksCount, n => n == 1);
+                Assert.True(manager.ScanForNewDevices(type));
+                var found = WaitFor(() => { InRange(); return manager.DiscoveredDevices; }, d => d.Length == 2);
+                manager.StopScanningDevices();
+                Assert.False(manager.ANTManager.ScanInProgress);
+                var trainer = manager.CreateDevice(found.Single(i => i.IsTrainer));
+                var strap = manager.CreateDevice(found.Single(i => !i.IsTrainer));
+                manager.Trainer = new dravivioDeviceTrainer(type, manager);
+                Assert.Same(trainer, manager.Trainer.ResistanceControllerDevice);
+
+                // each device listens on a channel of its own
+                WaitFor(() => { InRange(); return Value(strap, dravivioAttribute.HeartRate); }, v => v?.Value == 142);
+                Assert.Equal(dravivioDeviceConnectionStatus.Connected, trainer.ConnectionStatus);
+                Assert.Equal(210, Value(trainer, dravivioAttribute.Power).Value);
+                Assert.Equal(85, Value(trainer, dravivioAttribute.Cadence).Value);
+                Assert.Equal(8.5, Value(trainer, dravivioAttribute.Speed).Value, 3);
+
+                Assert.True(manager.Trainer.SetPower(250));
+                WaitFor(() => { InRange(); return ANT_Common.Received(trainerNumber).LastOrDefault(p => p[0] == 49); }, p => p != null && (p[6] | p[7] << 8) == 250 * 4);
+            }
+            finally
+            {
+                manager.Dispose();
+                ANT_Common.SticksPlugged = 0;
+            }
         }
 
         [Fact]

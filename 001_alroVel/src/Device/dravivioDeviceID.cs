@@ -5,6 +5,7 @@ namespace alroVel.Device
     /// <summary>
     /// Identifier of a device, unique within its connection interface.
     /// </summary>
+    [XmlInclude(typeof(ANT.dravivioDeviceAntID))]
     public class dravivioDeviceID
     {
         protected string sDevID;

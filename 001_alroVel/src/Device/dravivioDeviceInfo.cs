@@ -10,6 +10,7 @@ namespace alroVel.Device
     /// </summary>
     [XmlInclude(typeof(Mock.dravivioDeviceMockInfo))]
     [XmlInclude(typeof(WinBle.WinBleDeviceInfo))]
+    [XmlInclude(typeof(ANT.dravivioDeviceAntInfo))]
     [XmlInclude(typeof(COM.KETTLER.dravivioDeviceComInfoKettler))]
     [XmlInclude(typeof(IP.Cyclus2.dravivioDeviceInfoCyclus2))]
     public class dravivioDeviceInfo

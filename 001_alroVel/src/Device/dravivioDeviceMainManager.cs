@@ -1,3 +1,4 @@
+using alroVel.Device.ANT;
 using alroVel.Device.COM;
 using alroVel.Device.IP;
 using alroVel.Device.Mock;
@@ -18,6 +19,7 @@ namespace alroVel.Device
         private readonly dravivioDeviceMainManagerConfiguration configuration;
         private dravivioDeviceMockManager simulatorManager;
         private WinBleDeviceManager bleManager;
+        private dravivioDeviceAntManager antManager;
         private dravivioDeviceComManager comManager;
         private dravivioDeviceIPManager ipManager;
         private dravivioDeviceTrainer trainer;
@@ -66,6 +68,8 @@ namespace alroVel.Device
                 bleManager.CheckHwEnabled(!SwitchUseBlueGiga);
             }
 
+            antManager = new dravivioDeviceAntManager();
+            RegisterManager(antManager);
             comManager = new dravivioDeviceComManager();
             RegisterManager(comManager);
             ipManager = new dravivioDeviceIPManager();
@@ -92,7 +96,15 @@ namespace alroVel.Device
 
         public override dravivioDeviceManager[] SubManagers
         {
-            get { return new dravivioDeviceManager[] { simulatorManager, BleManagerUsable ? bleManager : null, comManager, ipManager }.Where(m => m != null).ToArray(); }
+            get { return new dravivioDeviceManager[] { simulatorManager, BleManagerUsable ? bleManager : null, antManager, comManager, ipManager }.Where(m => m != null).ToArray(); }
+        }
+
+        /// <summary>
+        /// The devices on the ANT+ sticks.
+        /// </summary>
+        public dravivioDeviceAntManager ANTManager
+        {
+            get { return antManager; }
         }
 
         /// <summary>

@@ -64,7 +64,7 @@ namespace alroVel.Device.PageReader.BLE
         /// <summary>
         /// Revolutions per second from a cumulative count and the time of its last event, both wrapping around.
         /// </summary>
-        private class RevolutionCounter
+        internal class RevolutionCounter
         {
             private readonly uint countMask;
             private readonly double ticksPerSecond;
