@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using alroVel.Activity;
+using alroVel.AR;
 using alroVel.OnlineRace;
 using alroVel.Route;
 using alroVel.Route.RouteRecords;
@@ -221,6 +222,27 @@ namespace alroVel.Tests
                 Assert.Equal("dnf", (string)mine["status"]);
                 await Assert.ThrowsAsync<Api.dravivioApiException>(() => manager.UnregisterFromRace(id));       // started: too late
                 training.Dispose();
+            }
+        }
+
+        [Fact]
+        public async Task ARouteIn3DGetsItsARFileOnceAndTheMultiplayerServerOfItsRide()
+        {
+            using (var api = new TestApiServer())
+            {
+                dravivioUser user = await api.SignIn(new dravivioUserFileBasedManager(), "anna");
+                var routes = new dravivioRouteFileBasedManager(user);
+                dravivioRouteOverview lake = (await routes.GetOrDownloadRoute(2)).OverView;
+                var manager = new dravivioARDataManager();
+                Assert.Null(manager.GetARFile(lake));
+                string file = await manager.GetOrDownloadARFileAsync(lake);
+                Assert.True(File.Exists(file));
+                Assert.Equal(file, manager.GetARFile(lake));
+                Assert.Null(await manager.GetOrDownloadARFileAsync((await routes.GetOrDownloadRoute(1)).OverView));     // no 3D route
+
+                Assert.Equal("127.0.0.1:14325", (await manager.GetServerInfoForRoute(user, 2)).ConnectionString);
+                Assert.Null(await manager.GetServerInfoForRoute(user, 99));
+                Assert.Equal("127.0.0.1:14325", new dravivioARDataManager().ServerInfo.MPServer);        // kept for the next start
             }
         }
 
