@@ -145,7 +145,7 @@ namespace EvriNia.Helper
             return String.Format("{0:0.#} {1}{2}", units, MULTIPLE_UNITS[i], symbol).Trim();
         }
 
-        public static float ConvertByteToGb(Int64 bytes)
+        public static float ConvertByteToGb(this Int64 bytes)
         {
             return ((float) bytes) / BYTE_TO_GB;
         }
