@@ -4,13 +4,14 @@ using System.IO;
 using System.Reflection;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using alroVel;
 using alroVel.Device;
 using alroVel.Device.Mock;
 using alroVel.Tests;
 using alroVel.User;
 using Caliburn.Micro;
-using EvriNia.Settings.Bike;
+using EvriNia.Settings;
 using Xunit;
 
 namespace EvriNia.Tests
@@ -29,6 +30,36 @@ namespace EvriNia.Tests
             }
             Assert.True(done(value), "timed out, last value " + value);
             return value;
+        }
+
+        [Fact]
+        public async Task TheSubscriptionTabOffersPremiumAndTheVoucherToAFreeAccountUntilTheServerGivesPremium()
+        {
+            using (var api = new TestApiServer())
+            {
+                IoC.GetInstance = (type, key) => type == typeof(IEventAggregator) ? new EventAggregator() : null;
+                var users = new dravivioUserFileBasedManager();
+                dravivioUser user = await api.SignIn(users, "ben");
+                var tab = new SubscriptionViewModel(users);
+                tab.Load();
+
+                Assert.Equal("Free", tab.SubscriptionStr);
+                Assert.Null(tab.SubscriptionExpireDays);
+                Assert.True(tab.ShowSubscriptionInfoBuyPremium);
+                Assert.True(tab.ShowVoucher);
+                Assert.False(tab.ShowTrial);
+
+                api.Store.MakePremium(user.Id, DateTime.UtcNow.AddDays(30).AddHours(-1));
+                api.Store.GiveTrial(user.Id, "TRIAL", DateTime.UtcNow.AddDays(2));
+                Assert.True(await TestApiServer.Synchronize(user));
+                Assert.Equal("Premium", tab.SubscriptionStr);
+                Assert.Equal("30 days", tab.SubscriptionExpireDays);
+                Assert.False(tab.ShowSubscriptionInfoBuyPremium);
+                Assert.False(tab.ShowVoucher);
+                Assert.Equal("2 days", tab.TrialExpireDays);
+                Assert.Equal("Trial", SubscriptionViewModel.CreateMainWindowSubscriptionTitle(user.Subscription));
+                tab.Unload();
+            }
         }
 
         [Fact]
