@@ -453,7 +453,7 @@ namespace EvriNia.Routes.PreTraining
         /// <param name="screen">Screen to open window on</param>
         private void CreateWindow(ProfileTrainingView view, System.Windows.Forms.Screen screen)
         {
-            var menu = new TrainingMenuView(view.GetBindModel<ProfileTrainingViewModel>());
+            var menu = new Training.TrainingMenuView(view.GetBindModel<ProfileTrainingViewModel>());
 
             var window = TrainingWindow.CreateWindow(Resources.txtProfileTrainingWindowTitle, view, menu, screen);
 
