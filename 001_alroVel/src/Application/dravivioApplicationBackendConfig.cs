@@ -60,6 +60,11 @@ namespace alroVel
         public static string[] ComPortNames { get; set; }
 
         /// <summary>
+        /// The serial port of the Bluegiga dongle; null for the one Windows lists.
+        /// </summary>
+        public static string BlueGigaPortName { get; set; }
+
+        /// <summary>
         /// The catalogue of the Brinedex devices' firmware (none: a firmware comes only from the user's file).
         /// </summary>
         public static Uri FirmwareServiceUrl { get; set; }

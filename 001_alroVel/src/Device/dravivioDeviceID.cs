@@ -6,6 +6,7 @@ namespace alroVel.Device
     /// Identifier of a device, unique within its connection interface.
     /// </summary>
     [XmlInclude(typeof(ANT.dravivioDeviceAntID))]
+    [XmlInclude(typeof(BlueGiga.dravivioDeviceBlueGigaID))]
     public class dravivioDeviceID
     {
         protected string sDevID;

@@ -11,6 +11,7 @@ namespace alroVel.Device
     [XmlInclude(typeof(Mock.dravivioDeviceMockInfo))]
     [XmlInclude(typeof(WinBle.WinBleDeviceInfo))]
     [XmlInclude(typeof(ANT.dravivioDeviceAntInfo))]
+    [XmlInclude(typeof(BlueGiga.dravivioDeviceInfoBlueGiga))]
     [XmlInclude(typeof(COM.KETTLER.dravivioDeviceComInfoKettler))]
     [XmlInclude(typeof(IP.Cyclus2.dravivioDeviceInfoCyclus2))]
     public class dravivioDeviceInfo

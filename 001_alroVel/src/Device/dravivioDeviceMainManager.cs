@@ -1,4 +1,5 @@
 using alroVel.Device.ANT;
+using alroVel.Device.BlueGiga;
 using alroVel.Device.COM;
 using alroVel.Device.IP;
 using alroVel.Device.Mock;
@@ -19,6 +20,7 @@ namespace alroVel.Device
         private readonly dravivioDeviceMainManagerConfiguration configuration;
         private dravivioDeviceMockManager simulatorManager;
         private WinBleDeviceManager bleManager;
+        private dravivioBlueGigaManager blueGigaManager;
         private dravivioDeviceAntManager antManager;
         private dravivioDeviceComManager comManager;
         private dravivioDeviceIPManager ipManager;
@@ -68,6 +70,10 @@ namespace alroVel.Device
                 bleManager.CheckHwEnabled(!SwitchUseBlueGiga);
             }
 
+            blueGigaManager = new dravivioBlueGigaManager(dravivioBlueGigaHWController.Instance);
+            RegisterManager(blueGigaManager);
+            blueGigaManager.CheckHwEnabled(SwitchUseBlueGiga);
+
             antManager = new dravivioDeviceAntManager();
             RegisterManager(antManager);
             comManager = new dravivioDeviceComManager();
@@ -96,7 +102,15 @@ namespace alroVel.Device
 
         public override dravivioDeviceManager[] SubManagers
         {
-            get { return new dravivioDeviceManager[] { simulatorManager, BleManagerUsable ? bleManager : null, antManager, comManager, ipManager }.Where(m => m != null).ToArray(); }
+            get { return new dravivioDeviceManager[] { simulatorManager, BleManagerUsable ? bleManager : null, blueGigaManager, antManager, comManager, ipManager }.Where(m => m != null).ToArray(); }
+        }
+
+        /// <summary>
+        /// The devices connected through the Bluegiga dongle.
+        /// </summary>
+        public dravivioBlueGigaManager BlueGiga
+        {
+            get { return blueGigaManager; }
         }
 
         /// <summary>
@@ -149,6 +163,7 @@ namespace alroVel.Device
                 configuration.UseBlueGiga = value;
                 if (BleManagerUsable)
                     bleManager.CheckHwEnabled(!value);
+                blueGigaManager?.CheckHwEnabled(value);
                 OnPropertyChanged();
             }
         }

@@ -101,10 +101,11 @@ namespace alroVel.Device.BlueGiga
 
         void CreatePort()
         {
-            string portID = null;
+            string portID = dravivioApplicationBackendConfig.BlueGigaPortName;
             
             try
             {
+                if (portID == null)
                 using (var searcher = new ManagementObjectDisposer())
                 {
                     foreach (ManagementBaseObject mo in searcher.Search("SELECT * FROM Win32_SerialPort"))
@@ -129,7 +130,7 @@ namespace alroVel.Device.BlueGiga
                 CheckHwEnable(false);
                 dravivioApplicationBackend.PublishMessageLastInstance(
                     alroVel.Message.alroVelMessage.CreateWithLink(
-                        alroVelMessageLevel.Error, 
+                        alroVel.Message.alroVelMessageLevel.Error, 
                         Properties.Resources.DeviceBlueGigaWMIScanFail,
                         "https://support.example/desktop-wmibroken"));
             }

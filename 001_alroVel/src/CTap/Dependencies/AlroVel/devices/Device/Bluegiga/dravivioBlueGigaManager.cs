@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ANT_NET;
 namespace alroVel.Device.BlueGiga {
     public class dravivioBlueGigaManager : dravivioDeviceManager {
         private dravivioBlueGigaHWController hw;
