@@ -39,6 +39,14 @@ namespace alroVel.Device.COM
             tmrConnect = new OneTickTimer(ConnectTimerCallback, 2000);
         }
 
+        public override void Dispose()
+        {
+            tmrConnect.Dispose();
+            lock (tempDevices)
+                tempDevices.ForEach(dev => dev.Disconnect());
+            base.Dispose();
+        }
+
         public override bool ScanInProgress
         {
             get { return scanInProgress; }
