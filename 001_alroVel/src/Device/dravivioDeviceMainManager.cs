@@ -102,7 +102,7 @@ namespace alroVel.Device
 
         public override dravivioDeviceManager[] SubManagers
         {
-            get { return new dravivioDeviceManager[] { simulatorManager, BleManagerUsable ? bleManager : null, blueGigaManager, antManager, comManager, ipManager }.Where(m => m != null).ToArray(); }
+            get { return new dravivioDeviceManager[] { simulatorManager, BleManagerUsable ? bleManager : null, SwitchUseBlueGiga ? blueGigaManager : null, antManager, comManager, ipManager }.Where(m => m != null).ToArray(); }
         }
 
         /// <summary>
