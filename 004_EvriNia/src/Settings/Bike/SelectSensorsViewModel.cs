@@ -21,6 +21,8 @@ namespace EvriNia.Settings.Bike
 
         public IInfoWindow InfoWindow { private get; set; }
 
+        public DeviceInterfacesViewModel DeviceInterfaces { get; } = new DeviceInterfacesViewModel();
+
         public BindableCollection<SelectedSensorViewModel> Sensors
         {
             get { return _sensors; }
@@ -51,6 +53,7 @@ namespace EvriNia.Settings.Bike
             Preconditions.CheckArgumentNotNull(deviceManager, "deviceManager");
             _deviceManager = deviceManager;
             _trainerType = trainerType;
+            DeviceInterfaces.Reload(deviceManager);
 
             // another trainer: the devices of the one before go
             if (trainerType != null && (deviceManager.Trainer == null || deviceManager.Trainer.TrainerType.Id != trainerType.Id))
@@ -68,6 +71,13 @@ namespace EvriNia.Settings.Bike
             _deviceManager.StopScanningDevices();
             _deviceManager.ScanForNewDevices(_trainerType);
             NotifyOfPropertyChange(() => ScanInProgress);
+        }
+
+        public void GoBack()
+        {
+            var view = new SelectTrainerView();
+            (view.GetBindModel() as SelectTrainerViewModel).SetManager(_deviceManager);
+            InfoWindow.MainContent = view;
         }
 
         public void Close()
