@@ -9,6 +9,7 @@ using alroVel.Tests;
 using alroVel.User;
 using Caliburn.Micro;
 using EvriNia.Routes;
+using EvriNia.Routes.Messages;
 using Xunit;
 
 namespace EvriNia.Tests
@@ -16,6 +17,16 @@ namespace EvriNia.Tests
     [Collection(TestDataDir.Collection)]
     public class RouteScreensTests
     {
+        private sealed class Received<T> : IHandle<T>
+        {
+            public readonly TaskCompletionSource<T> Message = new TaskCompletionSource<T>();
+
+            public void Handle(T message)
+            {
+                Message.TrySetResult(message);
+            }
+        }
+
         /// <summary>The app's container as the bootstrapper fills it, for the route screens.</summary>
         private static async Task<(dravivioRouteManager routes, EventAggregator messenger)> SignIn(TestApiServer api, dravivioApplicationBackend backend)
         {
@@ -52,10 +63,15 @@ namespace EvriNia.Tests
             using (var backend = new dravivioApplicationBackend())
             {
                 var (routes, messenger) = await SignIn(api, backend);
+                var categories = new CategoriesViewModel();
+                categories.Load();
+                Task listed = Changed(categories, nameof(categories.Categories), () => categories.Categories?.Any() == true);
                 Assert.True(await TestApiServer.Synchronize(routes));
+                await listed;
+                Assert.Equal(new[] { "Popular", "Created", "Favourites", "Mountains" }, categories.Categories.Select(c => c.Name));
 
                 // Popular opens sorted by rating
-                var model = new CategoryRoutesViewModel(routes.Categories.First(c => c.Name == "Popular"));
+                var model = new CategoryRoutesViewModel(categories.Categories.First());
                 var filter = new RouteFilterViewModel();
                 model.SetData(filter);
                 Task loaded = Changed(model, nameof(model.Routes), () => model.Routes?.Length > 0);
@@ -68,6 +84,7 @@ namespace EvriNia.Tests
                 filter.MaxGrade = MaxGrade.Five;
                 Assert.Equal("Lake Loop", Assert.Single(model.Routes).Name);
                 model.Unload();
+                categories.Unload();
             }
         }
 
@@ -96,6 +113,63 @@ namespace EvriNia.Tests
                 Assert.Equal("Passo Giau", Assert.Single(model.Routes).Name);
                 model.Unload();
                 video.DeleteVideo();
+            }
+        }
+
+        [Fact]
+        public async Task SearchBarFindsRoutesByItsFilterAndTheMapViewSortsThem()
+        {
+            using (var api = new TestApiServer())
+            using (var backend = new dravivioApplicationBackend())
+            {
+                var (routes, messenger) = await SignIn(api, backend);
+                var bar = new SearchBarViewModel(true);
+                var sent = new Received<SearchRoutesMessage>();
+                messenger.Subscribe(sent);
+
+                bar.RouteName = "pa";
+                bar.Search();
+                Assert.True(bar.ShowRouteNameError);
+                Assert.False(sent.Message.Task.IsCompleted);
+
+                bar.RouteName = "";
+                bar.AuthorName = "ben";
+                bar.Search();
+                Assert.False(bar.ShowRouteNameError);
+                SearchRoutesMessage message = await sent.Message.Task.WaitAsync(TimeSpan.FromSeconds(5));
+
+                // the categories page opens the map view with the bar's search
+                var model = new BrowseRoutesViewModel(message);
+                await Changed(model, nameof(model.Routes), () => model.Routes.Count > 0);
+                Assert.Equal(new[] { "Harbour Sprint", "Passo Giau" }, model.Routes.Select(r => r.Name));
+                model.Unsubscribe();
+            }
+        }
+
+        [Fact]
+        public async Task RouteDetailShowsRecordsAndVideoAndAddsTheRouteToFavourites()
+        {
+            using (var api = new TestApiServer())
+            using (var backend = new dravivioApplicationBackend())
+            {
+                var (routes, messenger) = await SignIn(api, backend);
+                dravivioRouteOverview giau = Assert.Single(await routes.DownloadRouteOverviews(1));
+                var refreshed = new Received<RefreshRoutesMessage>();
+                messenger.Subscribe(refreshed);
+
+                var detail = new RouteDetailViewModel(giau, 3);
+                await Changed(detail, nameof(detail.ContentLoaded), () => detail.ContentLoaded);
+                Assert.Equal(new[] { "ben", "anna" }, detail.RouteRecords.Select(r => r.UserName));
+                Assert.Equal(TimeSpan.FromSeconds(280), detail.RouteRecord);
+                detail.Load();
+                Assert.True(detail.CanStartDownloadVideo);
+
+                Assert.False(giau.IsFavourite);
+                detail.AddToFavourites();
+                await refreshed.Message.Task.WaitAsync(TimeSpan.FromSeconds(30));
+                Assert.True(giau.IsFavourite);
+                Assert.True(Assert.Single(await routes.DownloadRouteOverviews(1)).IsFavourite);
+                detail.Unload();
             }
         }
     }
