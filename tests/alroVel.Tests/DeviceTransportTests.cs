@@ -6,7 +6,6 @@ using alroVel.Device.COM.KETTLER;
 using alroVel.Device.IP;
 using alroVel.Device.Trainer;
 using ANT_Managed_Library;
-using BLED112;
 using Cyclus2;
 using Kettler;
 using Xunit;
