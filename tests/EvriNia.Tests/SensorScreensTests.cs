@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using alroVel.Device;
 using alroVel.Device.Mock;
 using alroVel.Device.Trainer;
@@ -63,6 +64,37 @@ namespace EvriNia.Tests
                 Assert.Empty(manager.Devices);
                 Assert.Null(manager.Trainer.ResistanceControllerDevice);
                 list.Unload();
+            }
+        }
+
+        [Fact]
+        public async Task TheTrainerPickedInTheTrainerSelectionIsTheBikesTrainerAfterARestart()
+        {
+            using (var api = new TestApiServer())
+            {
+                IoC.GetInstance = (type, key) => type == typeof(IEventAggregator) ? new EventAggregator() : null;
+                dravivioUser user = await api.SignIn(new dravivioUserFileBasedManager(), "anna");
+                var trainers = new dravivioTrainerFileBasedManager();
+                Assert.True(await TestApiServer.Synchronize(trainers));
+
+                // the brand's trainers listed, the one picked goes to the sensors list, which makes it the bike's trainer;
+                // the user is saved when the selection's window closes
+                var selection = new SelectTrainerViewModel(trainers);
+                selection.SetManager(user.DeviceManager);
+                selection.SelectBrand(selection.Brands.Single(b => b.Name == "Other"));
+                dravivioTrainerType fluid = selection.Trainers.Single(t => t.Name == "Fluid Trainer");
+                new SelectSensorsViewModel().SetData(user.DeviceManager, fluid);
+                user.SaveWithoutSynchronization();
+                user.SetDeviceManagerEnable(false);
+
+                // the next start reads the user back: the bike's trainer is the fluid trainer with its power curve
+                var users = new dravivioUserFileBasedManager();
+                users.LoggedUser = users.GetUserById(user.Id);
+                dravivioDeviceTrainer trainer = users.LoggedUser.DeviceManager.Trainer;
+                Assert.Equal(fluid.Id, trainer.TrainerType.Id);
+                Assert.True(trainer.GetPowerFromSpeed(10, out double power));
+                Assert.Equal(210.8, power, 1);
+                users.LoggedUser = null;
             }
         }
     }
