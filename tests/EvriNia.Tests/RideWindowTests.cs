@@ -25,21 +25,34 @@ namespace EvriNia.Tests
                 Assert.True(DateTime.Now < end, "timed out");
         }
 
+        /// <summary>The simulator as the user's trainer, with the power and heart rate sensors it finds as real ones.</summary>
+        internal static void ConnectSimulator(dravivioUser user)
+        {
+            user.SetDeviceManagerEnable(true);
+            dravivioDeviceMainManager devices = user.DeviceManager;
+            dravivioTrainerType simulator = dravivioMockTrainerTypeFactory.CreateTrainerTypes()[0];
+            dravivioApplicationBackendConfig.MockDeviceAsReal = true;
+            try
+            {
+                Assert.True(devices.ScanForNewDevices(simulator));
+                WaitFor(() => !devices.ScanInProgress);
+            }
+            finally
+            {
+                dravivioApplicationBackendConfig.MockDeviceAsReal = false;
+            }
+            foreach (var info in devices.DiscoveredDevices.Where(i => i.SupportedAttributes.Count > 0).ToArray())
+                devices.CreateDevice(info);
+            devices.Trainer = new dravivioDeviceTrainer(simulator, devices);
+        }
+
         [Fact]
         public async Task LiveDataPanelShowsTheRidersValuesAsARouteIsRidden()
         {
             using (var api = new TestApiServer())
             {
                 dravivioUser user = await api.SignIn(new dravivioUserFileBasedManager(), "anna");
-                user.SetDeviceManagerEnable(true);
-                dravivioDeviceMainManager devices = user.DeviceManager;
-                dravivioTrainerType simulator = dravivioMockTrainerTypeFactory.CreateTrainerTypes()[0];
-                Assert.True(devices.ScanForNewDevices(simulator));
-                WaitFor(() => !devices.ScanInProgress);
-                foreach (var info in devices.DiscoveredDevices.Where(i => i.SupportedAttributes.Count > 0).ToArray())
-                    devices.CreateDevice(info);
-                devices.Trainer = new dravivioDeviceTrainer(simulator, devices);
-
+                ConnectSimulator(user);
                 dravivioRoute route = await new dravivioRouteFileBasedManager(user).GetOrDownloadRoute(1);
                 var training = new dravivioTrainingProfile(route, false);
                 var rider = new dravivioTrainingProfileLocalUser(training, user, new dravivioActivityFileBasedManager(user));
@@ -52,6 +65,7 @@ namespace EvriNia.Tests
                 Assert.True(panel.Power.FTP > 0);
                 Assert.True(panel.Power.Avg > 0 && panel.Power.Max >= panel.Power.Avg);
                 Assert.True(panel.Cadence.Current > 0);
+                Assert.True(panel.HeartRate.Current > 0 && panel.HeartRate.Max > 0);
                 double shown = panel.DistanceWork.Distance;
                 Assert.InRange(shown, 0.005, rider.Distance / 1000);     // in km, as the rider rode it
                 Assert.True(panel.DistanceWork.Work > 0);

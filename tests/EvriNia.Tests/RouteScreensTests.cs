@@ -1,15 +1,19 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using alroVel;
 using alroVel.Route;
 using alroVel.Route.RouteVideo;
 using alroVel.Tests;
+using alroVel.Training.Profile;
 using alroVel.User;
 using Caliburn.Micro;
 using EvriNia.Routes;
 using EvriNia.Routes.Messages;
+using EvriNia.Routes.PreTraining;
+using EvriNia.Training;
 using Xunit;
 
 namespace EvriNia.Tests
@@ -170,6 +174,32 @@ namespace EvriNia.Tests
                 Assert.True(giau.IsFavourite);
                 Assert.True(Assert.Single(await routes.DownloadRouteOverviews(1)).IsFavourite);
                 detail.Unload();
+            }
+        }
+
+        [Fact]
+        public async Task PretrainingBuildsTheRouteTrainingOnTheMockTrainer()
+        {
+            using (var api = new TestApiServer())
+            using (var backend = new dravivioApplicationBackend())
+            {
+                var (routes, messenger) = await SignIn(api, backend);
+                RideWindowTests.ConnectSimulator(backend.LoggedUser);
+                Func<Type, string, object> container = IoC.GetInstance;
+                IoC.GetInstance = (type, key) => type == typeof(TrainerCheckViewModel) ? new TrainerCheckViewModel(backend.Users)
+                    : type == typeof(PretrainingCheckerViewModel) ? new PretrainingCheckerViewModel(backend.Users) : container(type, key);
+                dravivioRouteOverview giau = Assert.Single(await routes.DownloadRouteOverviews(1));
+                var model = new PretrainingViewModel(giau);
+                Assert.True(model.TrainerCheck.CheckTrainer());
+
+                // the start (Handle of StartRouteTrainingRequest) builds the training with CreateTraining, then its
+                // riders with the ride windows (WPF, which does not run here)
+                dravivioRoute route = await IoC.Get<RouteService>().GetOrDownloadRoute(giau);
+                var training = (dravivioTrainingProfile)typeof(PretrainingViewModel).GetMethod("CreateTraining", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(model, new object[] { route, true });
+                Assert.Same(training, backend.RunningTraining);
+                Assert.Same(route, training.Route);
+                Assert.True(training.RaceMode);
             }
         }
     }
