@@ -58,7 +58,7 @@ namespace Caliburn.Micro
             foreach (KeyValuePair<string, object> name in new List<KeyValuePair<string, object>>(names))
             {
                 var element = name.Value as FrameworkElement;
-                if (element == null || element == view)
+                if (element == null)
                 {
                     continue;
                 }
