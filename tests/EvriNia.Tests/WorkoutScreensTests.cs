@@ -85,12 +85,13 @@ namespace EvriNia.Tests
                 model.SetData(filter);
                 Task loaded = Changed(model, nameof(model.Workouts), () => model.Workouts?.Length > 0);
                 model.Load();
+                filter.WorkoutType = dravivioWorkoutType.FTP;       // chosen while the list synchronizes
                 await loaded;
                 Assert.Equal("Endurance", model.CategoryName);
-                Assert.Equal(new[] { "Hill Repeats", "Sweet Spot 3x10" }, model.Workouts.Select(w => w.Name));
-
-                filter.WorkoutType = dravivioWorkoutType.FTP;
                 Assert.Equal("Sweet Spot 3x10", Assert.Single(model.Workouts).Name);
+
+                filter.WorkoutType = dravivioWorkoutType.Any;
+                Assert.Equal(new[] { "Hill Repeats", "Sweet Spot 3x10" }, model.Workouts.Select(w => w.Name));
                 model.Unload();
                 categories.Unload();
             }

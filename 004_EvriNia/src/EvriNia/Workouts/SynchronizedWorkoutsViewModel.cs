@@ -50,7 +50,7 @@ namespace EvriNia.Workouts
         protected override void LoadWorkouts()
         {
             _all = _managerList.ToArray();                          
-            Handle(FilterWorkoutsMessage.All);
+            Handle(lastFilterMessage ?? FilterWorkoutsMessage.All);
         }
     }
 }
