@@ -6,6 +6,7 @@ using alroVel;
 using alroVel.Api;
 using alroVel.User;
 using alroVel.User.Subscription;
+using Caliburn.Micro;
 using EvriNia.Helper;
 using EvriNia.Main;
 using EvriNia.User;
@@ -32,7 +33,7 @@ namespace EvriNia.Dashboard
             _usersManager = usersManager;
 
             _usersManager.LoggedUserChanged += UsersManager_LoggedUserChanged;
-            UsersManager_LoggedUserChanged(_usersManager.LoggedUser, null);
+            UsersManager_LoggedUserChanged(null, _usersManager.LoggedUser);
 
             dravivioApiOperation.ApiConnectedChanged += ApiOperation_ApiConnectedChanged;
             ApiOperation_ApiConnectedChanged(dravivioApiOperation.ApiConnected);

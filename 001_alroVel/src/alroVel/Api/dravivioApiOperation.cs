@@ -23,6 +23,11 @@ namespace alroVel.Api
 
 		public event OAuthOperationAction onFinish;
 
+		/// <summary>Whether the server answered the last call; ApiConnectedChanged tells each change.</summary>
+		public static bool ApiConnected { get; private set; }
+
+		public static event Action<bool> ApiConnectedChanged;
+
 		protected List<QueryParameter> parameters = new List<QueryParameter>();
 
 		public dravivioApiOperation(dravivioUser loggedUser) : base(loggedUser)
@@ -95,11 +100,13 @@ namespace alroVel.Api
 		{
 			await Task.Yield();
 			parameters.Clear();
+			bool answered = false;
 			try
 			{
 				SetUpParameters();
 				using (HttpResponseMessage response = await SendAsync(HttpMethod, MethodUri, parameters).ConfigureAwait(false))
 				{
+					answered = true;
 					string text = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 					JToken json = string.IsNullOrEmpty(text) ? null : dravivioJsonConvertor.Parse(new StringReader(text));
 					if (response.IsSuccessStatusCode)
@@ -119,6 +126,11 @@ namespace alroVel.Api
 			catch (Exception e)
 			{
 				Fail(e);
+			}
+			if (ApiConnected != answered)
+			{
+				ApiConnected = answered;
+				ApiConnectedChanged?.Invoke(answered);
 			}
 			if (!Success)
 			{
