@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using alroVel.Challenge;
@@ -25,26 +24,26 @@ namespace EvriNia.Tests
                 IoC.GetInstance = (type, key) => type == typeof(IEventAggregator) ? new EventAggregator()
                     : type == typeof(dravivioChallengeManager) ? challenges : null;
 
-                var summer = new ChallengeRightBarViewModel(challenges.ChallengeInfos.Single(c => c.Ongoing));
-                Assert.True(summer.CanRegister);
-                await summer.Register();
-                Assert.True(summer.IsSigned);
-                Assert.False(summer.CanRegister);
-                Assert.Contains(api.Store.All("challengeregistrations"), o => (int)o["userid"] == user.Id && (int)o["challengeid"] == summer.Challenge.ID);
-
-                var winter = new ChallengeRightBarViewModel(challenges.GetChallengeInfoById(2));
+                // the detail's view makes its right bar, then its model, which downloads the challenge's detail; the bar loads with the view
+                dravivioChallengeInfo winter = challenges.GetChallengeInfoById(2);
+                var bar = new ChallengeRightBarViewModel(winter);
                 var friendsShown = new TaskCompletionSource<bool>();
-                PropertyChangedEventHandler changed = (s, e) => { if (e.PropertyName == nameof(winter.Friends)) friendsShown.TrySetResult(true); };
-                winter.PropertyChanged += changed;
-                winter.Load();
-                Assert.Null(winter.Friends);
-                Assert.True(challenges.BeginDownloadChallengeDetail(2));
+                bar.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(bar.Friends)) friendsShown.TrySetResult(true); };
+                new ChallengeDetailViewModel(winter);
+                bar.Load();
                 Assert.True(await friendsShown.Task.WaitAsync(TimeSpan.FromSeconds(30)));
-                dravivioChallengeFriendInfo ben = Assert.Single(winter.Friends);
-                await winter.Invite(ben);
+
+                Assert.True(bar.CanRegister);
+                await bar.Register();
+                Assert.True(bar.IsSigned);
+                Assert.False(bar.CanRegister);
+                Assert.Contains(api.Store.All("challengeregistrations"), o => (int)o["userid"] == user.Id && (int)o["challengeid"] == winter.ID);
+
+                dravivioChallengeFriendInfo ben = Assert.Single(bar.Friends);
+                await bar.Invite(ben);
                 Assert.True(ben.IsInvited);
-                Assert.Contains(api.Store.All("challengeinvitations"), o => (int)o["toid"] == ben.UserID && (int)o["challengeid"] == 2);
-                winter.Unload();
+                Assert.Contains(api.Store.All("challengeinvitations"), o => (int)o["toid"] == ben.UserID && (int)o["challengeid"] == winter.ID);
+                bar.Unload();
             }
         }
     }

@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using alroVel;
@@ -38,14 +37,15 @@ namespace EvriNia.Tests
                 Assert.Equal("Harbour Sprint Cup", Assert.Single(mine.Races).Name);
                 Assert.Equal("Harbour Sprint Cup", Assert.Single(finished.Races).Name);
 
-                // the race detail registers through the manager; the list's refresh synchronizes the races again
+                // a race's detail (opened from the list) registers through the manager and refreshes the race
+                // (its RegisterOrEnter itself first hides the notification, a WPF visual); the list's refresh button lists it among my races
                 dravivioOnlineRace race = scheduled.Races[1];
                 await races.RegisterToRace(race.Id, null);
+                Assert.True(await new OnlineRaceRefresher(race.Id).RefreshOnceAsync());
+                Assert.True(race.IsRiderRegistered(user.Id));
                 var refreshed = new TaskCompletionSource<bool>();
-                PropertyChangedEventHandler changed = (s, e) => { if (e.PropertyName == nameof(mine.Races)) refreshed.TrySetResult(true); };
-                mine.PropertyChanged += changed;
-                races.ClearCache();
-                races.ForceSynchronize();
+                mine.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(mine.Races)) refreshed.TrySetResult(true); };
+                new OnlineRacesViewModel().RefreshList();
                 Assert.True(await refreshed.Task.WaitAsync(TimeSpan.FromSeconds(30)));
                 Assert.Equal(new[] { "Giau Morning Race", "Harbour Sprint Cup" }, mine.Races.Select(r => r.Name));
                 mine.Unload();
