@@ -1,6 +1,4 @@
-using System;
 using System.Linq;
-using alroVel.Device.BLE;
 using alroVel.Device.Command;
 using alroVel.Device.PageReader;
 
@@ -15,16 +13,8 @@ namespace alroVel.Device.ANT
     {
         private static readonly log4net.ILog log = dravivioLogger.GetLogger(System.Reflection.MethodBase.GetCurrentMethod());
 
-        private const byte ReservedByte = 0xFF;
-        private const double ResistanceSetIntervalInSec = 2;
-        private const double UserConfigurationIntervalInSec = 300;
-
         private readonly dravivioDeviceFECReader reader = new dravivioDeviceFECReader();
-        private int resistanceWat = 100;
-        private float resistanceSlope;
-        private dravivioDeviceTrainerControlMode resistanceMode = dravivioDeviceTrainerControlMode.PowerControl;
-        private DateTime lastSendResistance = DateTime.MinValue;
-        private DateTime lastSendUserSettings = DateTime.MinValue;
+        private readonly dravivioDeviceFECControl control = new dravivioDeviceFECControl();
 
         public dravivioDeviceAntFitnessEquipment(dravivioDeviceAntInfo info) : base(info)
         {
@@ -37,44 +27,12 @@ namespace alroVel.Device.ANT
 
         protected override void SetSupportedCommands()
         {
-            supportedCommands = new[]
-            {
-                dravivioDeviceCommandType.SetPower,
-                dravivioDeviceCommandType.SetSlope,
-                dravivioDeviceCommandType.GetResistanceControlType,
-                dravivioDeviceCommandType.SetResistanceControlType
-            };
+            supportedCommands = dravivioDeviceFECControl.Commands;
         }
 
         public override bool StartCommand(dravivioDeviceCommand cmd)
         {
-            if (!base.StartCommand(cmd))
-                return false;
-
-            switch (cmd.CommandType)
-            {
-                case dravivioDeviceCommandType.SetPower:
-                    if (cmd.Parameter == null)
-                        return false;
-                    resistanceWat = (int)cmd.Parameter;
-                    break;
-                case dravivioDeviceCommandType.SetSlope:
-                    if (cmd.Parameter == null)
-                        return false;
-                    resistanceSlope = (float)cmd.Parameter;
-                    break;
-                case dravivioDeviceCommandType.GetResistanceControlType:
-                    FinishCommandWithResult(cmd, new dravivioDeviceCommandResult<dravivioDeviceTrainerControlMode>(true, resistanceMode));
-                    return true;
-                case dravivioDeviceCommandType.SetResistanceControlType:
-                    if (cmd.Parameter == null)
-                        return false;
-                    resistanceMode = (dravivioDeviceTrainerControlMode)cmd.Parameter;
-                    break;
-            }
-            lastSendResistance = DateTime.MinValue;
-            FinishCommandWithResult(cmd, new dravivioDeviceCommandResult(true));
-            return true;
+            return base.StartCommand(cmd) && control.StartCommand(cmd, FinishCommandWithResult);
         }
 
         protected override void ReceiveRawData(byte[] data, ANT_Managed_Library.ANT_Channel channel)
@@ -83,19 +41,9 @@ namespace alroVel.Device.ANT
             if (values != null)
                 RecordValues(values, ReaderSource.FTMS);
 
-            if (DateTime.Now.Subtract(lastSendUserSettings).TotalSeconds > UserConfigurationIntervalInSec)
-            {
-                var environment = Settings as dravivioDeviceUserDefinedEnvironment;
-                Send(channel, BkoolBleController.UserConfigurationCommandWithUserWeight(environment?.User.Weight ?? 75, environment?.Bike.Weight ?? 10));
-                lastSendUserSettings = DateTime.Now;
-            }
-            else if (DateTime.Now.Subtract(lastSendResistance).TotalSeconds > ResistanceSetIntervalInSec)
-            {
-                Send(channel, resistanceMode == dravivioDeviceTrainerControlMode.PowerControl
-                    ? BkoolBleController.TargetPowerCommand(ReservedByte, resistanceWat)
-                    : BkoolBleController.TrackResistanceCommand(ReservedByte, resistanceSlope, 0.004));
-                lastSendResistance = DateTime.Now;
-            }
+            byte[] page = control.NextPage(Settings);
+            if (page != null)
+                Send(channel, page);
         }
 
         private void Send(ANT_Managed_Library.ANT_Channel channel, byte[] page)

@@ -16,16 +16,9 @@ namespace alroVel.Device.BLE
         private const byte AntSync = 0xA4;
         private const byte AntAcknowledgedData = 0x4F;
         private const byte AntChannel = 0x05;
-        private const byte ReservedByte = 0xFF;
-        private const double ResistanceSetIntervalInSec = 2;
-        private const double UserConfigurationIntervalInSec = 300;
 
         private readonly dravivioDeviceFECReader reader = new dravivioDeviceFECReader();
-        private int resistanceWat = 100;
-        private float resistanceSlope;
-        private dravivioDeviceTrainerControlMode resistanceMode = dravivioDeviceTrainerControlMode.PowerControl;
-        private DateTime lastSendResistance = DateTime.MinValue;
-        private DateTime lastSendUserSettings = DateTime.MinValue;
+        private readonly dravivioDeviceFECControl control = new dravivioDeviceFECControl();
 
         public TacxBleController(BleDeviceBase device) : base(device)
         {
@@ -33,48 +26,12 @@ namespace alroVel.Device.BLE
 
         public override dravivioDeviceCommandType[] GetSupportedCommands()
         {
-            return base.GetSupportedCommands().Concat(new[]
-            {
-                dravivioDeviceCommandType.SetPower,
-                dravivioDeviceCommandType.SetSlope,
-                dravivioDeviceCommandType.GetResistanceControlType,
-                dravivioDeviceCommandType.SetResistanceControlType
-            }).ToArray();
+            return base.GetSupportedCommands().Concat(dravivioDeviceFECControl.Commands).ToArray();
         }
 
         public override bool StartCommand(dravivioDeviceCommand cmd)
         {
-            if (!base.StartCommand(cmd))
-                return false;
-
-            switch (cmd.CommandType)
-            {
-                case dravivioDeviceCommandType.SetPower:
-                    if (cmd.Parameter == null)
-                        return false;
-                    resistanceWat = (int)cmd.Parameter;
-                    lastSendResistance = DateTime.MinValue;
-                    FinishCommandWithResult(cmd, new dravivioDeviceCommandResult(true));
-                    break;
-                case dravivioDeviceCommandType.SetSlope:
-                    if (cmd.Parameter == null)
-                        return false;
-                    resistanceSlope = (float)cmd.Parameter;
-                    lastSendResistance = DateTime.MinValue;
-                    FinishCommandWithResult(cmd, new dravivioDeviceCommandResult(true));
-                    break;
-                case dravivioDeviceCommandType.GetResistanceControlType:
-                    FinishCommandWithResult(cmd, new dravivioDeviceCommandResult<dravivioDeviceTrainerControlMode>(true, resistanceMode));
-                    break;
-                case dravivioDeviceCommandType.SetResistanceControlType:
-                    if (cmd.Parameter == null)
-                        return false;
-                    resistanceMode = (dravivioDeviceTrainerControlMode)cmd.Parameter;
-                    lastSendResistance = DateTime.MinValue;
-                    FinishCommandWithResult(cmd, new dravivioDeviceCommandResult(true));
-                    break;
-            }
-            return true;
+            return base.StartCommand(cmd) && control.StartCommand(cmd, FinishCommandWithResult);
         }
 
         public override void ReceiveData(Guid characteristic, byte[] data)
@@ -86,19 +43,9 @@ namespace alroVel.Device.BLE
             if (data.Length >= 12 && data[0] == AntSync)
                 RecordData(reader.ReceiveData(data.Skip(4).Take(8).ToArray()), ReaderSource.FTMS);
 
-            if (DateTime.Now.Subtract(lastSendUserSettings).TotalSeconds > UserConfigurationIntervalInSec)
-            {
-                var environment = Settings as dravivioDeviceUserDefinedEnvironment;
-                Send(BkoolBleController.UserConfigurationCommandWithUserWeight(environment?.User.Weight ?? 75, environment?.Bike.Weight ?? 10));
-                lastSendUserSettings = DateTime.Now;
-            }
-            else if (DateTime.Now.Subtract(lastSendResistance).TotalSeconds > ResistanceSetIntervalInSec)
-            {
-                Send(resistanceMode == dravivioDeviceTrainerControlMode.PowerControl
-                    ? BkoolBleController.TargetPowerCommand(ReservedByte, resistanceWat)
-                    : BkoolBleController.TrackResistanceCommand(ReservedByte, resistanceSlope, 0.004));
-                lastSendResistance = DateTime.Now;
-            }
+            byte[] page = control.NextPage(Settings);
+            if (page != null)
+                Device.WriteCharacteristicData(BleApi.GUID_CHAR_TACX_FEC_WRITE, AntMessage(page));
         }
 
         /// <summary>
@@ -110,11 +57,6 @@ namespace alroVel.Device.BLE
             message.AddRange(page);
             message.Add(message.Aggregate((byte)0, (x, b) => (byte)(x ^ b)));
             return message.ToArray();
-        }
-
-        private void Send(byte[] page)
-        {
-            Device.WriteCharacteristicData(BleApi.GUID_CHAR_TACX_FEC_WRITE, AntMessage(page));
         }
     }
 }
