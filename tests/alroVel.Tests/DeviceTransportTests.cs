@@ -6,6 +6,7 @@ using alroVel.Device.COM.KETTLER;
 using alroVel.Device.IP;
 using alroVel.Device.Trainer;
 using ANT_Managed_Library;
+using BLED112;
 using Cyclus2;
 using Kettler;
 using Xunit;
@@ -68,6 +69,40 @@ namespace alroVel.Tests
             {
                 manager.Dispose();
                 ANT_Common.SticksPlugged = 0;
+            }
+        }
+
+        [Fact]
+        public void BluegigaDongleFindsAHeartRateStrapConnectsToItAndReadsItsNotifications()
+        {
+            var type = new dravivioTrainerType { Id = 3, Name = "Smart Trainer (FTMS)", Brand = "Other", TrainerClass = dravivioTrainerTypeClass.FTMS_SMART };
+            var strap = new Peripheral(new byte[] { 6, 5, 4, 3, 2, 1 }, "HRM strap", (0x180D, new ushort[] { 0x2A37 }));
+            using (var dongle = new Bled112Dongle())
+            {
+                dongle.Add(strap);
+                dravivioApplicationBackendConfig.BlueGigaPortName = dongle.PortName;
+                var manager = UserDevices();
+                try
+                {
+                    manager.SwitchUseBlueGiga = true;
+                    WaitFor(() => manager.BlueGiga.IsBlueGigaInserted, inserted => inserted);
+                    Assert.True(manager.ScanForNewDevices(type));
+                    var info = WaitFor(() => manager.DiscoveredDevices.OfType<dravivioDeviceInfoBlueGiga>().FirstOrDefault(), i => i != null);
+                    Assert.Equal("HRM strap", info.Name);
+                    Assert.False(info.IsTrainer);
+                    Assert.Contains(dravivioAttribute.HeartRate, info.SupportedAttributes);
+                    manager.StopScanningDevices();
+
+                    var device = manager.CreateDevice(info);
+                    WaitFor(() => device.ConnectionStatus, s => s == dravivioDeviceConnectionStatus.Connected, 30);
+                    WaitFor(() => { dongle.Notify(strap, 0x2A37, new byte[] { 0, 142 }); return Value(device, dravivioAttribute.HeartRate); }, v => v?.Value == 142);
+                }
+                finally
+                {
+                    manager.SwitchUseBlueGiga = false;
+                    manager.Dispose();
+                    dravivioApplicationBackendConfig.BlueGigaPortName = null;
+                }
             }
         }
 

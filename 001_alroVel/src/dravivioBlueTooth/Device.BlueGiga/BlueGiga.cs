@@ -299,7 +299,8 @@ namespace alroVel.Device.BlueGiga
         {
             if (serialAPI == null)
             {
-                CreatePort();
+                lock (this)
+                    CreatePort();
                 if (serialAPI != null)
                 {
                     log.Info($"BlueGiga HW detected and configured at: {serialAPI?.PortName}");
