@@ -217,6 +217,13 @@ namespace alroVel.Device
             return SubManagers.Any(mgr => mgr.DestroyDevice(dev));
         }
 
+        public override void Dispose()
+        {
+            base.Dispose();
+            if (!SwitchUseBlueGiga)
+                blueGigaManager.Dispose();
+        }
+
         private void SubManager_NewDeviceDiscovered(dravivioDeviceInfo info)
         {
             AddDiscoveredItem(info);
