@@ -22,11 +22,6 @@ namespace EvriNia.Training.CurrentDataPanel
             }
         }
 
-        public dravivioGear SelectedGear
-        {
-            get { return _gears?.SelectedGear; }
-        }
-
         public int SelectedGearNumber
         {
             get { return _gears == null ? 0 : _gears.SelectedGearIndex + 1; }
@@ -39,12 +34,11 @@ namespace EvriNia.Training.CurrentDataPanel
             _gears = gears;
             if (_gears != null)
                 _gears.SelectedGearChanged += Gears_SelectedGearChanged;
-            Gears_SelectedGearChanged(SelectedGear);
+            NotifyOfPropertyChange(nameof(SelectedGearNumber));
         }
 
         private void Gears_SelectedGearChanged(dravivioGear gear)
         {
-            NotifyOfPropertyChange(nameof(SelectedGear));
             NotifyOfPropertyChange(nameof(SelectedGearNumber));
         }
     }
