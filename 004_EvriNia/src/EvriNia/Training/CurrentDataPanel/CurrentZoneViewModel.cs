@@ -1,4 +1,3 @@
-using System.Drawing;
 using Caliburn.Micro;
 using alroVel.User;
 
@@ -16,18 +15,12 @@ namespace EvriNia.Training.CurrentDataPanel
             get { return _zone == null ? 0 : _zone.Id; }
         }
 
-        public Color Color
-        {
-            get { return _zone == null ? dravivioUserZone.DefaultColor : _zone.Color; }
-        }
-
         public void Update(dravivioUserZone zone)
         {
             if (_zone == zone)
                 return;
             _zone = zone;
             NotifyOfPropertyChange(nameof(Number));
-            NotifyOfPropertyChange(nameof(Color));
         }
     }
 }
