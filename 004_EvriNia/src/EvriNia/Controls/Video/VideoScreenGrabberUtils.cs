@@ -11,19 +11,14 @@ namespace EvriNia.Controls.Video
     /// </summary>
     public static class VideoScreenGrabberUtils
     {
-        public static readonly TimeSpan DefaultPosition = TimeSpan.FromSeconds(10);
-        public static readonly TimeSpan DefaultTimeout = TimeSpan.FromSeconds(10);
-        public const int DefaultWidth = 320;
-        public const int DefaultHeight = 180;
+        private const int Width = 320;
+        private const int Height = 180;
 
-        public static Task<ImageSource> GrabScreenWithDefaults(string path)
+        /// <summary>The frame 10 s from the start (the middle of a shorter video).</summary>
+        /// <exception cref="TimeoutException">The video did not open in 10 s.</exception>
+        public static async Task<ImageSource> GrabScreenWithDefaults(string path)
         {
-            return GrabScreen(path, DefaultPosition, DefaultWidth, DefaultHeight, DefaultTimeout);
-        }
-
-        /// <exception cref="TimeoutException">The video did not open in time.</exception>
-        public static async Task<ImageSource> GrabScreen(string path, TimeSpan position, int width, int height, TimeSpan timeout)
-        {
+            TimeSpan position = TimeSpan.FromSeconds(10);
             var player = new MediaPlayer { IsMuted = true, ScrubbingEnabled = true };
             var opened = new TaskCompletionSource<bool>();
             player.MediaOpened += (s, e) => opened.TrySetResult(true);
@@ -31,7 +26,7 @@ namespace EvriNia.Controls.Video
             try
             {
                 player.Open(new Uri(path));
-                await opened.Task.WaitAsync(timeout);
+                await opened.Task.WaitAsync(TimeSpan.FromSeconds(10));
 
                 player.Pause();
                 if (player.NaturalDuration.HasTimeSpan && player.NaturalDuration.TimeSpan < position)
@@ -42,9 +37,9 @@ namespace EvriNia.Controls.Video
                 var visual = new DrawingVisual();
                 using (DrawingContext context = visual.RenderOpen())
                 {
-                    context.DrawVideo(player, new Rect(0, 0, width, height));
+                    context.DrawVideo(player, new Rect(0, 0, Width, Height));
                 }
-                var bitmap = new RenderTargetBitmap(width, height, 96, 96, PixelFormats.Pbgra32);
+                var bitmap = new RenderTargetBitmap(Width, Height, 96, 96, PixelFormats.Pbgra32);
                 bitmap.Render(visual);
                 bitmap.Freeze();
                 return bitmap;
