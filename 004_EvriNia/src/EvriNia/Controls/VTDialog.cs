@@ -23,7 +23,7 @@ namespace EvriNia.Controls
             ShowInTaskbar = false;
         }
 
-        private object _result;
+        protected object _result;
 
         /// <summary>
         /// Shows the dialog and returns what it was closed with (null when closed without a result).
