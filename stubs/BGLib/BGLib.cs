@@ -22,14 +22,14 @@ namespace alroVel.Device.BlueGiga
         public event GetConnectionsEventHandler BLEResponseSystemGetConnections;
         public event DiscoverEventHandler BLEResponseGAPDiscover;
         public event EndProcedureEventHandler BLEResponseGAPEndProcedure;
-        public event ScanResponseEventHandler BLEEventGAPScanResponse;
-        public event StatusEventHandler BLEEventConnectionStatus;
+        public event System.EventHandler<ScanResponseEventArgs> BLEEventGAPScanResponse;
+        public event System.EventHandler<StatusEventArgs> BLEEventConnectionStatus;
         public event DisconnectedEventHandler BLEEventConnectionDisconnected;
-        public event ProcedureCompletedEventHandler BLEEventATTClientProcedureCompleted;
-        public event GroupFoundEventHandler BLEEventATTClientGroupFound;
-        public event FindInformationFoundEventHandler BLEEventATTClientFindInformationFound;
-        public event AttributeValueEventHandler BLEEventATTClientAttributeValue;
-        public event BondingFailEventHandler BLEEventSMBondingFail;
+        public event System.EventHandler<ProcedureCompletedEventArgs> BLEEventATTClientProcedureCompleted;
+        public event System.EventHandler<GroupFoundEventArgs> BLEEventATTClientGroupFound;
+        public event System.EventHandler<FindInformationFoundEventArgs> BLEEventATTClientFindInformationFound;
+        public event System.EventHandler<AttributeValueEventArgs> BLEEventATTClientAttributeValue;
+        public event System.EventHandler<BondingFailEventArgs> BLEEventSMBondingFail;
         public event PasskeyRequestEventHandler BLEEventSMPasskeyRequest;
 
         public byte[] BLECommandSystemGetInfo() => Command(0, 8);
@@ -107,16 +107,16 @@ namespace alroVel.Device.BlueGiga
             switch (cls << 8 | id)
             {
                 case 0x0300:
-                    BLEEventConnectionStatus?.Invoke(this, new StatusEventArgs(p[0], p[1], Slice(p, 2, 6), p[8], U16(p, 9), U16(p, 11), U16(p, 13), p[15]));
+                    BLEEventConnectionStatus?.Invoke(this, new StatusEventArgs(p[0], p[1], Slice(p, 2, 6), p[15]));
                     break;
                 case 0x0304:
-                    BLEEventConnectionDisconnected?.Invoke(this, new DisconnectedEventArgs(p[0], U16(p, 1)));
+                    BLEEventConnectionDisconnected?.Invoke(this, new DisconnectedEventArgs(p[0]));
                     break;
                 case 0x0401:
-                    BLEEventATTClientProcedureCompleted?.Invoke(this, new ProcedureCompletedEventArgs(p[0], U16(p, 1), U16(p, 3)));
+                    BLEEventATTClientProcedureCompleted?.Invoke(this, new ProcedureCompletedEventArgs(p[0], U16(p, 1)));
                     break;
                 case 0x0402:
-                    BLEEventATTClientGroupFound?.Invoke(this, new GroupFoundEventArgs(p[0], U16(p, 1), U16(p, 3), Slice(p, 6, p[5])));
+                    BLEEventATTClientGroupFound?.Invoke(this, new GroupFoundEventArgs(p[0], Slice(p, 6, p[5])));
                     break;
                 case 0x0404:
                     BLEEventATTClientFindInformationFound?.Invoke(this, new FindInformationFoundEventArgs(p[0], U16(p, 1), Slice(p, 4, p[3])));
