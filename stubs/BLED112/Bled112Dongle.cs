@@ -46,15 +46,6 @@ namespace BLED112
         /// Handles start at 1.
         /// </summary>
         internal int Handle(ushort characteristic) => Attributes.FindIndex(a => a.Uuid == characteristic) + 1;
-
-        /// <summary>
-        /// The value last written to the characteristic (or to its configuration descriptor, +1).
-        /// </summary>
-        public byte[] Written(ushort characteristic, int descriptor = 0)
-        {
-            lock (Values)
-                return Values.GetValueOrDefault(Handle(characteristic) + descriptor);
-        }
     }
 
     public class Bled112Dongle : IDisposable
@@ -95,7 +86,9 @@ namespace BLED112
         public void Notify(Peripheral peripheral, ushort characteristic, byte[] value)
         {
             int handle = peripheral.Handle(characteristic);
-            var cccd = peripheral.Written(characteristic, 1);
+            byte[] cccd;
+            lock (peripheral.Values)
+                cccd = peripheral.Values.GetValueOrDefault(handle + 1);
             if (peripheral.Connection >= 0 && cccd != null && cccd[0] != 0)
                 Send(0x80, 4, 5, Concat(new[] { (byte)peripheral.Connection, (byte)handle, (byte)(handle >> 8), cccd[0], (byte)value.Length }, value));
         }
