@@ -300,7 +300,7 @@ namespace alroVel.Device.BlueGiga
             if (serialAPI == null)
             {
                 lock (this)
-                    CreatePort();
+                CreatePort();
                 if (serialAPI != null)
                 {
                     log.Info($"BlueGiga HW detected and configured at: {serialAPI?.PortName}");
