@@ -8,10 +8,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
-using Microsoft.Win32.SafeHandles;
+using Kettler;
 
 namespace BLED112
 {
@@ -50,29 +49,19 @@ namespace BLED112
 
     public class Bled112Dongle : IDisposable
     {
-        private const int O_RDWR = 2, O_NOCTTY = 0x100;
-
         private readonly FileStream master;
-        private readonly int slave;
+        private readonly PseudoTerminal terminal = new PseudoTerminal();
         private readonly List<Peripheral> inRange = new List<Peripheral>();
         private volatile bool discovering;
 
         public Bled112Dongle()
         {
-            int fd = posix_openpt(O_RDWR | O_NOCTTY);
-            if (fd < 0 || grantpt(fd) != 0 || unlockpt(fd) != 0)
-                throw new IOException("no pseudo-terminal");
-            var buffer = new StringBuilder(256);
-            ptsname_r(fd, buffer, (IntPtr)buffer.Capacity);
-            PortName = buffer.ToString();
-            // kept open so the line stays up while the program closes and opens its end
-            slave = open(PortName, O_RDWR | O_NOCTTY);
-            master = new FileStream(new SafeFileHandle((IntPtr)fd, true), FileAccess.ReadWrite, 1);
+            master = terminal.Stream;
             new Thread(Read) { IsBackground = true, Name = "BLED112 stand-in" }.Start();
             new Thread(Advertise) { IsBackground = true, Name = "BLED112 stand-in radio" }.Start();
         }
 
-        public string PortName { get; }
+        public string PortName => terminal.PortName;
 
         public void Add(Peripheral peripheral)
         {
@@ -273,26 +262,7 @@ namespace BLED112
 
         public void Dispose()
         {
-            master.Dispose();
-            close(slave);
+            terminal.Dispose();
         }
-
-        [DllImport("libc", SetLastError = true)]
-        private static extern int posix_openpt(int flags);
-
-        [DllImport("libc", SetLastError = true)]
-        private static extern int grantpt(int fd);
-
-        [DllImport("libc", SetLastError = true)]
-        private static extern int unlockpt(int fd);
-
-        [DllImport("libc", SetLastError = true)]
-        private static extern int ptsname_r(int fd, StringBuilder buf, IntPtr buflen);
-
-        [DllImport("libc", SetLastError = true)]
-        private static extern int open(string path, int flags);
-
-        [DllImport("libc", SetLastError = true)]
-        private static extern int close(int fd);
     }
 }

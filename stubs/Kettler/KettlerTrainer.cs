@@ -5,19 +5,15 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
-using Microsoft.Win32.SafeHandles;
 
 namespace Kettler
 {
     public class KettlerTrainer : IDisposable
     {
-        private const int O_RDWR = 2, O_NOCTTY = 0x100;
-
         private readonly FileStream master;
-        private readonly int slave;
+        private readonly PseudoTerminal terminal = new PseudoTerminal();
         private readonly Thread reader;
         private readonly DateTime started = DateTime.Now;
         private double distance;
@@ -30,20 +26,12 @@ namespace Kettler
             Id = id;
             Name = name;
 
-            int fd = posix_openpt(O_RDWR | O_NOCTTY);
-            if (fd < 0 || grantpt(fd) != 0 || unlockpt(fd) != 0)
-                throw new IOException("no pseudo-terminal");
-            var buffer = new StringBuilder(256);
-            ptsname_r(fd, buffer, (IntPtr)buffer.Capacity);
-            PortName = buffer.ToString();
-            // kept open so the line stays up while the program closes and opens its end
-            slave = open(PortName, O_RDWR | O_NOCTTY);
-            master = new FileStream(new SafeFileHandle((IntPtr)fd, true), FileAccess.ReadWrite, 1);
+            master = terminal.Stream;
             reader = new Thread(Read) { IsBackground = true, Name = "Kettler stand-in" };
             reader.Start();
         }
 
-        public string PortName { get; }
+        public string PortName => terminal.PortName;
         public string TypeId { get; set; }
         public string Id { get; set; }
         public string Name { get; set; }
@@ -131,26 +119,7 @@ namespace Kettler
 
         public void Dispose()
         {
-            close(slave);
-            master.Dispose();
+            terminal.Dispose();
         }
-
-        [DllImport("libc", SetLastError = true)]
-        private static extern int posix_openpt(int flags);
-
-        [DllImport("libc", SetLastError = true)]
-        private static extern int grantpt(int fd);
-
-        [DllImport("libc", SetLastError = true)]
-        private static extern int unlockpt(int fd);
-
-        [DllImport("libc", SetLastError = true)]
-        private static extern int ptsname_r(int fd, StringBuilder buf, IntPtr buflen);
-
-        [DllImport("libc", SetLastError = true)]
-        private static extern int open(string path, int flags);
-
-        [DllImport("libc", SetLastError = true)]
-        private static extern int close(int fd);
     }
 }
