@@ -19,7 +19,7 @@ namespace alroVel.Device
         BRAKE_DOWN = RightLong,
         PAUSE_RESUME = 5,
 
-        // as the route ride names them: a lap (or gear down), forward (or gear up), a lap
+        // as the route ride takes them: gear down (or pause), gear up (or a lap), a lap
         Lap = GEAR_DOWN,
         SeekForward = GEAR_UP,
         SpoofGpsSpeedUp = RightLong
