@@ -46,7 +46,7 @@ namespace EvriNia.Tests
                 list.SetData(manager, simulator);
                 Assert.Same(simulator, manager.Trainer.TrainerType);
                 list.Load();
-                var found = WaitFor(() => list.Sensors.ToArray(), s => s.Length > 0 && !list.ScanInProgress);
+                var found = WaitFor(() => list.Sensors.ToArray(), s => s.Length > 0 && !manager.ScanInProgress);
                 var trainer = Assert.Single(found);
                 Assert.False(trainer.Selected);
 

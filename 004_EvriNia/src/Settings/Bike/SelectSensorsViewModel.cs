@@ -28,11 +28,6 @@ namespace EvriNia.Settings.Bike
             get { return _sensors; }
         }
 
-        public bool ScanInProgress
-        {
-            get { return _deviceManager != null && _deviceManager.ScanInProgress; }
-        }
-
         public bool GoBackAllowed
         {
             get { return _goBackAllowed; }
@@ -70,7 +65,6 @@ namespace EvriNia.Settings.Bike
         {
             _deviceManager.StopScanningDevices();
             _deviceManager.ScanForNewDevices(_trainerType);
-            NotifyOfPropertyChange(() => ScanInProgress);
         }
 
         public void GoBack()
@@ -89,7 +83,6 @@ namespace EvriNia.Settings.Bike
         {
             base.DoLoad();
             _deviceManager.NewDeviceDiscovered += DeviceManager_NewDeviceDiscovered;
-            _deviceManager.DeviceDiscoverFinished += DeviceManager_DeviceDiscoverFinished;
 
             _sensors.Clear();
             foreach (dravivioDevice device in _deviceManager.Devices.Where(d => d.DeviceInfo.IsTrainer == (_trainerType != null)))
@@ -102,7 +95,6 @@ namespace EvriNia.Settings.Bike
         protected override void DoUnload()
         {
             _deviceManager.NewDeviceDiscovered -= DeviceManager_NewDeviceDiscovered;
-            _deviceManager.DeviceDiscoverFinished -= DeviceManager_DeviceDiscoverFinished;
             _deviceManager.StopScanningDevices();
             base.DoUnload();
         }
@@ -144,11 +136,6 @@ namespace EvriNia.Settings.Bike
                     return;
                 AddSensor(new SelectedSensorViewModel(info));
             });
-        }
-
-        private void DeviceManager_DeviceDiscoverFinished(dravivioDeviceManager manager)
-        {
-            NotifyOfPropertyChange(() => ScanInProgress);
         }
     }
 }
