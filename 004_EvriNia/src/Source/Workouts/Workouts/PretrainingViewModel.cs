@@ -184,7 +184,7 @@ namespace EvriNia.Workouts
 
             // Check real partners
             List<IRealPartner> realPartners = partnerGoalList.GetSelectedPartners().OfType<IRealPartner>().ToList();
-            if (!this.partnerGoalList.CheckRealPartners(realPartners, allowPreTrainingOptions: true))
+            if (!this.partnerGoalList.CheckRealPartners(realPartners, oneMayShareScreen: true))
                 return;
 
             log.Info($"Workout training init: workout: {Workout.Id}, video: {_fullVideoPath}, #real partners: {realPartners.Count}");

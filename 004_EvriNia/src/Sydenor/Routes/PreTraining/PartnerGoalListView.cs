@@ -80,7 +80,7 @@ namespace EvriNia.Routes.PreTraining
             }
         }
 
-        public bool CheckRealPartners(List<IRealPartner> realPartners, bool allowPreTrainingOptions)
+        public bool CheckRealPartners(List<IRealPartner> realPartners, bool oneMayShareScreen)
         {
             var userIds = new HashSet<int>();
             var screens = new HashSet<Helper.ScreenInfo>();
@@ -104,7 +104,7 @@ namespace EvriNia.Routes.PreTraining
                 if (mainScreen.Equals(screen))
                 {
                     mainScreenCount++;
-                    if (allowPreTrainingOptions && mainScreenCount > 1)
+                    if (oneMayShareScreen && mainScreenCount > 1)
                     {
                         NotificationError(string.Format(Resources.errRealPartnerOneMayShareScreen, realPartner.Screen.ToString()));
                         return false;
