@@ -28,7 +28,7 @@ namespace EvriNia.Routes.Training
         number = 99;
       }
 
-      return (BitmapImage)UIImageHelper.GetImageSource($"Pins/p_{number:00}.png");
+      return UIImageHelper.GetImageSource($"Pins/p_{number:00}.png");
     }
   }
 }
