@@ -1,5 +1,6 @@
 using Caliburn.Micro;
 using alroVel;
+using alroVel.Logging.GA;
 using alroVel.Logging;
 using alroVel.Training.Freeride;
 using log4net;

@@ -11,6 +11,7 @@ using WPFMediaKit.DirectShow.MediaPlayers;
 using WPFMediaKit.DirectShow.Controls;
 
 using alroVel;
+using alroVel.Logging.GA;
 using alroVel.Logging;
 using alroVel.Activity;
 using alroVel.Workout;
