@@ -32,10 +32,10 @@ namespace EvriNia.Tests
         [Fact]
         public async Task UnityClientRidesTheRouteTheAppSendsAndItsActivityIsImported()
         {
-            using (var api = new TestApiServer())
+            using (var app = new TestApp())
             using (var server = new ARIpcServer())
             {
-                dravivioUser user = await api.SignIn(new dravivioUserFileBasedManager(), "anna");
+                dravivioUser user = await app.SignIn();
                 user.SetDeviceManagerEnable(true);
                 user.DeviceManager.Trainer = new dravivioDeviceTrainer(dravivioMockTrainerTypeFactory.CreateTrainerTypes()[0], user.DeviceManager);
                 var rider = new dravivioTrainingARLocalUser(user, new dravivioActivityFileBasedManager(user));

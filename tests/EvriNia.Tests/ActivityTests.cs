@@ -2,12 +2,9 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
-using alroVel;
 using alroVel.Activity;
 using alroVel.Tests;
 using alroVel.Training;
-using alroVel.User;
-using Caliburn.Micro;
 using EvriNia.Activities;
 using EvriNia.Routes;
 using Xunit;
@@ -20,15 +17,9 @@ namespace EvriNia.Tests
         [Fact]
         public async Task ListShowsTheUsersRidesNewestFirstAndTheFilterNarrowsThem()
         {
-            using (var api = new TestApiServer())
-            using (var backend = new dravivioApplicationBackend())
+            using (var app = new TestApp())
             {
-                dravivioUser user = await api.SignIn(backend.Users, "anna");
-                var activities = new dravivioActivityFileBasedManager(user);
-                var messenger = new EventAggregator();
-                IoC.GetInstance = (type, key) => type == typeof(IEventAggregator) ? messenger
-                    : type == typeof(dravivioUsersManager) ? backend.Users
-                    : type == typeof(dravivioActivityManager) ? (object)activities : null;
+                app.Add<dravivioActivityManager>(new dravivioActivityFileBasedManager(await app.SignIn()));
 
                 var model = new ActivitiesViewModel();
                 var synchronized = new TaskCompletionSource<bool>();

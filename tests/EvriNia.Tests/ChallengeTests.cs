@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using alroVel.Challenge;
 using alroVel.Tests;
 using alroVel.User;
-using Caliburn.Micro;
 using EvriNia.Challenges;
 using Xunit;
 
@@ -16,13 +15,11 @@ namespace EvriNia.Tests
         [Fact]
         public async Task TheDetailsRightBarRegistersForTheChallengeAndInvitesAFriendOnceTheDetailIsDownloaded()
         {
-            using (var api = new TestApiServer())
+            using (var app = new TestApp())
             {
-                dravivioUser user = await api.SignIn(new dravivioUserFileBasedManager(), "anna");
-                var challenges = new dravivioChallengeFileBasedManager(user);
+                dravivioUser user = await app.SignIn();
+                var challenges = app.Add<dravivioChallengeManager>(new dravivioChallengeFileBasedManager(user));
                 Assert.True(await TestApiServer.Synchronize(challenges));
-                IoC.GetInstance = (type, key) => type == typeof(IEventAggregator) ? new EventAggregator()
-                    : type == typeof(dravivioChallengeManager) ? challenges : null;
 
                 // the detail's view makes its right bar, then its model, which downloads the challenge's detail; the bar loads with the view
                 dravivioChallengeInfo winter = challenges.GetChallengeInfoById(2);
@@ -37,12 +34,12 @@ namespace EvriNia.Tests
                 await bar.Register();
                 Assert.True(bar.IsSigned);
                 Assert.False(bar.CanRegister);
-                Assert.Contains(api.Store.All("challengeregistrations"), o => (int)o["userid"] == user.Id && (int)o["challengeid"] == winter.ID);
+                Assert.Contains(app.Api.Store.All("challengeregistrations"), o => (int)o["userid"] == user.Id && (int)o["challengeid"] == winter.ID);
 
                 dravivioChallengeFriendInfo ben = Assert.Single(bar.Friends);
                 await bar.Invite(ben);
                 Assert.True(ben.IsInvited);
-                Assert.Contains(api.Store.All("challengeinvitations"), o => (int)o["toid"] == ben.UserID && (int)o["challengeid"] == winter.ID);
+                Assert.Contains(app.Api.Store.All("challengeinvitations"), o => (int)o["toid"] == ben.UserID && (int)o["challengeid"] == winter.ID);
                 bar.Unload();
             }
         }

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using alroVel.Notification;
 using alroVel.Tests;
 using alroVel.User;
-using Caliburn.Micro;
 using EvriNia.RightBar;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -17,14 +16,13 @@ namespace EvriNia.Tests
         [Fact]
         public async Task RightBarListsTheNotificationsNewestFirstWithTheirAgeAndReadState()
         {
-            using (var api = new TestApiServer())
+            using (var app = new TestApp())
             {
-                dravivioUser user = await api.SignIn(new dravivioUserFileBasedManager(), "anna");
-                api.Store.Add("notifications", "notificationid", new JObject { ["userid"] = user.Id, ["typeid"] = (int)dravivioNotificationType.InformationPromotion,
+                dravivioUser user = await app.SignIn();
+                app.Api.Store.Add("notifications", "notificationid", new JObject { ["userid"] = user.Id, ["typeid"] = (int)dravivioNotificationType.InformationPromotion,
                     ["title"] = "Spring offer", ["text"] = "Ride more.", ["created"] = DateTime.UtcNow.AddMinutes(-5), ["isread"] = false });
                 var notifications = new dravivioNotificationFileBasedManager(user);
                 Assert.True(await TestApiServer.Synchronize(notifications));
-                IoC.GetInstance = (type, key) => type == typeof(IEventAggregator) ? new EventAggregator() : null;
 
                 var model = new NotificationsViewModel(notifications);
                 model.Load();

@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using alroVel;
 using alroVel.OnlineRace;
 using alroVel.Tests;
 using alroVel.User;
-using Caliburn.Micro;
 using EvriNia.OnlineRaces;
 using Xunit;
 
@@ -17,15 +15,11 @@ namespace EvriNia.Tests
         [Fact]
         public async Task RaceRegisteredFromTheScheduledListJoinsMyRacesAfterTheRefresh()
         {
-            using (var api = new TestApiServer())
-            using (var backend = new dravivioApplicationBackend())
+            using (var app = new TestApp())
             {
-                dravivioUser user = await api.SignIn(backend.Users, "anna");
-                var races = new dravivioOnlineRaceManager(user);
+                dravivioUser user = await app.SignIn();
+                var races = app.Add(new dravivioOnlineRaceManager(user));
                 Assert.True(await TestApiServer.Synchronize(races));
-                IoC.GetInstance = (type, key) => type == typeof(IEventAggregator) ? new EventAggregator()
-                    : type == typeof(dravivioApplicationBackend) ? backend
-                    : type == typeof(dravivioOnlineRaceManager) ? (object)races : null;
 
                 var scheduled = new ScheduledViewModel();
                 var mine = new MyRacesViewModel();

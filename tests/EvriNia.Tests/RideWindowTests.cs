@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using alroVel;
 using alroVel.Activity;
@@ -19,12 +18,6 @@ namespace EvriNia.Tests
     [Collection(TestDataDir.Collection)]
     public class RideWindowTests
     {
-        private static void WaitFor(Func<bool> done)
-        {
-            for (DateTime end = DateTime.Now.AddSeconds(20); !done(); Thread.Sleep(50))
-                Assert.True(DateTime.Now < end, "timed out");
-        }
-
         /// <summary>The simulator as the user's trainer, with the power and heart rate sensors it finds as real ones.</summary>
         internal static void ConnectSimulator(dravivioUser user)
         {
@@ -35,7 +28,7 @@ namespace EvriNia.Tests
             try
             {
                 Assert.True(devices.ScanForNewDevices(simulator));
-                WaitFor(() => !devices.ScanInProgress);
+                TestApp.WaitFor(() => !devices.ScanInProgress);
             }
             finally
             {
@@ -49,9 +42,9 @@ namespace EvriNia.Tests
         [Fact]
         public async Task LiveDataPanelShowsTheRidersValuesAsARouteIsRidden()
         {
-            using (var api = new TestApiServer())
+            using (var app = new TestApp())
             {
-                dravivioUser user = await api.SignIn(new dravivioUserFileBasedManager(), "anna");
+                dravivioUser user = await app.SignIn();
                 ConnectSimulator(user);
                 dravivioRoute route = await new dravivioRouteFileBasedManager(user).GetOrDownloadRoute(1);
                 var training = new dravivioTrainingProfile(route, false);
@@ -60,7 +53,7 @@ namespace EvriNia.Tests
                 var panel = new CurrentDataPanelViewModel(rider, training);
                 Assert.True(training.Start());
 
-                WaitFor(() => panel.RideTime.Current >= TimeSpan.FromSeconds(3) && panel.DistanceWork.Distance > 0.005);
+                TestApp.WaitFor(() => panel.RideTime.Current >= TimeSpan.FromSeconds(3) && panel.DistanceWork.Distance > 0.005);
                 Assert.True(panel.Power.Current > 0);
                 Assert.True(panel.Power.FTP > 0);
                 Assert.True(panel.Power.Avg > 0 && panel.Power.Max >= panel.Power.Avg);
@@ -71,7 +64,7 @@ namespace EvriNia.Tests
                 Assert.True(panel.DistanceWork.Work > 0);
 
                 Assert.True(rider.CreateLap());
-                WaitFor(() => panel.Lap.Previous > TimeSpan.Zero);
+                TestApp.WaitFor(() => panel.Lap.Previous > TimeSpan.Zero);
                 Assert.True(training.End());
                 training.Dispose();
             }

@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -8,7 +7,6 @@ using alroVel.Route;
 using alroVel.Route.RouteVideo;
 using alroVel.Tests;
 using alroVel.Training.Profile;
-using alroVel.User;
 using Caliburn.Micro;
 using EvriNia.Routes;
 using EvriNia.Routes.Messages;
@@ -21,55 +19,24 @@ namespace EvriNia.Tests
     [Collection(TestDataDir.Collection)]
     public class RouteScreensTests
     {
-        private sealed class Received<T> : IHandle<T>
-        {
-            public readonly TaskCompletionSource<T> Message = new TaskCompletionSource<T>();
-
-            public void Handle(T message)
-            {
-                Message.TrySetResult(message);
-            }
-        }
-
         /// <summary>The app's container as the bootstrapper fills it, for the route screens.</summary>
-        private static async Task<(dravivioRouteManager routes, EventAggregator messenger)> SignIn(TestApiServer api, dravivioApplicationBackend backend)
+        private static async Task<dravivioRouteManager> SignIn(TestApp app)
         {
-            dravivioUser user = await api.SignIn(backend.Users, "anna");
-            var routes = new dravivioRouteFileBasedManager(user);
-            var messenger = new EventAggregator();
-            var service = new RouteService(routes, backend.ARDataManager, messenger);
-            IoC.GetInstance = (type, key) => type == typeof(IEventAggregator) ? messenger
-                : type == typeof(dravivioUsersManager) ? backend.Users
-                : type == typeof(dravivioApplicationBackend) ? backend
-                : type == typeof(dravivioRouteVideoManager) ? backend.RouteVideos
-                : type == typeof(RouteService) ? service
-                : type == typeof(dravivioRouteManager) ? (object)routes : null;
-            return (routes, messenger);
-        }
-
-        private static Task Changed(INotifyPropertyChanged model, string property, Func<bool> done)
-        {
-            var changed = new TaskCompletionSource<bool>();
-            model.PropertyChanged += (s, e) =>
-            {
-                if (e.PropertyName == property && done())
-                    changed.TrySetResult(true);
-            };
-            if (done())
-                changed.TrySetResult(true);
-            return changed.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            var routes = app.Add<dravivioRouteManager>(new dravivioRouteFileBasedManager(await app.SignIn()));
+            app.Add(app.Backend.RouteVideos);
+            app.Add(new RouteService(routes, app.Backend.ARDataManager, app.Messenger));
+            return routes;
         }
 
         [Fact]
         public async Task CategoryShowsItsRoutesFromTheServerSortedAndFiltered()
         {
-            using (var api = new TestApiServer())
-            using (var backend = new dravivioApplicationBackend())
+            using (var app = new TestApp())
             {
-                var (routes, messenger) = await SignIn(api, backend);
+                dravivioRouteManager routes = await SignIn(app);
                 var categories = new CategoriesViewModel();
                 categories.Load();
-                Task listed = Changed(categories, nameof(categories.Categories), () => categories.Categories?.Any() == true);
+                Task listed = TestApp.Changed(categories, nameof(categories.Categories), () => categories.Categories?.Any() == true);
                 Assert.True(await TestApiServer.Synchronize(routes));
                 await listed;
                 Assert.Equal(new[] { "Popular", "Created", "Favourites", "Mountains" }, categories.Categories.Select(c => c.Name));
@@ -78,7 +45,7 @@ namespace EvriNia.Tests
                 var model = new CategoryRoutesViewModel(categories.Categories.First());
                 var filter = new RouteFilterViewModel();
                 model.SetData(filter);
-                Task loaded = Changed(model, nameof(model.Routes), () => model.Routes?.Length > 0);
+                Task loaded = TestApp.Changed(model, nameof(model.Routes), () => model.Routes?.Length > 0);
                 model.Load();
                 await loaded;
 
@@ -95,14 +62,13 @@ namespace EvriNia.Tests
         [Fact]
         public async Task DownloadedRoutesAreTheRoutesOfTheDownloadedVideos()
         {
-            using (var api = new TestApiServer())
-            using (var backend = new dravivioApplicationBackend())
+            using (var app = new TestApp())
             {
-                var (routes, messenger) = await SignIn(api, backend);
+                dravivioRouteManager routes = await SignIn(app);
                 dravivioRouteOverview giau = Assert.Single(await routes.DownloadRouteOverviews(1));
                 var downloaded = new TaskCompletionSource<bool>();
                 dravivioRouteVideo.dravivioRouteVideoAction done = v => downloaded.TrySetResult(v.IsDownloaded);
-                dravivioRouteVideo video = backend.RouteVideos.BeginDownloadRoute(giau, false, false);
+                dravivioRouteVideo video = app.Backend.RouteVideos.BeginDownloadRoute(giau, false, false);
                 video.VideoDownloadFinished += done;
                 if (video.IsDownloaded)
                     downloaded.TrySetResult(true);
@@ -111,7 +77,7 @@ namespace EvriNia.Tests
 
                 var model = new DownloadedRoutesViewModel();
                 model.SetData(new RouteFilterViewModel());
-                Task loaded = Changed(model, nameof(model.Routes), () => model.Routes?.Length > 0);
+                Task loaded = TestApp.Changed(model, nameof(model.Routes), () => model.Routes?.Length > 0);
                 model.Load();
                 await loaded;
                 Assert.Equal("Passo Giau", Assert.Single(model.Routes).Name);
@@ -123,13 +89,12 @@ namespace EvriNia.Tests
         [Fact]
         public async Task SearchBarFindsRoutesByItsFilterAndTheMapViewSortsThem()
         {
-            using (var api = new TestApiServer())
-            using (var backend = new dravivioApplicationBackend())
+            using (var app = new TestApp())
             {
-                var (routes, messenger) = await SignIn(api, backend);
+                dravivioRouteManager routes = await SignIn(app);
                 var bar = new SearchBarViewModel(true);
                 var sent = new Received<SearchRoutesMessage>();
-                messenger.Subscribe(sent);
+                app.Messenger.Subscribe(sent);
 
                 bar.RouteName = "pa";
                 bar.Search();
@@ -144,7 +109,7 @@ namespace EvriNia.Tests
 
                 // the categories page opens the map view with the bar's search
                 var model = new BrowseRoutesViewModel(message);
-                await Changed(model, nameof(model.Routes), () => model.Routes.Count > 0);
+                await TestApp.Changed(model, nameof(model.Routes), () => model.Routes.Count > 0);
                 Assert.Equal(new[] { "Harbour Sprint", "Passo Giau" }, model.Routes.Select(r => r.Name));
                 model.Unsubscribe();
             }
@@ -153,16 +118,15 @@ namespace EvriNia.Tests
         [Fact]
         public async Task RouteDetailShowsRecordsAndVideoAndAddsTheRouteToFavourites()
         {
-            using (var api = new TestApiServer())
-            using (var backend = new dravivioApplicationBackend())
+            using (var app = new TestApp())
             {
-                var (routes, messenger) = await SignIn(api, backend);
+                dravivioRouteManager routes = await SignIn(app);
                 dravivioRouteOverview giau = Assert.Single(await routes.DownloadRouteOverviews(1));
                 var refreshed = new Received<RefreshRoutesMessage>();
-                messenger.Subscribe(refreshed);
+                app.Messenger.Subscribe(refreshed);
 
                 var detail = new RouteDetailViewModel(giau, 3);
-                await Changed(detail, nameof(detail.ContentLoaded), () => detail.ContentLoaded);
+                await TestApp.Changed(detail, nameof(detail.ContentLoaded), () => detail.ContentLoaded);
                 Assert.Equal(new[] { "ben", "anna" }, detail.RouteRecords.Select(r => r.UserName));
                 Assert.Equal(TimeSpan.FromSeconds(280), detail.RouteRecord);
                 detail.Load();
@@ -180,14 +144,12 @@ namespace EvriNia.Tests
         [Fact]
         public async Task PretrainingBuildsTheRouteTrainingOnTheMockTrainer()
         {
-            using (var api = new TestApiServer())
-            using (var backend = new dravivioApplicationBackend())
+            using (var app = new TestApp())
             {
-                var (routes, messenger) = await SignIn(api, backend);
-                RideWindowTests.ConnectSimulator(backend.LoggedUser);
-                Func<Type, string, object> container = IoC.GetInstance;
-                IoC.GetInstance = (type, key) => type == typeof(TrainerCheckViewModel) ? new TrainerCheckViewModel(backend.Users)
-                    : type == typeof(PretrainingCheckerViewModel) ? new PretrainingCheckerViewModel(backend.Users) : container(type, key);
+                dravivioRouteManager routes = await SignIn(app);
+                RideWindowTests.ConnectSimulator(app.Backend.LoggedUser);
+                app.Add(new TrainerCheckViewModel(app.Backend.Users));
+                app.Add(new PretrainingCheckerViewModel(app.Backend.Users));
                 dravivioRouteOverview giau = Assert.Single(await routes.DownloadRouteOverviews(1));
                 var model = new PretrainingViewModel(giau);
                 Assert.True(model.TrainerCheck.CheckTrainer());
@@ -197,7 +159,7 @@ namespace EvriNia.Tests
                 dravivioRoute route = await IoC.Get<RouteService>().GetOrDownloadRoute(giau);
                 var training = (dravivioTrainingProfile)typeof(PretrainingViewModel).GetMethod("CreateTraining", BindingFlags.NonPublic | BindingFlags.Instance)
                     .Invoke(model, new object[] { route, true });
-                Assert.Same(training, backend.RunningTraining);
+                Assert.Same(training, app.Backend.RunningTraining);
                 Assert.Same(route, training.Route);
                 Assert.True(training.RaceMode);
             }

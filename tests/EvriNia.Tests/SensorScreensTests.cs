@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using alroVel.Device;
 using alroVel.Device.Mock;
@@ -16,19 +15,6 @@ namespace EvriNia.Tests
     [Collection(TestDataDir.Collection)]
     public class SensorScreensTests
     {
-        private static T WaitFor<T>(Func<T> get, Func<T, bool> done)
-        {
-            var end = DateTime.Now.AddSeconds(20);
-            T value = get();
-            while (!done(value) && DateTime.Now < end)
-            {
-                Thread.Sleep(50);
-                value = get();
-            }
-            Assert.True(done(value), "timed out");
-            return value;
-        }
-
         [Fact]
         public void SensorsListFindsTheMockTrainerAndCheckingItConnectsTheBikesTrainer()
         {
@@ -46,8 +32,8 @@ namespace EvriNia.Tests
                 list.SetData(manager, simulator);
                 Assert.Same(simulator, manager.Trainer.TrainerType);
                 list.Load();
-                var found = WaitFor(() => list.Sensors.ToArray(), s => s.Length > 0 && !manager.ScanInProgress);
-                var trainer = Assert.Single(found);
+                TestApp.WaitFor(() => list.Sensors.Any() && !manager.ScanInProgress);
+                var trainer = Assert.Single(list.Sensors);
                 Assert.False(trainer.Selected);
 
                 trainer.Selected = true;
@@ -70,10 +56,9 @@ namespace EvriNia.Tests
         [Fact]
         public async Task TheTrainerPickedInTheTrainerSelectionIsTheBikesTrainerAfterARestart()
         {
-            using (var api = new TestApiServer())
+            using (var app = new TestApp())
             {
-                IoC.GetInstance = (type, key) => type == typeof(IEventAggregator) ? new EventAggregator() : null;
-                dravivioUser user = await api.SignIn(new dravivioUserFileBasedManager(), "anna");
+                dravivioUser user = await app.SignIn();
                 var trainers = new dravivioTrainerFileBasedManager();
                 Assert.True(await TestApiServer.Synchronize(trainers));
 

@@ -3,14 +3,12 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using alroVel;
 using alroVel.Device;
 using alroVel.Device.Mock;
 using alroVel.Tests;
 using alroVel.User;
-using Caliburn.Micro;
 using EvriNia.Settings;
 using Xunit;
 
@@ -19,28 +17,13 @@ namespace EvriNia.Tests
     [Collection(TestDataDir.Collection)]
     public class SettingsTests
     {
-        private static T WaitFor<T>(Func<T> get, Func<T, bool> done)
-        {
-            var end = DateTime.Now.AddSeconds(20);
-            T value = get();
-            while (!done(value) && DateTime.Now < end)
-            {
-                Thread.Sleep(50);
-                value = get();
-            }
-            Assert.True(done(value), "timed out, last value " + value);
-            return value;
-        }
-
         [Fact]
         public async Task TheSubscriptionTabOffersPremiumAndTheVoucherToAFreeAccountUntilTheServerGivesPremium()
         {
-            using (var api = new TestApiServer())
+            using (var app = new TestApp())
             {
-                IoC.GetInstance = (type, key) => type == typeof(IEventAggregator) ? new EventAggregator() : null;
-                var users = new dravivioUserFileBasedManager();
-                dravivioUser user = await api.SignIn(users, "ben");
-                var tab = new SubscriptionViewModel(users);
+                dravivioUser user = await app.SignIn("ben");
+                var tab = new SubscriptionViewModel(app.Backend.Users);
                 tab.Load();
 
                 Assert.Equal("Free", tab.SubscriptionStr);
@@ -49,8 +32,8 @@ namespace EvriNia.Tests
                 Assert.True(tab.ShowVoucher);
                 Assert.False(tab.ShowTrial);
 
-                api.Store.MakePremium(user.Id, DateTime.UtcNow.AddDays(30).AddHours(-1));
-                api.Store.GiveTrial(user.Id, "TRIAL", DateTime.UtcNow.AddDays(2));
+                app.Api.Store.MakePremium(user.Id, DateTime.UtcNow.AddDays(30).AddHours(-1));
+                app.Api.Store.GiveTrial(user.Id, "TRIAL", DateTime.UtcNow.AddDays(2));
                 Assert.True(await TestApiServer.Synchronize(user));
                 Assert.Equal("Premium", tab.SubscriptionStr);
                 Assert.Equal("30 days", tab.SubscriptionExpireDays);

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using alroVel.Tests;
 using alroVel.User;
-using Caliburn.Micro;
 using EvriNia.Dashboard;
 using Xunit;
 
@@ -13,20 +12,20 @@ namespace EvriNia.Tests
         [Fact]
         public async Task ShowsTheSignedInUserTheUpgradeToAFreeAccountAndWhetherTheServerAnswers()
         {
-            var api = new TestApiServer();
-            IoC.GetInstance = (type, key) => type == typeof(IEventAggregator) ? new EventAggregator() : null;
-            var users = new dravivioUserFileBasedManager();
-            dravivioUser user = await api.SignIn(users, "anna");
-            var bar = new TopBarViewModel(users);
+            using (var app = new TestApp())
+            {
+                dravivioUser user = await app.SignIn();
+                var bar = new TopBarViewModel(app.Backend.Users);
 
-            Assert.Equal("anna", bar.UserName);
-            Assert.True(bar.ShowUpgrade);
-            await new dravivioApiOperationGetUserYearStats(user).Start();
-            Assert.True(bar.IsApiConnected);
+                Assert.Equal("anna", bar.UserName);
+                Assert.True(bar.ShowUpgrade);
+                await new dravivioApiOperationGetUserYearStats(user).Start();
+                Assert.True(bar.IsApiConnected);
 
-            api.Dispose();
-            await new dravivioApiOperationGetUserYearStats(user).Start();
-            Assert.False(bar.IsApiConnected);
+                app.Api.Server.Dispose();
+                await new dravivioApiOperationGetUserYearStats(user).Start();
+                Assert.False(bar.IsApiConnected);
+            }
         }
     }
 }
