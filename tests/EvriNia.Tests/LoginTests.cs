@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using alroVel;
@@ -40,6 +41,30 @@ namespace EvriNia.Tests
                 Assert.Equal("anna", user.UserName);
                 Assert.Same(user, users.LoggedUser);
                 GC.KeepAlive(changed);
+            }
+        }
+
+        [Fact]
+        public async Task WithTheMapperConfiguredAsAtStartTheUsersOfThisComputerAreListedAndTheAccountFormSavesToTheUser()
+        {
+            using (var app = new TestApp())
+            {
+                await Container.AutoMapperConfig.ConfigureAsync();
+                await app.SignIn("ben");
+                dravivioUser anna = await app.SignIn("anna");
+
+                var usersOnMachine = new UsersOnMachineViewModel(app.Backend.Users);
+                usersOnMachine.Load();
+                Assert.Equal(new[] { "anna", "ben" }, usersOnMachine.Users.Select(u => u.UserName).OrderBy(n => n));
+                Assert.Equal(anna.Id, usersOnMachine.Users.Single(u => u.UserName == "anna").Id);
+
+                var account = new Settings.UserAccountViewModel(app.Backend.Users, null, null, null);
+                account.Load();
+                account.FirstName = "Annie";
+                account.FTP = 275;
+                account.Unload();
+                Assert.Equal("Annie", anna.FirstName);
+                Assert.Equal(275, anna.FTP);
             }
         }
     }

@@ -12,6 +12,8 @@ namespace EvriNia.Container
 {
     static class AutoMapperConfig
     {
+        internal static IMapper Mapper { get; private set; }
+
         internal static Task ConfigureAsync()
         {
             return Task.Run(() => Configure());
@@ -27,7 +29,7 @@ namespace EvriNia.Container
             
             cfg.CreateMap<dravivioBike, BikeEditViewModel>().ReverseMap();
 
-	        Mapper.Initialize(cfg);
+	        Mapper = new MapperConfiguration(cfg).CreateMapper();
 	    }
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using AutoMapper;
 using alroVel.User;
+using EvriNia.Container;
 
 namespace EvriNia.Login
 {
@@ -40,7 +41,7 @@ namespace EvriNia.Login
         protected override void DoLoad()
         {
             base.DoLoad();
-            Users = _usersManager.Users.Select(Mapper.Map<dravivioUser, UsersOnMachineItem>).ToArray();
+            Users = _usersManager.Users.Select(AutoMapperConfig.Mapper.Map<dravivioUser, UsersOnMachineItem>).ToArray();
         }
     }
 }

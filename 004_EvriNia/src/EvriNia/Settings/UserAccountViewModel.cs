@@ -16,6 +16,7 @@ using EvriNia.Controls;
 using EvriNia.Helper;
 using EvriNia.Main;
 using EvriNia.User;
+using EvriNia.Container;
 
 
 namespace EvriNia.Settings
@@ -282,7 +283,7 @@ namespace EvriNia.Settings
 
         private void Save()
         {
-            Mapper.Map(this, _user);
+            AutoMapperConfig.Mapper.Map(this, _user);
             if (_editFingerPrint != null && _user.ShouldBeSaved(_editFingerPrint))
             {
                 _user.Save();

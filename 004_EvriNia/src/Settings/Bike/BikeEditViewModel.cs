@@ -13,6 +13,7 @@ using EvriNia.Helper;
 using alroVel;
 using alroVel.Synchronization;
 using Sydenor;
+using EvriNia.Container;
 
 namespace EvriNia.Settings.Bike
 {
@@ -206,7 +207,7 @@ namespace EvriNia.Settings.Bike
 
             NotificationHide();
             _messenger.PublishOnUIThread(new SensorsSettingsVisibleMessage(true));
-            AutoMapper.Mapper.Map(_bike, this);
+            AutoMapperConfig.Mapper.Map(_bike, this);
             SetWeightGui();
             LoadEditFingerPrint();
 
@@ -287,7 +288,7 @@ namespace EvriNia.Settings.Bike
 
         private void Save()
         {
-            AutoMapper.Mapper.Map(this, _bike);
+            AutoMapperConfig.Mapper.Map(this, _bike);
             if (editFingerPrint != null && _bike.ShouldBeSaved(editFingerPrint))
             {
                 _bike.Save();
