@@ -30,7 +30,6 @@ namespace Caliburn.Micro
 
             Execute.InitializeWithDispatcher();
             IoC.GetInstance = GetInstance;
-            Configure();
 
             if (_useApplication && (Application = Application.Current) != null)
             {
@@ -38,6 +37,8 @@ namespace Caliburn.Micro
                 Application.Exit += OnExit;
                 Application.DispatcherUnhandledException += OnUnhandledException;
             }
+
+            Configure();
         }
 
         protected virtual void Configure()
