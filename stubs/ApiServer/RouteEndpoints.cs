@@ -149,7 +149,7 @@ namespace ApiServer
                 ["upclimb"] = (int)Math.Round(points.Zip(points.Skip(1), (p, q) => Math.Max(0, q.a - p.a)).Sum()),
                 ["maxslope"] = slopes.DefaultIfEmpty(0).Max(),
                 ["avgslope"] = points.Count > 1 && points[points.Count - 1].d > 0 ? (points[points.Count - 1].a - points[0].a) / points[points.Count - 1].d * 100 : 0,
-                ["video"] = server.FileUrl(video), ["videosize"] = file != null && File.Exists(file) ? new FileInfo(file).Length : 0,
+                ["video"] = video == null ? JValue.CreateNull() : server.FileUrl(video), ["videosize"] = file != null && File.Exists(file) ? new FileInfo(file).Length : 0,
                 ["certification"] = route["certification"] ?? "new",
                 ["rating"] = ratings.Count == 0 ? 0 : (int)Math.Round(ratings.Average()),
                 ["favourite"] = IsFavourite(server.Store, r, route),
@@ -164,7 +164,7 @@ namespace ApiServer
             {
                 ["workoutid"] = ride["activityid"], ["userid"] = ride["userid"], ["username"] = account?["username"],
                 ["date"] = ((DateTime)ride["starttime"]).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), ["duration"] = ride["duration"],
-                ["speedavg"] = ride["speedavg"], ["poweravg"] = ride["poweravg"], ["heartavg"] = ride["heartavg"], ["devicename"] = ride["devicename"],
+                ["speedavg"] = (double?)ride["speedavg"] / 3.6, ["poweravg"] = ride["poweravg"], ["heartavg"] = ride["heartavg"], ["devicename"] = ride["devicename"],
                 ["useravatar"] = account?["avatar"], ["usersex"] = account?["sex"], ["usercountryid"] = account?["countryid"],
                 ["careerlevel_name"] = account?["careerlevel"]?["name"], ["userweight"] = account?["weight"],
             };

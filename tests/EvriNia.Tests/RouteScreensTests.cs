@@ -111,6 +111,13 @@ namespace EvriNia.Tests
                 var model = new BrowseRoutesViewModel(message);
                 await TestApp.Changed(model, nameof(model.Routes), () => model.Routes.Count > 0);
                 Assert.Equal(new[] { "Harbour Sprint", "Passo Giau" }, model.Routes.Select(r => r.Name));
+
+                bar.HasVideo = true;
+                model.Subscribe();
+                Task found = TestApp.Changed(model, nameof(model.Routes), () => model.Routes.Count == 1);
+                bar.Search();
+                await found;
+                Assert.Equal("Passo Giau", Assert.Single(model.Routes).Name);
                 model.Unsubscribe();
             }
         }
