@@ -90,15 +90,18 @@ namespace ApiServer
                     ["data"] = (int)s["atributeid"] == Speed ? new JArray(s["data"].Select(v => (double)v * 3.6)) : s["data"],
                 })));
                 double[] power = Values(activity, Power);
+                double step = (double?)((JArray)activity["samples"])?.FirstOrDefault(s => (int)s["atributeid"] == Power)?["interval"] / 1000 ?? 1;   // s between two values
                 detail["peakPower"] = new JArray(Peaks.Select(p => new JObject
                 {
-                    [p.name] = (int)Math.Round(Averages(power, p.seconds).DefaultIfEmpty(0).Max()) + " W",
+                    [p.name] = (int)Math.Round(Averages(power, (int)Math.Ceiling(p.seconds / step)).DefaultIfEmpty(0).Max()) + " W",
                 }));
                 double weight = (double?)activity["currentweight"] ?? 0;
                 detail["surge"] = new JArray(SurgeLimits.Zip(SurgeLimits.Skip(1), (from, to) => new JObject
                 {
-                    [from + "-" + to + " W/kg"] = Surges(power, from * weight, to * weight),
+                    [from + "-" + to + " W/kg"] = Surges(power, from * weight, to * weight, step),
                 }));
+                var zones = store.Account((int)activity["userid"])?["zones"];
+                detail["zones"] = new JObject { ["power"] = TimeInZones(activity, Power, zones?["power"]), ["hr"] = TimeInZones(activity, HeartRate, zones?["hr"]) };
                 return detail;
             });
 
@@ -125,7 +128,7 @@ namespace ApiServer
         }
 
         static JObject Activity(ApiStore store, ApiRequest r) =>
-            store.Find("activities", "activityid", r.RequireInt("workoutid")) ?? throw ApiError.NotFound(4034, "Activity");
+            store.Find("activities", "activityid", r.RequireInt("workoutid")) ?? throw ApiError.NotFound(404, "Activity");
 
         /// <summary>A stored ride from the app's training record; its start comes in the app's local time and is kept in UTC.</summary>
         static JObject FromRecord(XElement record, JObject account, int hoursOffset)
@@ -225,9 +228,22 @@ namespace ApiServer
         static double NormalizedPower(double[] power) =>
             power.Length < 30 ? 0 : Math.Pow(Averages(power, 30).Average(v => Math.Pow(v, 4)), 0.25);
 
-        /// <summary>How often the power stayed within [from, to) for 3 s or more.</summary>
-        static int Surges(double[] power, double from, double to) =>
-            string.Concat(power.Select(p => p >= from && p < to ? '1' : '0')).Split('0').Count(run => run.Length >= 3);
+        /// <summary>How often the power (a value each <paramref name="step"/> s) stayed within [from, to) for 3 s or more.</summary>
+        static int Surges(double[] power, double from, double to, double step) =>
+            string.Concat(power.Select(p => p >= from && p < to ? '1' : '0')).Split('0').Count(run => run.Length * step >= 3);
+
+        /// <summary>The seconds in each of the rider's zones: a value is in the first zone whose threshold it does not pass, or in the last.</summary>
+        static JArray TimeInZones(JObject activity, int attribute, JToken zones)
+        {
+            if (zones == null || !zones.Any())
+                return null;
+            var limits = zones.Select(z => (double)z["abs"]).ToList();
+            var seconds = new double[limits.Count];
+            foreach (var s in ((JArray)activity["samples"] ?? new JArray()).Where(s => (int)s["atributeid"] == attribute))
+                foreach (double v in s["data"].Select(v => (double)v).Where(v => !double.IsNaN(v)))
+                    seconds[Math.Min(limits.TakeWhile(l => l < v).Count(), limits.Count - 1)] += (int)s["interval"] / 1000.0;
+            return new JArray(seconds.Select(t => (int)Math.Round(t)));
+        }
 
         /// <summary>JSON gzipped in base64 without the first 8 bytes of the gzip header, which the app puts back itself.</summary>
         static string Encode(JToken json)

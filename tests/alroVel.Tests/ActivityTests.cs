@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using alroVel.Activity;
 using alroVel.Activity.Sponsorship;
+using alroVel.Api;
 using alroVel.Device.PedalData;
 using alroVel.Training;
 using alroVel.User;
@@ -105,6 +106,7 @@ namespace alroVel.Tests
                     Assert.All(downloaded.GetTimeseries(dravivioAttribute.Speed).SerializeValues, v => Assert.Equal(10, v, 3));
                     Assert.Equal(activity.Statistic.NormalizedPower, downloaded.Statistic.NormalizedPower, 3);
                     Assert.Equal(250, downloaded.Statistic.PowerPeaks[0].PeakValue);
+                    Assert.Equal(new[] { 10, 0, 110 }, downloaded.Statistic.PowerZonesStatistic.TimeInZones);      // in anna's zones up to 150, 230 and 500 W
                 }
 
                 dravivioSponsorship sponsorship = await manager.GetSponsorship(dravivioTrainingType.FreeRide, activity.Id);
@@ -128,6 +130,7 @@ namespace alroVel.Tests
 
                 await manager.DeleteActivity(uploaded);
                 await manager.DeleteActivity(local);
+                await Assert.ThrowsAsync<dravivioApiNotFoundException>(() => manager.DeleteActivity(uploaded));     // gone from the server already: not found, which the app passes over
                 Assert.Null(api.Store.Find("activities", "activityid", uploaded.Id));
                 Assert.False(File.Exists(file));
                 Assert.Empty(new dravivioActivityFileBasedManager(user).ActivityInfos);
