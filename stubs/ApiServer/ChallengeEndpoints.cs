@@ -177,7 +177,7 @@ namespace ApiServer
         {
             int id = (int)recommendation["objectid"];
             bool route = (string)recommendation["type"] == "route";
-            var item = route ? store.Find("routes", "id", id) : store.Find("intervals", "intervalid", id);
+            var item = route ? store.Find("routes", "id", id) : store.Find("intervals", "id", id);
             return new JObject
             {
                 ["type"] = recommendation["type"], ["objectid"] = id, ["title"] = item?["name"], ["countrycode"] = route ? item?["countrycode"] : null,
