@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using alroVel.Activity;
 using alroVel.AR;
+using alroVel.Device;
 using alroVel.OnlineRace;
 using alroVel.Route;
 using alroVel.Route.RouteRecords;
@@ -33,11 +34,19 @@ namespace alroVel.Tests
     [Collection(TestDataDir.Collection)]
     public class TrainingTests
     {
-        private static async Task<dravivioUser> SignInOnSimulator(TestApiServer api)
+        private static async Task<dravivioUser> SignInOnSimulator(TestApiServer api, bool sensors = false)
         {
             dravivioUser user = await api.SignIn(new dravivioUserFileBasedManager(), "anna");
             user.SetDeviceManagerEnable(true);
-            ConnectSimulator(user.DeviceManager);
+            dravivioApplicationBackendConfig.MockDeviceAsReal = sensors;     // the simulator's power meter and heart rate strap too
+            try
+            {
+                ConnectSimulator(user.DeviceManager);
+            }
+            finally
+            {
+                dravivioApplicationBackendConfig.MockDeviceAsReal = false;
+            }
             return user;
         }
 
@@ -46,7 +55,8 @@ namespace alroVel.Tests
         {
             using (var api = new TestApiServer())
             {
-                dravivioUser user = await SignInOnSimulator(api);
+                dravivioUser user = await SignInOnSimulator(api, true);
+                dravivioDevice powerMeter = user.DeviceManager.Devices.Single(d => !d.DeviceInfo.IsTrainer && d.DeviceInfo.SupportedAttributes.Contains(dravivioAttribute.Power));
                 dravivioRoute route = await new dravivioRouteFileBasedManager(user).GetOrDownloadRoute(1);
                 var activities = new dravivioActivityFileBasedManager(user);
                 var training = new dravivioTrainingProfile(route, false);
@@ -56,6 +66,11 @@ namespace alroVel.Tests
 
                 WaitFor(() => rider.Distance, d => d > 20);
                 Assert.Equal(6, rider.Slope, 3);            // 30 m up on the first 500 m
+                var powers = new List<dravivioDevice>();
+                rider.ValueChanged += (member, value) => { if (value.Attribute == dravivioAttribute.Power) lock (powers) powers.Add(((dravivioDeviceAttributeValue)value).Device); };
+                WaitFor(() => { lock (powers) return powers.Count; }, n => n >= 8);
+                lock (powers)
+                    Assert.All(powers, device => Assert.Same(powerMeter, device));      // the trainer's power beside it is not the rider's
                 Assert.True(rider.CreateLap());
 
                 Assert.True(training.Pause());

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using alroVel.Activity;
 using alroVel.Device;
+using alroVel.Device.ValueReader;
 using alroVel.User;
 using log4net;
 
@@ -22,6 +23,7 @@ namespace alroVel.Training.AR
 
         private readonly dravivioActivityManager activityManager;
         private dravivioDeviceMainManager deviceManager;
+        private dravivioDeviceIndoorValuesReader valuesReader;
         private dravivioIDeviceRemoteControl[] remoteControls = new dravivioIDeviceRemoteControl[0];
         private dravivioArActivityDeviceInfo deviceInfo;
 
@@ -86,7 +88,8 @@ namespace alroVel.Training.AR
                 log.Error("No devices of the user " + User.Id);
                 return;
             }
-            deviceManager.NewValue += DeviceManager_NewValue;
+            valuesReader = new dravivioDeviceIndoorValuesReader(deviceManager, deviceManager.Trainer ?? new dravivioDeviceTrainer());
+            valuesReader.ValueChanged += ValuesReader_ValueChanged;
             remoteControls = deviceManager.Devices.OfType<dravivioIDeviceRemoteControl>().ToArray();
             foreach (var remoteControl in remoteControls)
             {
@@ -103,7 +106,7 @@ namespace alroVel.Training.AR
             {
                 if (deviceManager != null)
                 {
-                    deviceManager.NewValue -= DeviceManager_NewValue;
+                    valuesReader.Dispose();
                     deviceManager = null;
                 }
                 foreach (var remoteControl in remoteControls)
@@ -150,7 +153,7 @@ namespace alroVel.Training.AR
                 gears.SelectedGearIndex = gear;
         }
 
-        private void DeviceManager_NewValue(dravivioDeviceAttributeValue value)
+        private void ValuesReader_ValueChanged(dravivioAttributeValue value)
         {
             CallEvent(_ValueChanged, this, value);
         }

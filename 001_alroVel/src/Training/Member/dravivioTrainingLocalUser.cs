@@ -5,6 +5,7 @@ using alroVel.Activity;
 using alroVel.Activity.Statistic;
 using alroVel.Device;
 using alroVel.Device.Controller;
+using alroVel.Device.ValueReader;
 using alroVel.Route;
 using alroVel.User;
 
@@ -45,6 +46,7 @@ namespace alroVel.Training.Member
         private float sentSlope = float.NaN;
 
         private dravivioDeviceMainManager deviceManager;
+        private dravivioDeviceIndoorValuesReader valuesReader;
         private readonly List<dravivioIDeviceRemoteControl> remoteControls = new List<dravivioIDeviceRemoteControl>();
         private readonly dravivioDevicePedalCheck pedalCheck = new dravivioDevicePedalCheck();
 
@@ -75,7 +77,8 @@ namespace alroVel.Training.Member
             deviceManager = user.DeviceManager;
             if (deviceManager != null)
             {
-                deviceManager.NewValue += DeviceManager_NewValue;
+                valuesReader = new dravivioDeviceIndoorValuesReader(deviceManager, deviceManager.Trainer ?? new dravivioDeviceTrainer());
+                valuesReader.ValueChanged += ValuesReader_ValueChanged;
                 deviceManager.DeviceAdded += DeviceManager_DeviceAdded;
                 foreach (var device in deviceManager.Devices)
                 {
@@ -527,7 +530,7 @@ namespace alroVel.Training.Member
 
         private readonly object lastActivityValuesLock = new object();
 
-        private void DeviceManager_NewValue(dravivioDeviceAttributeValue value)
+        private void ValuesReader_ValueChanged(dravivioAttributeValue value)
         {
             SetValue(value);
         }
@@ -592,7 +595,7 @@ namespace alroVel.Training.Member
         {
             if (deviceManager != null)
             {
-                deviceManager.NewValue -= DeviceManager_NewValue;
+                valuesReader.Dispose();
                 deviceManager.DeviceAdded -= DeviceManager_DeviceAdded;
             }
             foreach (var remoteControl in remoteControls)
