@@ -7,6 +7,8 @@ using System.Threading.Tasks;
 using alroVel.Activity;
 using alroVel.AR;
 using alroVel.Device;
+using alroVel.Device.COM.KETTLER;
+using alroVel.Device.Trainer;
 using alroVel.OnlineRace;
 using alroVel.Route;
 using alroVel.Route.RouteRecords;
@@ -22,6 +24,7 @@ using alroVel.Training.VirtualPartner;
 using alroVel.Training.Workout;
 using alroVel.User;
 using alroVel.Workout;
+using Kettler;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static alroVel.Tests.DeviceTests;
@@ -105,6 +108,50 @@ namespace alroVel.Tests
                 Assert.Same(activity.Info, info);
                 Assert.True(File.Exists(Path.Combine(dravivioApplicationBackend.CreateUserDataSubdir(user.Id, "Activities").FullName, activity.FileName)));
                 training.Dispose();
+            }
+        }
+
+        [Fact]
+        public async Task ErgTrainersPowerOnARouteFollowsTheSpeedOnOneSlope()
+        {
+            var type = new dravivioTrainerType { Id = 5, Name = "Trainer", Brand = "Kettler", TrainerClass = dravivioTrainerTypeClass.KETTLER_GENERAL };
+            using (var api = new TestApiServer())
+            using (var kettler = new KettlerTrainer { Cadence = 50 })       // it takes power only
+            {
+                dravivioApplicationBackendConfig.ComPortNames = new[] { kettler.PortName };
+                dravivioUser user = await api.SignIn(new dravivioUserFileBasedManager(), "anna");
+                user.SetDeviceManagerEnable(true);
+                var manager = user.DeviceManager;
+                try
+                {
+                    var info = WaitFor(() =>
+                    {
+                        var found = manager.DiscoveredDevices.OfType<dravivioDeviceComInfoKettler>().FirstOrDefault();
+                        if (found == null && !manager.ScanInProgress)
+                            manager.ScanForNewDevices(type);
+                        return found;
+                    }, i => i != null, 60);
+                    WaitFor(() => manager.ScanInProgress, scanning => !scanning);
+                    manager.CreateDevice(info);
+                    manager.Trainer = new dravivioDeviceTrainer(type, manager);
+                    dravivioRoute route = await new dravivioRouteFileBasedManager(user).GetOrDownloadRoute(1);
+                    var training = new dravivioTrainingProfile(route, false);
+                    var rider = new dravivioTrainingProfileLocalUser(training, user, new dravivioActivityFileBasedManager(user));
+                    training.AddMember(rider);
+                    Assert.True(training.Start());
+
+                    int slow = WaitFor(() => kettler.Power, p => p > 25, 30);
+                    kettler.Cadence = 80;                   // faster on the same 6 %: it takes more power
+                    WaitFor(() => kettler.Power, p => p > slow, 30);
+                    Assert.Equal(6, rider.Slope, 3);        // still on the first 500 m
+                    Assert.True(training.End());
+                    training.Dispose();
+                }
+                finally
+                {
+                    manager.Dispose();
+                    dravivioApplicationBackendConfig.ComPortNames = null;
+                }
             }
         }
 

@@ -4,6 +4,7 @@ using System.Linq;
 using alroVel.Activity;
 using alroVel.Activity.Statistic;
 using alroVel.Device;
+using alroVel.Device.Command;
 using alroVel.Device.Controller;
 using alroVel.Device.ValueReader;
 using alroVel.Route;
@@ -505,7 +506,7 @@ namespace alroVel.Training.Member
 
         protected void SetTrainerSlope(float slope)
         {
-            if (slope == sentSlope || Trainer == null)
+            if (Trainer == null || slope == sentSlope && Trainer.ResistanceControllerDevice?.SupportCommandType(dravivioDeviceCommandType.SetSlope) == true)
                 return;
             var values = LastActivityValues;
             if (Trainer.SetSlope(slope, values.FirstOrDefault(v => v.Attribute == dravivioAttribute.Speed && v.IsValid) as dravivioDeviceAttributeValue,
