@@ -97,6 +97,7 @@ namespace alroVel.Tests
                 Assert.Equal(2, activity.Laps.Count);
                 Assert.True(activity.Laps[0].EndDistance > 0);
                 Assert.True(Assert.Single(activity.Pauses).Duration >= 1.5);
+                Assert.Equal(Math.Floor(training.ElapsedTime), activity.DurationPrecise.TotalSeconds);     // a sample at each second ridden from 0
                 float[] distances = activity.GetTimeseries(dravivioAttribute.Distance).SerializeValues;
                 float[] slopes = activity.GetTimeseries(dravivioAttribute.Slope).SerializeValues;
                 Assert.Equal(distances.Length, slopes.Length);

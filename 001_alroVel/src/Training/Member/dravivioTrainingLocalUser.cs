@@ -258,6 +258,8 @@ namespace alroVel.Training.Member
 
         protected virtual void training_TrainingFinished(dravivioTraining training)
         {
+            lock (this)
+                TrainingChanged();      // the tick that ended the training (a workout's last) is ridden too
             FinishActivity(training.IsCancelled ? dravivioActivityState.Active : dravivioActivityState.Import);
         }
 
@@ -411,7 +413,7 @@ namespace alroVel.Training.Member
             if (runningActivity != null && runningActivity.State == dravivioActivityState.Started && seconds > 0)
             {
                 Ride(seconds);
-                Record((int)elapsed);
+                Record((int)elapsed + 1);
             }
             if (!training.HotCalibrationInProgress)
                 ControlResistance();
