@@ -19,6 +19,8 @@ namespace alroVel.Training.VirtualPartner
         /// <summary>Distance of the recorded ride at the start of each of its samples, and the samples' length in s.</summary>
         private readonly double[] distances;
         private readonly double sampleSeconds = 1;
+        /// <summary>The share of the route's length from which the partner has finished: his summed samples (floats) may fall short of the length by rounding.</summary>
+        private const double FINISH_SHARE = 1 - 1e-6;
 
         private double _distance;
         private double _altitude;
@@ -135,7 +137,7 @@ namespace alroVel.Training.VirtualPartner
             double distance = distances[index];
             if (index < distances.Length - 1)
                 distance += (distances[index + 1] - distances[index]) * (samples - index);
-            _distance = Math.Min(length, distance);
+            _distance = distance >= length * FINISH_SHARE ? length : distance;
             dravivioRouteMath.GetLatLonFromDest(ProfileTraining.Route, _distance, out _latitude, out _longitude, out _altitude);
 
             var values = ShownAttributes.Select(a => partner.Activity.GetTimeseries(a)).Where(ts => ts != null)
@@ -150,7 +152,7 @@ namespace alroVel.Training.VirtualPartner
             if (!finished && length > 0 && _distance >= length)
             {
                 finished = true;
-                int last = Array.FindIndex(distances, d => d >= length);
+                int last = Array.FindIndex(distances, d => d >= length * FINISH_SHARE);
                 finishTime = TimeSpan.FromSeconds((last - 1 + (length - distances[last - 1]) / (distances[last] - distances[last - 1])) * sampleSeconds);
                 CallEvent(_onFinish, this);
             }
