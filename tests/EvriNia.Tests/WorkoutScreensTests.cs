@@ -140,7 +140,10 @@ namespace EvriNia.Tests
                 var summary = new Received<SetSummaryMessage>();
                 app.Messenger.Subscribe(summary);
                 new ActivityDetailViewModel(activity).Handle(new RequestContentMessage(ActivityDetailViewModel.SUMMARY));
-                var result = Assert.IsType<FtpTestResultViewModel>((await summary.Message.Task.WaitAsync(TimeSpan.FromSeconds(5))).ViewExtension);
+                SetSummaryMessage shown = await summary.Message.Task.WaitAsync(TimeSpan.FromSeconds(5));
+                Assert.Equal(activity.GetAverageValue(dravivioAttribute.Speed), shown.AverageSpeed);
+                Assert.Equal(activity.GetAverageValue(dravivioAttribute.Cadence), shown.AverageCadence);
+                var result = Assert.IsType<FtpTestResultViewModel>(shown.ViewExtension);
                 Assert.False(result.FTPResult.Success);                                 // not the whole 20 minutes
                 Assert.Equal(0.95 * activity.GetAverageValue(dravivioAttribute.Power), result.FTPResult.NewValue, 10.0);
                 Assert.True(result.DifferentFTP);

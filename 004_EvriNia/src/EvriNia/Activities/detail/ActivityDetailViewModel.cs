@@ -132,8 +132,8 @@ namespace EvriNia.Activities.Detail
                 _activity.Distance,
                 (float)_activity.Statistic.Work,
                 _activity.GetAverageValue(dravivioAttribute.Power),
-                _activity.GetAverageValue(dravivioAttribute.Speed),
                 _activity.GetAverageValue(dravivioAttribute.Cadence),
+                _activity.GetAverageValue(dravivioAttribute.Speed),
                 _activity.GetAverageValue(dravivioAttribute.HeartRate),
                 values);
         }
