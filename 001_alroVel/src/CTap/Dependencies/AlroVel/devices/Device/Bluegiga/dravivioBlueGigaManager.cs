@@ -121,9 +121,9 @@ namespace alroVel.Device.BlueGiga {
                 }
             } else if (deviceInfo.RepresentedTrainerInfo.TrainerClass == Trainer.dravivioTrainerTypeClass.KINETIC_SMART) {
                 if (deviceInfo.Services.Contains(BLE.BleApi.GUID_KINETIC_SMART_POWERSERVICE)) {
-                    ctrl = new BLE.KineticInRidBleController(device);
-                } else {
                     ctrl = new BLE.KineticSmartBleController(device);
+                } else {
+                    ctrl = new BLE.FtmsBleController(device);
                 }
             } else if (deviceInfo.RepresentedTrainerInfo.TrainerClass == Trainer.dravivioTrainerTypeClass.KETTLER_BLE) {
                 ctrl = new BLE.KettlerBleController(device);
