@@ -185,7 +185,7 @@ namespace alroVel.Device.BLE.BrinedexUpdateFW.IntelHex
                     IntelHexRecord rec = new IntelHexRecord(line);
 
                     if (StartingAddress < 0)
-                        StartingAddress = rec.Address;
+                        StartingAddress = 0;
 
                     switch (rec.RecordType)
                     {
