@@ -46,7 +46,7 @@ namespace UnityHost
             var route = main.AddComponent<RouteTrainingController>();
             var warmUp = new GameObject("WarmUp").AddComponent<FreeRideTrainingController>();
             var coolDown = new GameObject("CoolDown").AddComponent<FreeRideTrainingController>();
-            var network = main.AddComponent<NetworkController>();
+            var network = new GameObject("Network").AddComponent<NetworkController>();
             var pager = main.AddComponent<TrainingPagerController>();
 
             var ui = new GameObject("UI", typeof(RectTransform)).AddComponent<UIContainer>();
