@@ -60,10 +60,9 @@ namespace UnityEngine
             GameObject source = original as GameObject ?? (original as Component).gameObject;
             var map = new Dictionary<object, object>();
             GameObject copy = Clone(source, map);
-            foreach (Component c in map.Values.OfType<Component>())
+            foreach (Component c in map.Values.OfType<Component>().ToList())
                 foreach (var f in c.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
-                    if (f.GetValue(c) is Object o && map.TryGetValue(o, out object mapped))
-                        f.SetValue(c, mapped);
+                    f.SetValue(c, Copy(f.GetValue(c), map));
             copy.name = source.name + "(Clone)";
             copy.transform.SetParent(parent);
             foreach (GameObject go in map.Values.OfType<GameObject>())
@@ -79,6 +78,21 @@ namespace UnityEngine
             T copy = Instantiate(original, parent);
             Transform t = copy is GameObject g ? g.transform : (copy as Component).transform;
             t.SetPositionAndRotation(position, rotation);
+            return copy;
+        }
+
+        // a field's value in the copy: an object of the copied hierarchy is its copy; the component's own [Serializable]
+        // objects of the scripts (a row's Result) are copied in turn, with their fields
+        private static object Copy(object value, Dictionary<object, object> map)
+        {
+            if (value != null && map.TryGetValue(value, out object mapped))
+                return mapped;
+            Type type = value?.GetType();
+            if (type == null || value is Object || type.Assembly == typeof(object).Assembly || !type.IsDefined(typeof(SerializableAttribute), false))
+                return value;
+            object copy = map[value] = typeof(object).GetMethod("MemberwiseClone", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(value, null);
+            foreach (var f in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                f.SetValue(copy, Copy(f.GetValue(copy), map));
             return copy;
         }
 
