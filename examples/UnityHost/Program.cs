@@ -3,10 +3,12 @@
 // from the client's own scripts and runs the frame loop until the client quits.
 using System;
 using System.Diagnostics;
+using System.Reflection;
 using System.Threading;
 using Assets.Scripts.Messaging;
 using Assets.Scripts.Network;
 using Assets.Scripts.UI;
+using Assets.Scripts.UI.Results;
 using Assets.VideoInterpolator.Scripts;
 using UnityEngine;
 using UnityEngine.UI;
@@ -56,6 +58,28 @@ namespace UnityHost
             pager.pager = new GameObject("Pager", typeof(RectTransform));
             new GameObject("Content", typeof(RectTransform)).transform.SetParent(pager.pager.transform);
             pager.pager.transform.SetParent(ui.transform);
+            var statistics = new GameObject("StatisticsPage", typeof(RectTransform)).AddComponent<StatisticsScript>();
+            statistics.view = Graphics(statistics.view, statistics);
+            pager.statisticsPagePrefab = PlayerLoop.AsPrefab(statistics.gameObject);
+
+            var gearing = new GameObject("Gearing", typeof(RectTransform)).AddComponent<GearingScript>();
+            gearing.mask = (Image)Child(gearing, "Mask", typeof(Image));
+            gearing.markersCanvas = (Canvas)Child(gearing, "Markers", typeof(Canvas));
+            gearing.markerPrefab = PlayerLoop.AsPrefab(new GameObject("Marker", typeof(RectTransform)));
+            gearing.buttonPlus = (Button)Child(gearing, "Plus", typeof(Button));
+            gearing.buttonMinus = (Button)Child(gearing, "Minus", typeof(Button));
+            gearing.transform.SetParent(ui.transform);
+
+            var results = new GameObject("ResultsDialog", typeof(RectTransform)).AddComponent<RouteResultsDialogScript>();
+            results.panel = (RectTransform)results.transform;
+            results.layout = results.gameObject.AddComponent<VerticalLayoutGroup>();
+            results.resultsCanvas = (Canvas)Child(results, "Results", typeof(Canvas));
+            results.result = Graphics(new Result(), results);
+            var row = new GameObject("Result", typeof(RectTransform)).AddComponent<ResultScript>();
+            row.result = Graphics(new Result(), row);
+            results.resultPrefab = PlayerLoop.AsPrefab(row.gameObject);
+            results.transform.SetParent(ui.transform);
+            results.Hide();
 
             var video = new GameObject("Video");
             route.videoPlayer = video.AddComponent<VideoPlayer>();
@@ -94,6 +118,28 @@ namespace UnityHost
             ui.coolDownTrainingController = coolDown;
             ui.settingsController = settings;
             ui.flashMessage = flash;
+            ui.resultsDialog = results;
+            gearing.routeTrainingController = route;
+            gearing.messagingController = messaging;
+            results.trainingController = route;
+        }
+
+        // a child object of the parent with a component of the given type
+        private static Component Child(Component parent, string name, Type type)
+        {
+            var child = new GameObject(name, typeof(RectTransform));
+            child.transform.SetParent(parent.transform);
+            return child.AddComponent(type);
+        }
+
+        // the view with each of its Text and Image fields on a child object of the parent
+        private static T Graphics<T>(T view, Component parent)
+        {
+            object boxed = view;
+            foreach (FieldInfo field in typeof(T).GetFields())
+                if (typeof(Graphic).IsAssignableFrom(field.FieldType))
+                    field.SetValue(boxed, Child(parent, field.Name, field.FieldType));
+            return (T)boxed;
         }
     }
 }
