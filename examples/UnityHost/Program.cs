@@ -1,7 +1,9 @@
 // Does Unity's part for the Unity client outside Unity: passes on the player arguments (-app-port, -arlogfile,
 // -routetest, read by the scripts from the command line), initializes like Unity, builds the main scene's objects
-// from the client's own scripts and runs the frame loop until the client quits.
+// from the client's own scripts and runs the frame loop until the client quits; a button named on a line of the
+// standard input is clicked.
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Reflection;
 using System.Threading;
@@ -26,10 +28,17 @@ namespace UnityHost
             BuildScene();
             bool quit = false;
             Application.quitting += () => quit = true;
+            // the user's clicks: a line on the standard input names the button clicked
+            var clicks = new ConcurrentQueue<string>();
+            new Thread(() => { for (string line; (line = Console.ReadLine()) != null;) clicks.Enqueue(line); }) { IsBackground = true }.Start();
             var watch = Stopwatch.StartNew();
             float last = 0f;
             while (!quit)
             {
+                while (clicks.TryDequeue(out string name))
+                    foreach (Button button in UnityEngine.Object.FindObjectsOfType<Button>())
+                        if (button.name == name && button.interactable)
+                            button.onClick.Invoke();
                 float now = (float)watch.Elapsed.TotalSeconds;
                 PlayerLoop.RunFrame(now - last);
                 last = now;
@@ -68,6 +77,8 @@ namespace UnityHost
             gearing.markerPrefab = PlayerLoop.AsPrefab(new GameObject("Marker", typeof(RectTransform)));
             gearing.buttonPlus = (Button)Child(gearing, "Plus", typeof(Button));
             gearing.buttonMinus = (Button)Child(gearing, "Minus", typeof(Button));
+            gearing.buttonPlus.onClick.AddListener(gearing.ButtonPlusClick);
+            gearing.buttonMinus.onClick.AddListener(gearing.ButtonMinusClick);
             gearing.transform.SetParent(ui.transform);
 
             var results = new GameObject("ResultsDialog", typeof(RectTransform)).AddComponent<RouteResultsDialogScript>();

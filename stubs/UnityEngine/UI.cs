@@ -27,7 +27,11 @@ namespace UnityEngine.UI
         public void Select() { }
     }
 
-    public class Button : Selectable { }
+    public class Button : Selectable
+    {
+        // the listeners the inspector gives the button; a click calls them
+        public Events.UnityEvent onClick { get; } = new Events.UnityEvent();
+    }
 
     public class InputField : Selectable
     {
@@ -63,5 +67,19 @@ namespace UnityEngine.UI
     public class GridLayoutGroup : LayoutGroup
     {
         public Vector2 cellSize { get; set; }
+    }
+}
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+
+    public class UnityEvent
+    {
+        private UnityAction calls;
+
+        public void AddListener(UnityAction call) => calls += call;
+
+        public void Invoke() => calls?.Invoke();
     }
 }

@@ -53,7 +53,7 @@ public class AppLinkTests
         listener.Start(1);
         int port = ((IPEndPoint)listener.LocalEndpoint).Port;
         string host = Path.Combine(Path.GetDirectoryName(typeof(AppLinkTests).Assembly.Location), "UnityHost.dll");
-        using Process unity = Process.Start(new ProcessStartInfo("dotnet", $"\"{host}\" -app-port {port} -routetest 0") { UseShellExecute = false });
+        using Process unity = Process.Start(new ProcessStartInfo("dotnet", $"\"{host}\" -app-port {port} -routetest 0") { UseShellExecute = false, RedirectStandardInput = true });
         try
         {
             stream = listener.AcceptTcpClient().GetStream();
@@ -72,15 +72,18 @@ public class AppLinkTests
                 mainTrainingFilePath = activityPath, bikeGearCount = 10, bikeGear = 4 });
             Send("update_rider", "{broken");
 
-            UnityMessage slope = null;
+            UnityMessage slope = null, gear = null;
             bool quit = false;
             for (DateTime end = DateTime.UtcNow.AddSeconds(90); ; Thread.Sleep(200))
             {
                 Assert.True(DateTime.UtcNow < end, "the rider did not finish");
                 while (received.TryTake(out UnityMessage m))
                 {
+                    if (m.Command == "set_slope" && slope == null)
+                        unity.StandardInput.WriteLine("Plus");      // the rider clicks the client's gear up button
                     if (m.Command == "set_slope")
                         slope = m;
+                    gear = m.Command == "set_gear" ? m : gear;
                     quit |= m.Command == "quit";
                 }
                 if (quit)
@@ -98,6 +101,8 @@ public class AppLinkTests
             }
             Assert.Equal(2f, (float)JObject.Parse(slope.Data)["slope"], 2);
             Assert.Equal(501, (int)JObject.Parse(slope.Data)["ID"]);
+            Assert.Equal(5, (int)JObject.Parse(gear.Data)["gear"]);     // one up from the rider's gear 4
+            Assert.Equal(501, (int)JObject.Parse(gear.Data)["ID"]);
 
             JObject activity = JObject.Parse(File.ReadAllText(activityPath));
             Assert.Equal(300, (double)activity["distance"], 0);
