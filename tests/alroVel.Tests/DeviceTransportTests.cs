@@ -20,6 +20,22 @@ namespace alroVel.Tests
     [Collection(TestDataDir.Collection)]
     public class DeviceTransportTests
     {
+        internal static readonly dravivioTrainerType KettlerType = new dravivioTrainerType { Id = 5, Name = "Trainer", Brand = "Kettler", TrainerClass = dravivioTrainerTypeClass.KETTLER_GENERAL };
+
+        /// <summary>Scans until the Kettler on the listed COM ports is found; the ports are listed in the background, so the first scan may come before them.</summary>
+        internal static dravivioDeviceComInfoKettler FindKettler(dravivioDeviceMainManager manager)
+        {
+            var info = WaitFor(() =>
+            {
+                var found = manager.DiscoveredDevices.OfType<dravivioDeviceComInfoKettler>().FirstOrDefault();
+                if (found == null && !manager.ScanInProgress)
+                    manager.ScanForNewDevices(KettlerType);
+                return found;
+            }, i => i != null, 60);
+            WaitFor(() => manager.ScanInProgress, scanning => !scanning);
+            return info;
+        }
+
         private static dravivioDeviceAttributeValue Value(dravivioDevice device, dravivioAttribute attribute)
         {
             return device.GetCurrectValueByAttribute(attribute);
@@ -109,28 +125,19 @@ namespace alroVel.Tests
         [Fact]
         public void KettlerOnASerialLineIsFoundIdentifiedReadAndTakesTheSetPower()
         {
-            var type = new dravivioTrainerType { Id = 5, Name = "Trainer", Brand = "Kettler", TrainerClass = dravivioTrainerTypeClass.KETTLER_GENERAL };
             using (var kettler = new KettlerTrainer())
             {
                 dravivioApplicationBackendConfig.ComPortNames = new[] { kettler.PortName };
                 var manager = UserDevices();
                 try
                 {
-                    // the ports are listed in the background: the first scan may come before them
-                    var info = WaitFor(() =>
-                    {
-                        var found = manager.DiscoveredDevices.OfType<dravivioDeviceComInfoKettler>().FirstOrDefault();
-                        if (found == null && !manager.ScanInProgress)
-                            manager.ScanForNewDevices(type);
-                        return found;
-                    }, i => i != null, 60);
+                    var info = FindKettler(manager);
                     Assert.Equal(dravivioDeviceComKettlerType.E3, info.KettlerType);
                     Assert.Equal("KE0042", info.DeviceID.IDValue);
                     Assert.Equal(kettler.PortName, info.ComPortName);
-                    WaitFor(() => manager.ScanInProgress, scanning => !scanning);
 
                     var device = manager.CreateDevice(info);
-                    manager.Trainer = new dravivioDeviceTrainer(type, manager);
+                    manager.Trainer = new dravivioDeviceTrainer(KettlerType, manager);
                     Assert.Same(device, manager.Trainer.ResistanceControllerDevice);
                     WaitFor(() => device.ConnectionStatus, s => s == dravivioDeviceConnectionStatus.Connected, 30);
                     WaitFor(() => Value(device, dravivioAttribute.Cadence), v => v?.Value == 90);
@@ -163,7 +170,7 @@ namespace alroVel.Tests
                     Assert.Equal("127.0.0.1", info.IPAddress);
 
                     var device = manager.CreateDevice(info);
-                    manager.Trainer = new dravivioDeviceTrainer(type, manager);
+                    manager.Trainer = new dravivioDeviceTrainer(KettlerType, manager);
                     Assert.Same(device, manager.Trainer.ResistanceControllerDevice);
                     WaitFor(() => Value(device, dravivioAttribute.Cadence), v => v?.Value == 90, 30);
                     Assert.Equal(130, Value(device, dravivioAttribute.HeartRate).Value);

@@ -7,8 +7,6 @@ using System.Threading.Tasks;
 using alroVel.Activity;
 using alroVel.AR;
 using alroVel.Device;
-using alroVel.Device.COM.KETTLER;
-using alroVel.Device.Trainer;
 using alroVel.OnlineRace;
 using alroVel.Route;
 using alroVel.Route.RouteRecords;
@@ -28,6 +26,7 @@ using Kettler;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static alroVel.Tests.DeviceTests;
+using static alroVel.Tests.DeviceTransportTests;
 
 namespace alroVel.Tests
 {
@@ -115,7 +114,6 @@ namespace alroVel.Tests
         [Fact]
         public async Task ErgTrainersPowerOnARouteFollowsTheSpeedOnOneSlope()
         {
-            var type = new dravivioTrainerType { Id = 5, Name = "Trainer", Brand = "Kettler", TrainerClass = dravivioTrainerTypeClass.KETTLER_GENERAL };
             using (var api = new TestApiServer())
             using (var kettler = new KettlerTrainer { Cadence = 50 })       // it takes power only
             {
@@ -125,16 +123,9 @@ namespace alroVel.Tests
                 var manager = user.DeviceManager;
                 try
                 {
-                    var info = WaitFor(() =>
-                    {
-                        var found = manager.DiscoveredDevices.OfType<dravivioDeviceComInfoKettler>().FirstOrDefault();
-                        if (found == null && !manager.ScanInProgress)
-                            manager.ScanForNewDevices(type);
-                        return found;
-                    }, i => i != null, 60);
-                    WaitFor(() => manager.ScanInProgress, scanning => !scanning);
+                    var info = FindKettler(manager);
                     manager.CreateDevice(info);
-                    manager.Trainer = new dravivioDeviceTrainer(type, manager);
+                    manager.Trainer = new dravivioDeviceTrainer(KettlerType, manager);
                     dravivioRoute route = await new dravivioRouteFileBasedManager(user).GetOrDownloadRoute(1);
                     var training = new dravivioTrainingProfile(route, false);
                     var rider = new dravivioTrainingProfileLocalUser(training, user, new dravivioActivityFileBasedManager(user));
