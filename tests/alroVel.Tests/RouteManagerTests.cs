@@ -108,11 +108,15 @@ namespace alroVel.Tests
                 dravivioRouteOverview overview = Assert.Single(await routes.DownloadRouteOverviews(1));
                 var videos = new dravivioRouteFileBasedVideoManager();
                 var finished = new TaskCompletionSource<bool>();
+                var pausing = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
                 dravivioRouteVideo.dravivioRouteVideoAction done = v => finished.TrySetResult(v.IsDownloaded);
+                // The download pauses at its first progress, on its own thread, so it cannot end before the pause.
+                dravivioRouteVideo.dravivioRouteVideoAction pause = v => { if (!pausing.Task.IsCompleted) pausing.TrySetResult(v.PauseDownload()); };
+                dravivioRouteVideo.dravivioRouteVideoAction added = v => { v.VideoDownloadProgressChanged += pause; v.VideoDownloadFinished += done; };
+                videos.VideoAdded += added;
 
                 dravivioRouteVideo video = videos.BeginDownloadRoute(overview, false, false);
-                Assert.True(video.PauseDownload());
-                video.VideoDownloadFinished += done;
+                Assert.True(await pausing.Task.WaitAsync(TimeSpan.FromSeconds(30)));
                 long paused = video.DownloadedSize;
                 await Task.Delay(300);
                 Assert.False(video.DownloadInProgress);
