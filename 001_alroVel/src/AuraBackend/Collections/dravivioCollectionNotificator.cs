@@ -131,7 +131,18 @@ namespace alroVel
 
         public void RemoveAt(int index)
         {
-            Remove(this[index]);
+            T item;
+            rwLockList.EnterWriteLock();
+            try
+            {
+                item = internalList[index];
+                internalList.RemoveAt(index);
+            }
+            finally
+            {
+                rwLockList.ExitWriteLock();
+            }
+            OnItemRemoved(item, index);
         }
 
         public void AddRange(IEnumerable<T> items)
