@@ -45,6 +45,11 @@ namespace alroVel
                     log.Error("LoadFileAsString error, file: " + filePath, ex);
                     return null;
                 }
+                catch (UnauthorizedAccessException ex)
+                {
+                    log.Error("LoadFileAsString error, file: " + filePath, ex);
+                    return null;
+                }
             }
         }
     }
