@@ -12,6 +12,7 @@ namespace alroVel.Threading
         private readonly object sync = new object();
         private Timer timer;
         private bool started;
+        private bool running;
 
         public OneTickTimer(TimerCallback callback, int period)
         {
@@ -44,7 +45,10 @@ namespace alroVel.Threading
                     return;
                 }
                 started = true;
-                timer.Change(dueTime, Timeout.Infinite);
+                if (!running)
+                {
+                    timer.Change(dueTime, Timeout.Infinite);
+                }
             }
         }
 
@@ -59,9 +63,13 @@ namespace alroVel.Threading
 
         private void Tick(object state)
         {
-            if (!started)
+            lock (sync)
             {
-                return;
+                if (!started)
+                {
+                    return;
+                }
+                running = true;
             }
             try
             {
@@ -71,6 +79,7 @@ namespace alroVel.Threading
             {
                 lock (sync)
                 {
+                    running = false;
                     if (started && timer != null)
                     {
                         timer.Change(Period, Timeout.Infinite);
