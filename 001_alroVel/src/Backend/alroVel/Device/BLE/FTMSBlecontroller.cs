@@ -531,7 +531,7 @@ namespace alroVel.Device.BLE
 
             var modeMask = BleFtmsFeature.TargetSettings.Power | BleFtmsFeature.TargetSettings.BikeSimulationParams;
 
-            if (currentControlMode == null && ftmsFeatures.SupportedTargetSettings.HasFlag(modeMask))
+            if (currentControlMode == null && (ftmsFeatures.SupportedTargetSettings & modeMask) != 0)
             {
                 currentControlMode = ftmsFeatures.SupportedTargetSettings.HasFlag(BleFtmsFeature.TargetSettings.Power) ? dravivioDeviceTrainerControlMode.PowerControl : dravivioDeviceTrainerControlMode.SlopeControl;
             }
