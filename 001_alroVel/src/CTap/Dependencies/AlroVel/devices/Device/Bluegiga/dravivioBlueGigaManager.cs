@@ -201,7 +201,7 @@ namespace alroVel.Device.BlueGiga {
                 discoverTrainerType.TrainerClass == Trainer.dravivioTrainerTypeClass.TALRODOR_HAMMERMAGNUS) {
                 return CheckScanFilter(devInfo, new Guid[] { BLE.BleApi.GUID_POWER, BLE.BleApi.GUID_POWERBEAM }, new Guid[] { BLE.BleApi.GUID_NORDIC_UART, BLE.BleApi.GUID_KICKER });
             } else if (discoverTrainerType.TrainerClass == Trainer.dravivioTrainerTypeClass.SRM_TRAINER) {
-                if (!devInfo.Name.ToUpper().Contains("SRM")) {
+                if (devInfo.Name == null || !devInfo.Name.ToUpper().Contains("SRM")) {
                     return false;
                 }
 
