@@ -37,9 +37,15 @@ namespace alroVel.Device.Controller
             refreshing = true;
             foreach (dravivioDeviceInformationItem item in items)
             {
-                Task tsk = item.RefreshFromDevice(this.Device);
-                    tsk.Start();
-                tsk.Wait(TimeSpan.FromSeconds(1));
+                try
+                {
+                    Task tsk = item.RefreshFromDevice(this.Device);
+                        tsk.Start();
+                    tsk.Wait(TimeSpan.FromSeconds(1));
+                }
+                catch (Exception)
+                {
+                }
             }
             refreshing = false;
 
