@@ -79,12 +79,13 @@ namespace alroVel.Device.BLE.BrinedexUpdateFW.Devices
 
                 var timerStart = DateTime.Now;
                
-                ok = true;
+                ok = false;
                
                 controlMessage = JouleGpsPlusControlPoint.firmwareUpdateInit();
                 sendFirmware(controlMessage, false);
-                if (JouleGpsPlusControlPoint.commandResponseValid(this.rxFirmware(false), (controlMessage[0] + (controlMessage[1] * PAGE_DATA_SIZE))))
+                if (image != null && JouleGpsPlusControlPoint.commandResponseValid(this.rxFirmware(false), (controlMessage[0] + (controlMessage[1] * PAGE_DATA_SIZE))))
                 {
+                    ok = true;
                     totalPacketCount = image.Length / PAGE_DATA_SIZE;
                     
                     for (int i = 0; (i < totalPacketCount) && ok; i++)
@@ -102,6 +103,8 @@ namespace alroVel.Device.BLE.BrinedexUpdateFW.Devices
 
                    
                    
+                    if (ok)
+                    {
                         // Firmware Check
                         checksum = 0;
                         for (int index = 0; index < image.Length; ++index)
@@ -113,6 +116,7 @@ namespace alroVel.Device.BLE.BrinedexUpdateFW.Devices
                     controlMessage = JouleGpsPlusControlPoint.firmwareChecksum(checksum, totalPacketCount);
                     sendFirmware(controlMessage, false);
                     ok = JouleGpsPlusControlPoint.firmwareResponseValid(this.rxFirmware(false), 65535);
+                    }
 
                 }
 
