@@ -220,7 +220,10 @@ namespace alroVel.Activity.Statistic
                 foreach (dravivioActivityTimeseries ts in activity.Timeseries)
                 {
                     IEnumerable<float> atrVal = null;
-                    atrVal = ts.Values.Take(lengthOfData).Reverse();
+                    if (lap == null)
+                        atrVal = ts.Values.Take(lengthOfData).Reverse();
+                    else
+                        atrVal = ts.Values.Reverse().Skip((int)lap.StartTime).Take((int)lap.Duration).Reverse().Take(lengthOfData).Reverse();
 
                     this._attributesStatistics.Refresh(ts.Attribute, atrVal, final);
                 }
@@ -231,6 +234,8 @@ namespace alroVel.Activity.Statistic
         {
             this._finalized = false;
             this._countedTime = 0;
+            this._powerSum = 0;
+            this._attributesStatistics = new dravivioActivityAtributeStatistic();
 
             this._powerNormalize = null;
             this._powerPeaks.Clear();
