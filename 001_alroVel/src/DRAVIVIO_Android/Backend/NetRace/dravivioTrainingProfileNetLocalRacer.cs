@@ -104,7 +104,7 @@ namespace alroVel.Training.NetRace
         {
             _valuesCountInitHack = (int)training.ElapsedTime;
 
-            if (valuesCount > 0 || _valuesCountInitHack < 1) return;
+            if (valuesCount > 0 || _valuesCountInitHack < 1) { _valuesCountInitHack = 0; return; }
 
             valuesCount = _valuesCountInitHack;
             mainActivity.Pauses.Add(new dravivioActivityPause() { Start = 0, Duration = training.ElapsedTime });
