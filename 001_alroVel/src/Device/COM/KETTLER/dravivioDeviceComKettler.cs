@@ -562,7 +562,7 @@ namespace alroVel.Device.COM.KETTLER
                     }
                     else
                     {
-                        if (p.Contains("-"))
+                        if (p.Contains("-") && p.Trim() != "-1")
                         {
                             ChangeStatus(dravivioDeviceComKettlerConnectionStatus.IdSearching);
                             return;
