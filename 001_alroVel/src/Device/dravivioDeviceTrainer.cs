@@ -37,7 +37,7 @@ namespace alroVel.Device
                     return gearSupportStatus == 1;
                 dravivioDeviceCommand cmd = new dravivioDeviceCommand(dravivioDeviceCommandType.SupportGearing);
                 var res = cmd.StartOnDeviceSynchronously(resistanceControllerDevice, TimeSpan.Zero) as dravivioDeviceCommandResult<bool>;
-                if (res == null || res.Success == false)
+                if (res == null || res.Success == false || res.ReturnedValue == false)
                 {
                     gearSupportStatus = 2;
                     return false;
