@@ -135,13 +135,13 @@ namespace alroVel.Challenge {
             return UserTime > 0;
 
           case dravivioChallengeSegmentType.DistanceAccumulation:
-            return this.TargetValue < UserDistance;
+            return this.TargetValue <= UserDistance;
 
           case dravivioChallengeSegmentType.TimeAccumulation:
-            return this.TargetValue < UserTime;
+            return this.TargetValue <= UserTime;
 
           default:
-            return this.TargetValue < UserValue;
+            return this.TargetValue <= UserValue;
         }
       }
     }
