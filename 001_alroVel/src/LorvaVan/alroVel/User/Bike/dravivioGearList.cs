@@ -38,7 +38,7 @@ namespace alroVel.User.Bike
         {
             get
             {
-                if (this.selectedGear == null && this.Count > 0)
+                if ((this.selectedGear == null || !this.Contains(this.selectedGear)) && this.Count > 0)
                 {
                     selectedGear = this[0];
                 }
