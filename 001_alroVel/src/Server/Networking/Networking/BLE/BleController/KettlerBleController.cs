@@ -225,7 +225,7 @@ namespace alroVel.Device.BLE
                     lastSessionCheck = DateTime.Now;
                     session_clear = true;
 
-                    if (session_key[0] != new_k[0] || session_key[1] != new_k[1])
+                    if (session_key == null || session_key[0] != new_k[0] || session_key[1] != new_k[1])
                     {
                         session_key = new_k;
                         initialCommand = false;
