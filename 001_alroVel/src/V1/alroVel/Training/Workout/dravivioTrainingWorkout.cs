@@ -114,7 +114,7 @@ namespace alroVel.Training.Workout
         {
             base.TrainingProgress(elapsedTimeDiff);
 
-            if (elapsedTime > currentSegmentEndTime)
+            if (!finished && elapsedTime > currentSegmentEndTime)
             {
                 int i = workout.Segments.IndexOf(currentSegment);
                 if (i == workout.Segments.Count - 1)
