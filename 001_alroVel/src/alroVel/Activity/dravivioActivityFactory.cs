@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Serialization;
 using alroVel.Activity.Statistic;
@@ -260,7 +261,7 @@ namespace alroVel.Activity
 			}
 			foreach (string ration in stringPeaks) {
 				peakValues.Add(new dravivioActivityPeakValue() {
-					PeakValue = Convert.ToDouble(ration.Split(' ')[0]),
+					PeakValue = Convert.ToDouble(ration.Split(' ')[0], CultureInfo.InvariantCulture),
 				});
 			}
 
