@@ -116,6 +116,7 @@ namespace alroVel.Api
 					}
 					else
 					{
+						Success = false;
 						ErrorCode = dravivioJsonConvertor.GetInt(json, "code", (int)response.StatusCode);
 						Error = new dravivioError(dravivioJsonConvertor.GetString(json, "message", response.ReasonPhrase), "api" + ErrorCode, null);
 						if (response.StatusCode == HttpStatusCode.Unauthorized && oAuthUser != null)
