@@ -217,6 +217,11 @@ namespace alroVel.Device.BLE.BrinedexUpdateFW.IntelHex
                                 block.AddData(iAddr, rec.Data);
                             }
                             break;
+                        case IntelHexData.EXT_SEG_ADDR_RECORD:
+                            {
+                                StartingAddress = (long)(rec.Data[1] + (rec.Data[0] * 256)) << 4;
+                            }
+                            break;
                         case IntelHexData.EXT_LINEAR_ADDR_RECORD:
                             {
                                 StartingAddress = (long)(rec.Data[1] + (rec.Data[0] * 256)) << 16;
