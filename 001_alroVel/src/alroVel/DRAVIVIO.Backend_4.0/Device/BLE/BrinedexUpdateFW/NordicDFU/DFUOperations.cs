@@ -117,7 +117,7 @@ namespace alroVel.Device.BLE.BrinedexUpdateFW.NordicDFU
             if (bluetoothPeripheral.SupportCharacterictic(BleApi.GUID_CHAR_NORDIC_DFU_Version))
                 bluetoothPeripheral.ReadCharacteristicData(BleApi.GUID_CHAR_NORDIC_DFU_Version);
 
-            isPerformedOldDFU = true;
+            isPerformedOldDFU = false;
 
             firmwareFile = hexFile;
 
@@ -151,7 +151,7 @@ namespace alroVel.Device.BLE.BrinedexUpdateFW.NordicDFU
             if (bluetoothPeripheral.SupportCharacterictic(BleApi.GUID_CHAR_NORDIC_DFU_Version))
                 bluetoothPeripheral.ReadCharacteristicData(BleApi.GUID_CHAR_NORDIC_DFU_Version);
 
-            isPerformedOldDFU = true;
+            isPerformedOldDFU = false;
 
             binFileData = binFile;
             firmwareFileMetaData = metadata;
