@@ -576,7 +576,7 @@ namespace alroVel.Device.BLE
                 return;
             }
 
-            if (ret[0] != 0x20)
+            if (ret.Length < 3 || ret[0] != 0x20 || ret[1] != 0x0c || ret[2] != 0x01)
             {
                 FinishCommandWithFailResult(cmd, alroVel.Properties.Resources.AutoZeroFail);
                 return;
