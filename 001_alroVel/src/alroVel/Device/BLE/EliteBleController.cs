@@ -275,7 +275,7 @@ namespace alroVel.Device.BLE
         {
             if (Device.ConnectionStatus == dravivioDeviceConnectionStatus.CONNECTED)
             {
-                lastResistanceSetTimestamp = Clock.ElapsedMilliseconds;
+                lastSystemWeightSetTimestamp = Clock.ElapsedMilliseconds;
                 var command = SystemWeightCommand(userWeight, bikeWeight);
 
                 if (Device.WriteCharacteristicData(BleApi.GUID_CHAR_ELITE_SYSTEM_WEIGHT, command, true, true))
