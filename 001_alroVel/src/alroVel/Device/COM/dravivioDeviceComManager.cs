@@ -146,12 +146,15 @@ namespace alroVel.Device.COM
 
             base.ScanForNewDevices(trainerType);
             ReloadPorts();
+            SpinWait.SpinUntil(() => !bleDiscoverInProgress || bleDiscoverFinished);
+            ReloadPorts();
 
             if (!tmrConnect.Started)
                 tmrConnect.Start(0);
 
             //create devices for all ports
             lock (ports)
+            lock (tempDevices)
             {
                 foreach (dravivioSerialPort port in ports.ToArray())
                 {
@@ -259,6 +262,7 @@ namespace alroVel.Device.COM
             else    //check temp device timeout
             {
 
+                lock (tempDevices)
                 foreach (dravivioDeviceCom tempDev in tempDevices.ToArray())
                 {
                     if (DateTime.Now.Subtract(tempDevicesAddTime[tempDev]).TotalMinutes > 5)
@@ -296,6 +300,7 @@ namespace alroVel.Device.COM
 
         private void CheckPortsAsociations()
         {
+            lock (ports)
             foreach (dravivioSerialPort port in ports)
             {
                 if (!portDevices.ContainsKey(port))
@@ -442,8 +447,11 @@ namespace alroVel.Device.COM
 
         private void RemoveTempDevice(dravivioDeviceCom tempDev)
         {
-            tempDevices.Remove(tempDev);
-            tempDevicesAddTime.Remove(tempDev);
+            lock (tempDevices)
+            {
+                tempDevices.Remove(tempDev);
+                tempDevicesAddTime.Remove(tempDev);
+            }
         }
     }
 }
