@@ -83,24 +83,37 @@ namespace alroVel.Synchronization
 			, Func<dravivioISynchronizable, bool> syncAction
 			, CancellationToken ct)
 		{
-			var completionSource = new TaskCompletionSource<bool>(ct);
+			var completionSource = new TaskCompletionSource<bool>();
 			dravivioSynchronizableFinishAction callback = (sender, success) =>
 			{
-				completionSource.SetResult(success);
+				completionSource.TrySetResult(success);
 			};
 
 			thiz.SynchronizationFinished += callback;
 
 			bool? ret = null;
-			if (thiz.SynchronizationAnyRunning() || syncAction(thiz))
+			var ctRegistration = ct.Register(() => completionSource.TrySetCanceled());
+			try
 			{
-				var testHolderHandlerTriple = Tuple.Create(thiz, callback);
-				SynchronizeAsyncTemplateHolder.Add(testHolderHandlerTriple);
-				ret = await completionSource.Task;
-				SynchronizeAsyncTemplateHolder.Remove(testHolderHandlerTriple);
+				if (thiz.SynchronizationAnyRunning() || syncAction(thiz))
+				{
+					var testHolderHandlerTriple = Tuple.Create(thiz, callback);
+					SynchronizeAsyncTemplateHolder.Add(testHolderHandlerTriple);
+					try
+					{
+						ret = await completionSource.Task;
+					}
+					finally
+					{
+						SynchronizeAsyncTemplateHolder.Remove(testHolderHandlerTriple);
+					}
+				}
 			}
-
-			thiz.SynchronizationFinished -= callback;
+			finally
+			{
+				ctRegistration.Dispose();
+				thiz.SynchronizationFinished -= callback;
+			}
 
 			return ret;
 		}
