@@ -156,6 +156,11 @@ namespace alroVel.Workout
 
         public void GetResistanceValues(out float max, out float min, out float avg)
         {
+            if (segments.Count == 0)
+            {
+                max = min = avg = 0;
+                return;
+            }
             max = segments.Max(s => s.Value);
             min = segments.Min(s => s.Value);
             avg = segments.Sum(s => s.Value * s.Duration) / segments.Sum(s => s.Duration);
