@@ -545,12 +545,12 @@ namespace alroVel.Device.BlueGiga
         public Guid CreateGuidFromBLEID(byte[] id, bool service)
         {
             string shortID = null;
-            if (id.Length == 2)
+            if (id.Length == 2 || id.Length == 4)
             {
                 shortID = service ?
                     BitConverter.ToString(id).Replace("-", "") :
                     BitConverter.ToString(id.Reverse().ToArray()).Replace("-", "");
-                return Guid.Parse(string.Format("0000{0}-0000-0000-0000-000000000000", shortID));
+                return Guid.Parse(string.Format("{0}-0000-0000-0000-000000000000", shortID.PadLeft(8, '0')));
             }
 
             List<byte> bytes = new List<byte>();
