@@ -30,6 +30,7 @@ namespace alroVel.Device.COM
         protected dravivioSerialPort mainPort;
 		private OneTickTimer _timer;
 		private bool opened = false;
+		private Task _deallocTask;
 
         protected int _routinePeriod = 2000;
 
@@ -99,6 +100,9 @@ namespace alroVel.Device.COM
 
         public void AllocatePort(dravivioSerialPort port)
 		{
+			var pendingDealloc = _deallocTask;
+			if (pendingDealloc != null)
+				pendingDealloc.Wait();
 			if (mainPort != null) //Você pode criar vario devices na mesma porta e cada device chama AllocatePort. Porém a porta será alocada somente 1 vez.
 				return;
 
@@ -131,7 +135,7 @@ namespace alroVel.Device.COM
 		{
 			if (mainPort != null && mainPort == p && mainPort.CheckAccess(this))
 			{            
-				Task.Run(() => {
+				_deallocTask = Task.Run(() => {
 						lock (mainPort)
 						{
 						if (mainPort == null)
