@@ -201,7 +201,7 @@ namespace alroVel.Device.IP.Cyclus2
 			{
 				data += count.ToString() + ",";
 			}
-			data = data.Substring(0, data.Length - 1);
+			data = data.TrimEnd(',');
 
 			waitResponse = true;
 			waitResponseStart = DateTime.Now;
@@ -239,7 +239,7 @@ namespace alroVel.Device.IP.Cyclus2
 			{
 				data += count.ToString() + ",";
 			}
-			data = data.Substring(0, data.Length - 1);
+			data = data.TrimEnd(',');
 
 			waitResponse = true;
 			waitResponseStart = DateTime.Now;
@@ -292,6 +292,8 @@ namespace alroVel.Device.IP.Cyclus2
 			if (lastBike != ds.Bike)
 			{
 				lastBike = ds.Bike;
+				if (lastBike == null)
+					return;
 
 				List<int> rears = new List<int>();
 				foreach (var gear in lastBike.Gears)
@@ -323,7 +325,8 @@ namespace alroVel.Device.IP.Cyclus2
 					}
 				}
 
-				lastBike.Gears.SelectedGear = lastBike.Gears[0];
+				if (resolution_fronts.Length > 0 && resolution_rears.Length > 0)
+					lastBike.Gears.SelectedGear = lastBike.Gears[0];
 
 			}
 		}
