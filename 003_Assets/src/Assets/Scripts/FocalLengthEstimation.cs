@@ -110,7 +110,8 @@ public class FocalLengthEstimation : Route
         int configuration = trajectoryList[index];
         foreach (var kvp in trajectoryList)
         {
-            trajectories[kvp].GetComponent<MeshRenderer>().enabled = (kvp == configuration);
+            foreach (var meshRenderer in trajectories[kvp].GetComponentsInChildren<MeshRenderer>())
+                meshRenderer.enabled = (kvp == configuration);
         }
         cameraRotations = routes[configuration].cameraRotations;
         cameraRouteSegments = routes[configuration].cameraRouteSegments;
@@ -121,6 +122,7 @@ public class FocalLengthEstimation : Route
     private GameObject GenerateMeshes(Route route, int conf, float yOffset, int frameDistance = 15, float maxLength = 100000f, int vertexLimit = 65000)
     {
         float vehicleWidth = 3f;
+        List<GameObject> chunks = new List<GameObject>();
         List<int> indices = new List<int>();
         List<Vector3> vertices = new List<Vector3>();
         List<Vector2> coords0 = new List<Vector2>();
@@ -151,6 +153,8 @@ public class FocalLengthEstimation : Route
             var maxCoord = 100000 * route.scale;
             if (position.x < -maxCoord || position.y < -maxCoord || position.z < -maxCoord || position.x > maxCoord || position.y > maxCoord || position.z > maxCoord)
             {
+                foreach (var chunk in chunks)
+                    DestroyImmediate(chunk);
                 return null;
             }
             if (i > 0)
@@ -176,7 +180,7 @@ public class FocalLengthEstimation : Route
             if (vertices.Count + 2 >= vertexLimit || totalLength - currentLength > maxLength)
             {
                 currentLength = totalLength;
-                CreateMeshObject(conf, vertices, coords0, coords1, indices);
+                chunks.Add(CreateMeshObject(conf, vertices, coords0, coords1, indices));
                 vertices.Clear();
                 coords0.Clear();
                 coords1.Clear();
@@ -203,7 +207,10 @@ public class FocalLengthEstimation : Route
                 i = route.FrameCount - 1 - frameDistance;  // calculate mesh for the last frame too
             }
         }
-        return CreateMeshObject(conf, vertices, coords0, coords1, indices);
+        var last = CreateMeshObject(conf, vertices, coords0, coords1, indices);
+        foreach (var chunk in chunks)
+            chunk.transform.parent = last.transform;
+        return last;
     }
 
     private GameObject CreateMeshObject(int id, List<Vector3> vertices, List<Vector2> coords0, List<Vector2> coords1, List<int> indices)
