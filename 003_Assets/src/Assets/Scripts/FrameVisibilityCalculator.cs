@@ -46,6 +46,7 @@ public class FrameVisibilityCalculator : MonoBehaviour
     private void ComputeVisibility(int cameraFrame = -1)
     {
         if (cameraFrame == -1) cameraFrame = (int)video.frame;
+        if (cameraFrame < 0) return;
 
         if (route.frameVisibility != null && route.frameVisibility.Length > cameraFrame &&
             route.frameVisibility[cameraFrame] > 0)
