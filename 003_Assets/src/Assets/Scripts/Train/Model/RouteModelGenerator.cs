@@ -262,7 +262,7 @@ public class RouteModelGenerator
 
             var vertexesCount = (pointAreaSize * 2 + 2);
             var startIndex = m * pp_Step;
-            for (var i = startIndex; i <= maxMapIndex && i < startIndex + pp_Step; i++)
+            for (var i = startIndex; i <= maxMapIndex && i <= startIndex + pp_Step; i++)
             {
                 for (var k = 0; k < vertexesCount; k++)
                 {
