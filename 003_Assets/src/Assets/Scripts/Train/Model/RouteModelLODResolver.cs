@@ -31,6 +31,7 @@ public class RouteModelLODResolver : MonoBehaviour
         if (rtc == null) return;
 
         player = rtc.videoPlayer;
+        if (player == null) return;
 
         CamToPointMap.Add(0, 0);
         int poitCounter = 0;
@@ -65,6 +66,7 @@ public class RouteModelLODResolver : MonoBehaviour
 
         if (systemMeshes.Length == 0) {
             systemMeshes = gameObject.GetComponentsInChildren<MeshRenderer>().Where(x => x.tag == "RouteModel" && x.name.EndsWith("LOD0")).OrderBy(x => int.Parse(x.name.Substring(10, x.name.Length - 15))).ToArray();
+            renderersLevels.AddRange(systemMeshes);
             visibleLen = 5;
         }
     }
