@@ -39,6 +39,22 @@ namespace UnityEngine
         public Material sharedMaterial { get => mats[0]; set => mats = new[] { value }; }
         public Material[] materials { get => mats; set => mats = value; }
         public ShadowCastingMode shadowCastingMode { get; set; }
+        private MaterialPropertyBlock properties = new MaterialPropertyBlock();
+        public void GetPropertyBlock(MaterialPropertyBlock block) => block.CopyFrom(properties);
+        public void SetPropertyBlock(MaterialPropertyBlock block) => properties.CopyFrom(block);
+    }
+
+    /// <summary>Values that override a renderer's material properties for that renderer alone.</summary>
+    public class MaterialPropertyBlock
+    {
+        private readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        public void SetColor(string name, Color value) => values[name] = value;
+        internal void CopyFrom(MaterialPropertyBlock other)
+        {
+            values.Clear();
+            foreach (var pair in other.values)
+                values[pair.Key] = pair.Value;
+        }
     }
 
     public class MeshRenderer : Renderer { }

@@ -8,6 +8,7 @@ public class RouteObject : MonoBehaviour
     protected RouteTrainingController trainingController;
 
     Renderer[] renderers;
+    MaterialPropertyBlock propertyBlock;
 
     protected Route route = null; 
     protected float lastAplha = 0f;
@@ -88,7 +89,10 @@ public class RouteObject : MonoBehaviour
             {
                 var clr = renderer.sharedMaterial.color;
                 clr.a = alpha;
-                renderer.sharedMaterial.color = clr;
+                if (propertyBlock == null) propertyBlock = new MaterialPropertyBlock();
+                renderer.GetPropertyBlock(propertyBlock);
+                propertyBlock.SetColor("_Color", clr);
+                renderer.SetPropertyBlock(propertyBlock);
 
             }
         }
