@@ -213,7 +213,8 @@ namespace Assets.Scripts.UI.NearbyList
             {
                 riders = riders.OrderBy(r => Mathf.Abs(trainingController.MainRider.RouteDistance - r.RouteDistance)).Take(13).OrderByDescending(r => r.RouteDistance).ToList();
             }
-            else if (phoneSize && riders.Count > PhoneItemsLimit)
+
+            if (phoneSize && riders.Count > PhoneItemsLimit)
             {
                 riders = SelectRidersForPhone(riders);
             }
