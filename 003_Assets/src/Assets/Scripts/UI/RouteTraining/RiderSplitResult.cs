@@ -30,8 +30,8 @@ namespace Assets.Scripts.UI
     
     public class RiderSplitResult : MonoBehaviour
     {
-        private const string LeaderBackground = @"UI\Splits\split_leader_background";
-        private const string ResultBackground = @"UI\Splits\split_result_background";
+        private const string LeaderBackground = "UI/Splits/split_leader_background";
+        private const string ResultBackground = "UI/Splits/split_result_background";
 
         public enum AvatarDownloadState { NotStarted = 0, Loading = 1, Succeed = 2, Failed = 3 }
 
