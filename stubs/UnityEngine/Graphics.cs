@@ -119,6 +119,16 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
+
+        /// <summary>Takes the size of a PNG image; its pixels are not decoded.</summary>
+        public bool LoadImage(byte[] data)
+        {
+            if (data == null || data.Length < 24)
+                return false;
+            width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
+            height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
+            return true;
+        }
         public Color GetPixelBilinear(float u, float v) => Color.white;
     }
 

@@ -40,8 +40,9 @@ namespace UnityEngine
                 return null;
             if (file.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
             {
-                byte[] png = File.ReadAllBytes(file);
-                return new Texture2D((png[16] << 24) | (png[17] << 16) | (png[18] << 8) | png[19], (png[20] << 24) | (png[21] << 16) | (png[22] << 8) | png[23]);
+                var texture = new Texture2D(0, 0);
+                texture.LoadImage(File.ReadAllBytes(file));
+                return texture;
             }
             return new TextAsset(File.ReadAllText(file));
         }

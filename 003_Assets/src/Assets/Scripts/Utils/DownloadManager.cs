@@ -23,7 +23,13 @@ public static class DownloadManager
         byte[] data = null;
         string error = null;
         yield return Load(url, retries, (d, e) => { data = d; error = e; });
-        callback(data != null ? new Texture2D(1, 1) : null, error);
+        Texture2D texture = null;
+        if (data != null)
+        {
+            texture = new Texture2D(1, 1);
+            texture.LoadImage(data);
+        }
+        callback(texture, error);
     }
 
     // the video's metadata lies beside it, as json
@@ -68,7 +74,7 @@ public static class DownloadManager
             }
             if (attempt >= retries)
             {
-                done(null, task.Exception.GetBaseException().Message);
+                done(null, task.Exception != null ? task.Exception.GetBaseException().Message : "Request cancelled");
                 yield break;
             }
         }
