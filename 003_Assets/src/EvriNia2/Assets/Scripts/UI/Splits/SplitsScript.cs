@@ -381,7 +381,7 @@ public class SplitsScript : PhoneSizeScalingScript
 
             for (int i = 0; i < passedCount; i++)
             {
-                Destroy(resultsGrid.transform.GetChild(2).gameObject);
+                Destroy(resultsGrid.transform.GetChild(2 + i).gameObject);
             }
         }
 
