@@ -99,6 +99,8 @@ namespace MPCommon
                 var hello = new RidersInfoMessage();
                 received.Enqueue(() =>
                 {
+                    if (tcpClient != tcp)
+                        return;
                     worker.FillRidersInfo(hello);
                     Send(s, PacketType.Hello, w =>
                     {
@@ -109,7 +111,10 @@ namespace MPCommon
                 });
                 PacketType type;
                 for (BinaryReader body = Wire.Receive(s, out type); body != null; body = Wire.Receive(s, out type))
-                    received.Enqueue(Handle(s, type, body));
+                {
+                    Action action = Handle(s, type, body);
+                    received.Enqueue(() => { if (tcpClient == tcp) action(); });
+                }
             }
             catch (Exception) when (tcpClient != tcp)
             {
@@ -120,7 +125,11 @@ namespace MPCommon
                 received.Enqueue(() => { if (tcpClient == tcp) SetState(ClientState.ConnectionFailed); });
                 return;
             }
-            received.Enqueue(() => { if (tcpClient == tcp && State == ClientState.Connected) SetState(ClientState.Disconnected); });
+            received.Enqueue(() =>
+            {
+                if (tcpClient == tcp && State == ClientState.Connected) SetState(ClientState.Disconnected);
+                else if (tcpClient == tcp && State == ClientState.Connecting) SetState(ClientState.ConnectionFailed);
+            });
         }
 
         private Action Handle(Stream s, PacketType type, BinaryReader body)
