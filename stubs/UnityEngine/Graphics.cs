@@ -17,6 +17,7 @@ namespace UnityEngine
         public float aspect { get; set; } = 16f / 9f;
         public Matrix4x4 projectionMatrix { get; set; }
         public RenderingPath renderingPath { get; set; }
+        public RenderingPath actualRenderingPath => renderingPath;
 
         /// <summary>Pinhole projection of a world point: x, y in 0..1 across the view, z the depth in front of the camera.</summary>
         public Vector3 WorldToViewportPoint(Vector3 position)

@@ -151,7 +151,7 @@ public class ClearRenderTarget : MonoBehaviour
         commandBuffer.ClearRenderTarget(clearDepth, clearColor, clearColorValue, clearDepthValue);
 
         // Add to the camera.
-        if (cameraComponent.renderingPath == RenderingPath.Forward)
+        if (cameraComponent.actualRenderingPath == RenderingPath.Forward)
         {
             cameraComponent.AddCommandBuffer(CameraEvent.BeforeForwardOpaque, commandBuffer);
         }
