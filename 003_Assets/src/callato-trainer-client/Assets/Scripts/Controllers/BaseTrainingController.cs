@@ -311,7 +311,7 @@ public abstract class BaseTrainingController<T> : MonoBehaviourWithLog where T :
         }
         var activityJson = fastJSON.JSON.ToJSON(activity.SerializeToJsonObject());
         byte[] buffer = Encoding.UTF8.GetBytes(activityJson);
-        using (var output = System.IO.File.Open(path, System.IO.FileMode.OpenOrCreate)) {
+        using (var output = System.IO.File.Open(path, System.IO.FileMode.Create)) {
             output.Write(buffer, 0, buffer.Length);
         }
     }
