@@ -19,7 +19,7 @@ namespace EvriNia.Activities
         private dravivioActivityInfo[] _activities = new dravivioActivityInfo[0];
         private PretrainingRouteStarter _routeStarter;
         private PretrainingWorkoutStarter _workoutStarter;
-        private object _startLock = new object();
+        private int _starting;
 
         public LatestActivitiesViewModel()
         {
@@ -64,7 +64,7 @@ namespace EvriNia.Activities
 
         public async void Start(dravivioActivityInfo info)
         {
-            if (!Monitor.TryEnter(_startLock))
+            if (Interlocked.CompareExchange(ref _starting, 1, 0) != 0)
             {
                 return;
             }
@@ -76,7 +76,7 @@ namespace EvriNia.Activities
             }
             finally
             {
-                Monitor.Exit(_startLock);
+                Interlocked.Exchange(ref _starting, 0);
             }
 
             if (activity == null)
