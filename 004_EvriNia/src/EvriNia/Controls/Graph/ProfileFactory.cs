@@ -170,7 +170,7 @@ namespace EvriNia.Controls.Graph
                 }
 
                 segments.Add(lastSegment);
-                totalDuration += lastSegment.Duration;
+                totalDuration += duration;
             }
 
             var workout = new dravivioWorkout { Duration = totalDuration, Type = GetWorkoutType(timeseries.Attribute) };
