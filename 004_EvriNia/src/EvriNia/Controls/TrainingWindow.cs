@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Documents;
+using System.Windows.Interop;
 using EvriNia.Controls;
 
 namespace EvriNia.Training
@@ -52,8 +53,11 @@ namespace EvriNia.Training
             if (_screen != null)
             {
                 WindowStartupLocation = WindowStartupLocation.Manual;
-                Left = _screen.WorkingArea.Left;
-                Top = _screen.WorkingArea.Top;
+                new WindowInteropHelper(this).EnsureHandle();
+                var fromDevice = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice;
+                var topLeft = fromDevice.Transform(new Point(_screen.WorkingArea.Left, _screen.WorkingArea.Top));
+                Left = topLeft.X;
+                Top = topLeft.Y;
             }
             Show();
             WindowState = WindowState.Maximized;
