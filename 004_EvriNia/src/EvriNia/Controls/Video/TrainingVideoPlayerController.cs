@@ -73,8 +73,11 @@ namespace EvriNia.Controls.Video
         {
             if (value.Attribute != dravivioAttribute.Distance || !videoEnabled)
                 return;
-            double videoTime = dravivioRouteMath.GetVideoTimeFromDistance(route, member.Distance, TimeSpan.FromTicks(videoPlayer.MediaDuration).TotalSeconds);
-            videoPlayer.Dispatcher.BeginInvoke(new Action(() => VideoHelper.SetMediaPosition(videoPlayer, videoTime)));
+            videoPlayer.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                double videoTime = dravivioRouteMath.GetVideoTimeFromDistance(route, member.Distance, TimeSpan.FromTicks(videoPlayer.MediaDuration).TotalSeconds);
+                VideoHelper.SetMediaPosition(videoPlayer, videoTime);
+            }));
         }
     }
 }
