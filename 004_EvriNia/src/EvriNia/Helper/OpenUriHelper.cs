@@ -22,7 +22,7 @@ namespace EvriNia.Helper
 
         public static void OpenVTMyWeb(Uri relativeUri)
         {
-            Open(MyWebUrl(relativeUri.OriginalString));
+            Open(SydenorIni.VTMyWeb.ToString().TrimEnd('/') + "/" + relativeUri.OriginalString.TrimStart('/'));
         }
 
         public static string GenerateUrlForWorkoutDetail(string userName, int workoutId)
