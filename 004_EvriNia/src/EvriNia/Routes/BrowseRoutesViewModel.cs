@@ -140,6 +140,11 @@ namespace EvriNia.Routes
 		}
 		public void Handle(CurrentViewportResponseMessage message)
 		{
+			if (message.Viewport == null)
+			{
+				StartSearching(message.Request);
+				return;
+			}
 			message.Request.NorthEastLatitude = message.Viewport.NorthEast.Latitude;
 			message.Request.NorthEastLongitude = message.Viewport.NorthEast.Longitude;
 			message.Request.SouthWestLatitude = message.Viewport.SouthWest.Latitude;

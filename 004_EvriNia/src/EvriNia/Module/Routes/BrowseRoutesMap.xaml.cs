@@ -242,13 +242,13 @@ namespace EvriNia.Routes
 			{
 				_googleMap.GetViewport().ContinueWith(viewport =>
 				{
-					if (viewport != null && !viewport.IsFaulted)
+					if (viewport != null && viewport.Status == TaskStatus.RanToCompletion)
 					{
 						messenger.PublishOnUIThread(new CurrentViewportResponseMessage(viewport.Result, message.Request));
 					}
 					else
 					{
-						messenger.PublishOnUIThread(new CurrentViewportRequestMessage(new dravivioRouteFindRequest()));
+						messenger.PublishOnUIThread(new CurrentViewportResponseMessage(null, message.Request));
 					}
 				});
 			}
