@@ -100,6 +100,7 @@ namespace EvriNia.Routes {
 			_managerList.SynchronizationFinished += this.RouteManager_SynchronizationFinished;
 			base.DoLoad();
 			if(_allRoutes == null || _allRoutes.Length == 0) {
+				_synchronized = false;
 				ProgressVisible(true);
 			}
 			if(!_managerList.Synchronize()) {
