@@ -100,7 +100,10 @@ namespace EvriNia.Workouts.Training
         private void WorkoutTraining_TrainingTimeChanged(alroVel.Training.dravivioTraining training)
         {
             SetViewByActivity(partner.Activity);
-            _distanceWork.Work = partner.Activity.Statistic.Work; //virtual value
+            if (partner.Activity.Statistic != null)
+            {
+                _distanceWork.Work = partner.Activity.Statistic.Work; //virtual value
+            }
         }
 
         private void Partner_RemoteControlAction(dravivioTrainingLocalUser member, RemoteControlActionType action)
