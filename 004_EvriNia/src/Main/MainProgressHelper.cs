@@ -22,13 +22,18 @@ namespace EvriNia.Main
                 eventAggregator.BeginPublishOnUIThread(EnableRightBarMessage.Disable);
             }
 
-            await task;
-
-            eventAggregator.PublishOnUIThread(MainProgressMessage.Hide);
-
-            if (disableRightBar)
+            try
             {
-                eventAggregator.BeginPublishOnUIThread(EnableRightBarMessage.Enable);
+                await task;
+            }
+            finally
+            {
+                eventAggregator.PublishOnUIThread(MainProgressMessage.Hide);
+
+                if (disableRightBar)
+                {
+                    eventAggregator.BeginPublishOnUIThread(EnableRightBarMessage.Enable);
+                }
             }
         }
 
