@@ -69,7 +69,8 @@ namespace EvriNia.Routes.Training
         {
             if (e.Removed)
                 RemoveMemberIcon(e.Member);
-            PositionMemberIcon(e.Member);
+            else
+                PositionMemberIcon(e.Member);
         }
 
         protected override void BuildChart()
