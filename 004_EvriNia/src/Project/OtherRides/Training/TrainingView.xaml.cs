@@ -30,7 +30,7 @@ namespace EvriNia.OtherRides.Training
 
 		private void ChangeSlideValue()
 		{
-			if (!this.sliderDrag)
+			if (!this.sliderDrag && this.videoPlayer.MediaDuration > 0)
 			{
 				this.sliderMediaChange = true;
 				double value = (double)this.videoPlayer.MediaPosition / (double)this.videoPlayer.MediaDuration;
