@@ -353,6 +353,10 @@ namespace EvriNia.Routes.Training
             {
                 HideRecords = true;
             }
+            else
+            {
+                HideRecords = false;
+            }
 
             ShowProgress = true;
             show = true;
@@ -379,8 +383,10 @@ namespace EvriNia.Routes.Training
 
         protected override void DoUnload()
         {
-            hideWindowTimer.Stop();
-            training.TrainingTimeChanged -= this.Training_TrainingTimeChanged;
+            if (hideWindowTimer != null)
+                hideWindowTimer.Stop();
+            if (training != null)
+                training.TrainingTimeChanged -= this.Training_TrainingTimeChanged;
             base.DoUnload();
         }
     }
