@@ -46,6 +46,8 @@ namespace EvriNia.Workouts.Training
         {
             if (sliderDrag)
                 return;
+            if (Player.MediaDuration <= 0)
+                return;
             sliderMediaChange = true;
             var ratio = (double)Player.MediaPosition / Player.MediaDuration;
             videoPlayerSlider.Value = videoPlayerSlider.Maximum * ratio;
