@@ -83,8 +83,6 @@ public abstract class TrainingViewModelBase<TLocalTraining> : TrainingViewModelB
         if(IsHotCalibrationSupported)
             HotCalibration = new HotCalibrationViewModel(_training, StartHotCalibration);
 
-        _training.TrainingTimeChanged += training_TrainingTimeChanged;
-
         LapFinished = new LapFinishedViewModel((dravivioTrainingLocalUser)_localTraining);
 
         SubscribeMemberEvents();
