@@ -257,10 +257,17 @@ namespace EvriNia.Helper.DataVirtualization
 
 		private async void LoadPageWork(int offset)
 		{
-			var newItems = await ItemsProvider.FetchRange(offset, PageSize);
+			try
+			{
+				var newItems = await ItemsProvider.FetchRange(offset, PageSize);
 
-			bool end = IsItemsEnd(newItems);
-			Execute.OnUIThread(() => LoadPageCompleted(offset, newItems, end));
+				bool end = IsItemsEnd(newItems);
+				Execute.OnUIThread(() => LoadPageCompleted(offset, newItems, end));
+			}
+			catch (Exception)
+			{
+				Execute.OnUIThread(() => IsLoading = false);
+			}
 		}
 
 		private bool IsItemsEnd(IList<T> newItems)
