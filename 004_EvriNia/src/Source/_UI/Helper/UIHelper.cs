@@ -20,7 +20,7 @@ namespace EvriNia.Helper
         public static T TryFindParent<T>(DependencyObject current, string name = null)
             where T : class
         {
-            var parent = VisualTreeHelper.GetParent(current);
+            var parent = (current is Visual || current is System.Windows.Media.Media3D.Visual3D) ? VisualTreeHelper.GetParent(current) : null;
             if (parent == null)
             {
                 parent = LogicalTreeHelper.GetParent(current);
