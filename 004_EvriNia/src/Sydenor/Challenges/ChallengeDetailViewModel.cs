@@ -90,6 +90,10 @@ namespace EvriNia.Challenges
 
         private void manager_ChallengeDownloadFinished(dravivioChallenge value)
         {
+            if (value != null && value.Id != Challenge.ID)
+            {
+                return;
+            }
             ChallengeDetail = value;
             if (value != null)
             {
