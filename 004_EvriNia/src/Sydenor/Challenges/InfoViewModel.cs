@@ -244,11 +244,14 @@ namespace EvriNia.Challenges
 
         private void Manager_ChallengeDownloadFinished(dravivioChallenge value)
         {
+            if (value != null && value.Id != _challengeInfo.ID)
+                return;
+
             _manager.ChallengeDownloadFinished -= Manager_ChallengeDownloadFinished;
 
             _messenger.PublishOnUIThread(MainProgressMessage.Hide);
 
-            if (value == null || value.Id != _challengeInfo.ID)
+            if (value == null)
                 return;
 
             Challenge = value;
