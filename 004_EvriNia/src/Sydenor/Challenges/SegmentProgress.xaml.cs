@@ -30,7 +30,7 @@ namespace EvriNia.Challenges
             set { SetValue(InactiveBrushProperty, value); }
         }
 
-        public static readonly DependencyProperty ProgressProperty = DependencyProperty.Register("Progress", typeof(double), typeof(SegmentProgress), new PropertyMetadata(0.0));
+        public static readonly DependencyProperty ProgressProperty = DependencyProperty.Register("Progress", typeof(double), typeof(SegmentProgress), new PropertyMetadata(0.0, OnProgressChanged));
         public double Progress
         {
             get { return (double)GetValue(ProgressProperty); }
@@ -41,6 +41,7 @@ namespace EvriNia.Challenges
         {
             InitializeComponent();
             this.Loaded += SegmentProgress_Loaded;
+            this.SizeChanged += SegmentProgress_SizeChanged;
         }
 
         private void SegmentProgress_Loaded(object sender, RoutedEventArgs e)
@@ -51,6 +52,24 @@ namespace EvriNia.Challenges
             backgroundBorder.Background = InactiveBrush;
             foregroundBorder.Background = ActiveBrush;
 
+            backgroundBorder.Width = this.ActualWidth;
+            foregroundBorder.Width = Progress * this.ActualWidth;
+        }
+
+        private static void OnProgressChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var control = (SegmentProgress)d;
+            if (control.IsLoaded)
+                control.UpdateWidths();
+        }
+
+        private void SegmentProgress_SizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            UpdateWidths();
+        }
+
+        private void UpdateWidths()
+        {
             backgroundBorder.Width = this.ActualWidth;
             foregroundBorder.Width = Progress * this.ActualWidth;
         }
