@@ -152,8 +152,8 @@ namespace EvriNia.Routes.PreTraining
         {
             return new InfoWindow
             {
-                Width = 800,
-                Height = 500,
+                Width = width,
+                Height = height,
                 Background = UIHelper.GetResource<System.Windows.Media.SolidColorBrush>("WindowBackgroundBrush"),
             };
         }
