@@ -50,6 +50,9 @@ public class RouteSplit : RouteObject {
         MeshRenderer meshRenderer = transform.Find("SplitSphere").gameObject.GetComponent<MeshRenderer>();
         Color color = meshRenderer.sharedMaterial.color;
         color.a = titleAlpha;
-        meshRenderer.sharedMaterial.color = color;
+        MaterialPropertyBlock propertyBlock = new MaterialPropertyBlock();
+        meshRenderer.GetPropertyBlock(propertyBlock);
+        propertyBlock.SetColor("_Color", color);
+        meshRenderer.SetPropertyBlock(propertyBlock);
     }
 }
