@@ -22,16 +22,11 @@ namespace alroVel.Tests
     {
         internal static readonly dravivioTrainerType KettlerType = new dravivioTrainerType { Id = 5, Name = "Trainer", Brand = "Kettler", TrainerClass = dravivioTrainerTypeClass.KETTLER_GENERAL };
 
-        /// <summary>Scans until the Kettler on the listed COM ports is found; the ports are listed in the background, so the first scan may come before them.</summary>
+        /// <summary>Scans once for the Kettler on the listed COM ports.</summary>
         internal static dravivioDeviceComInfoKettler FindKettler(dravivioDeviceMainManager manager)
         {
-            var info = WaitFor(() =>
-            {
-                var found = manager.DiscoveredDevices.OfType<dravivioDeviceComInfoKettler>().FirstOrDefault();
-                if (found == null && !manager.ScanInProgress)
-                    manager.ScanForNewDevices(KettlerType);
-                return found;
-            }, i => i != null, 60);
+            Assert.True(manager.ScanForNewDevices(KettlerType));
+            var info = WaitFor(() => manager.DiscoveredDevices.OfType<dravivioDeviceComInfoKettler>().FirstOrDefault(), i => i != null, 60);
             WaitFor(() => manager.ScanInProgress, scanning => !scanning);
             return info;
         }

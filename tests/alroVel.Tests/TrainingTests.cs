@@ -192,6 +192,10 @@ namespace alroVel.Tests
                 Assert.Equal(0.95f * user.FTP, rider.TargetPower, 3);
                 Assert.Equal(2, rider.Activity.Laps.Count);
                 Assert.Same(rider.Activity.Laps[1], rider.CurrentLap);
+                WaitFor(() => { training.SkipSegment(); return training.IsFinished; }, finished => finished);     // skipped to its end
+                Assert.True(training.StartCoolDown());
+                Thread.Sleep(600);          // a few ticks of the cool-down
+                Assert.True(training.CoolDownActive);
                 Assert.True(training.End());
                 Assert.Equal(1, rider.Activity.IntervalId);
                 Assert.Equal(dravivioTrainingType.Workout, rider.Activity.TrainingType);
