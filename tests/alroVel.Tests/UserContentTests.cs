@@ -59,8 +59,10 @@ namespace alroVel.Tests
                     new[] { new dravivioUserZone(1, Color.Green, 180), new dravivioUserZone(2, Color.Red, 400) });
                 user.Bike.Weight = 8.5f;
                 user.Bike.Gears.Clear();
+                Assert.Equal("39-23", user.Bike.Gears.SelectedGear.ToString());     // no gears: the default one
                 user.Bike.Gears.Add(new dravivioGear(52, 16));
                 user.Bike.Gears.Add(new dravivioGear(39, 25));
+                Assert.False(user.Bike.Gears.GearDown());       // the lowest gear is selected now
                 user.Save();
 
                 dravivioUser stored = new dravivioUserFileBasedManager().GetUserById(user.Id);
