@@ -1,46 +1,35 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
+
 
 namespace alroVel.Synchronization
 {
-    public class dravivioSimpleListUpdaterHelper<T> : dravivioListUpdaterHelper<T, T>
-    {
-        IList<T> list;
-        Action<T, T> updateAction;
-        Func<T, Predicate<T>> equalPredicate;
+	/// <summary>
+	/// Utility, zajistí updatování listu podle jeho druhého listu.
+	/// </summary>
+	public static class dravivioSimpleListUpdaterHelper
+	{
+		public static dravivioSimpleListUpdaterHelper<T> Create<T>(
+			IList<T> list,
+			Func<T, Predicate<T>> equalPredicate,
+			Action<T, T> updateAction)
+		{
+			return new dravivioSimpleListUpdaterHelper<T>(list, equalPredicate, updateAction);
+		}
 
-        public dravivioSimpleListUpdaterHelper(IList<T> list, Func<T, Predicate<T>> equalPredicate, Action<T, T> updateAction)
-        {
-            this.list = list;
-            this.equalPredicate = equalPredicate;
-            this.updateAction = updateAction;
-        }
+		public static dravivioSimpleListUpdaterHelper<T> Create<T, TProp>(
+			IList<T> list,
+			Func<T, TProp> equalProperty,
+			Action<T, T> updateAction)
+		{
+			return new dravivioSimpleListUpdaterHelper<T>(list, EqualPredicate(equalProperty), updateAction);
+		}
 
-        protected override List<T> ToList()
-        {
-            return list.ToList();
-        }
+		public static Func<T, Predicate<T>> EqualPredicate<T, TProp>(Func<T, TProp> equalProperty)
+		{
+			return (to) => new Predicate<T>((T t) => EqualityComparer<TProp>.Default.Equals(equalProperty(t), equalProperty(to)));
+		}
 
-        protected override Predicate<T> GetEqualPredicate(T otherItem)
-        {
-            return equalPredicate(otherItem);
-        }
+	} // END public static class dravivioSimpleListUpdaterHelper
 
-        protected override void AddItem(T otherItem)
-        {
-            list.Add(otherItem);
-        }
-
-        protected override void UpdateItem(T thizItem, T otherItem)
-        {
-            updateAction(thizItem, otherItem);
-        }
-
-        protected override void RemoveItem(T thizItem)
-        {
-            list.Remove(thizItem);
-        }
-    }
-
-}
+} // END namespace
