@@ -79,8 +79,6 @@ namespace alroVel.Device.BLE.BrinedexUpdateFW.Devices
 
                 var timerStart = DateTime.Now;
                
-                ok = false;
-               
                 controlMessage = JouleGpsPlusControlPoint.firmwareUpdateInit();
                 sendFirmware(controlMessage, false);
                 if (image != null && JouleGpsPlusControlPoint.commandResponseValid(this.rxFirmware(false), (controlMessage[0] + (controlMessage[1] * PAGE_DATA_SIZE))))
