@@ -64,7 +64,7 @@ namespace alroVel.Synchronization
 		{
 			base.UpdateFromObject(obj);
 
-			// Issue#256 Overwrite the locally internal ID with server info
+			// Overwrite the locally internal ID with server info
 			dravivioSynchronizationIdObject item = obj as dravivioSynchronizationIdObject;
 			if (item != null)
 				if (CreatedLocaly == true && item.CreatedLocaly == false)
