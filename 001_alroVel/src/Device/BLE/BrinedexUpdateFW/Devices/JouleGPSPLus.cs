@@ -111,9 +111,9 @@ namespace alroVel.Device.BLE.BrinedexUpdateFW.Devices
                             checksum = (checksum + val) & 0xFFFF;
                         }
                     
-                    controlMessage = JouleGpsPlusControlPoint.firmwareChecksum(checksum, totalPacketCount);
-                    sendFirmware(controlMessage, false);
-                    ok = JouleGpsPlusControlPoint.firmwareResponseValid(this.rxFirmware(false), 65535);
+                        controlMessage = JouleGpsPlusControlPoint.firmwareChecksum(checksum, totalPacketCount);
+                        sendFirmware(controlMessage, false);
+                        ok = JouleGpsPlusControlPoint.firmwareResponseValid(this.rxFirmware(false), 65535);
                     }
 
                 }
