@@ -40,7 +40,7 @@ namespace alroVel.Device.Controller
                 try
                 {
                     Task tsk = item.RefreshFromDevice(this.Device);
-                        tsk.Start();
+                    tsk.Start();
                     tsk.Wait(TimeSpan.FromSeconds(1));
                 }
                 catch (Exception)
