@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using alroVel.Activity;
 using alroVel.Activity.Statistic;
@@ -48,6 +49,15 @@ namespace alroVel.Tests
             Assert.Equal(145, hr.Average);
             Assert.Equal(170, hr.Max);
             Assert.Equal(120, hr.Min);
+
+            // a ride that ends with a minute at no power: that minute is its share of zero watts
+            var stopped = new dravivioActivity(user);
+            var stoppedPower = new dravivioActivityTimeseries(dravivioAttribute.Power);
+            stoppedPower.AddValueRange(Enumerable.Repeat(200f, 240).Concat(Enumerable.Repeat(0f, 60)));
+            stopped.Timeseries.Add(stoppedPower);
+            stopped.Statistic.RecomputeAll(stopped, user);
+            Assert.Equal(TimeSpan.FromSeconds(60), stopped.Statistic.ZeroWatsTime);
+            Assert.Equal(20, stopped.Statistic.ZeroWatsPercent, 3);
         }
     }
 }

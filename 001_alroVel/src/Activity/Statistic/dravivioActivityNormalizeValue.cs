@@ -97,8 +97,8 @@ namespace alroVel.Activity.Statistic
         if(newData[i] <= 0)
         {
           zeroTime++;
-          _zeroPerc = ((float)zeroTime / (float)(_countedValues + 1)) * 100;
         }
+        _zeroPerc = ((float)zeroTime / (float)(_countedValues + 1)) * 100;
         _countedValues++;
       }
 
