@@ -2,10 +2,13 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
+using alroVel;
 using alroVel.Activity;
 using alroVel.Tests;
 using alroVel.Training;
+using alroVel.User;
 using EvriNia.Activities;
+using EvriNia.Controls.Graph;
 using EvriNia.Routes;
 using Xunit;
 
@@ -38,6 +41,15 @@ namespace EvriNia.Tests
                 Assert.Equal(1, Assert.Single(model.Activities).Activity.Id);
                 model.Unload();
             }
+        }
+
+        [Fact]
+        public void TheGraphOfAWorkoutRideWithoutPowerSamplesOpensWithAnEmptyProfile()
+        {
+            // a workout ride whose power series holds no sample, with the profile as its graph page builds it
+            var activity = new dravivioActivity(new dravivioUser { FTP = 250 }) { TrainingType = dravivioTrainingType.Workout };
+            activity.Timeseries.Add(new dravivioActivityTimeseries(dravivioAttribute.Power));
+            Assert.Null(ProfileFactory.CreateFromActivity(activity).Build().Data);
         }
     }
 }

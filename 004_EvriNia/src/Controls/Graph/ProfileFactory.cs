@@ -59,6 +59,9 @@ namespace EvriNia.Controls.Graph
                 currentTime += duration;
             }
 
+            if (currentTime == TimeSpan.Zero)
+                return new Profile(_workout.Type, axisKey);
+
             return new Profile(_workout.Type, axisKey, thresholdSize, maxSize, currentTime, profileValues);
         }
 
