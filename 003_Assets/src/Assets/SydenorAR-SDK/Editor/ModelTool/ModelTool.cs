@@ -164,7 +164,7 @@ public class ModelTool : MonoBehaviour
         }
         else
         {
-            x = Math.Max(x, y);
+            x = Math.Min(Math.Max(x, y), points.Count);
 
             Vector3[] xr = points.ToArray();
             points.Clear();
@@ -202,8 +202,8 @@ public class ModelTool : MonoBehaviour
                 int i = _x - 1;
                 int j = _x;
 
-                int i2 = x + (_x - 1);
-                int j2 = x + _x;
+                int i2 = x + _x;
+                int j2 = x + _x + 1;
 
                 triangles.Add(j2);
                 triangles.Add(j);
@@ -503,7 +503,7 @@ public class ModelTool : MonoBehaviour
 
             if (backwise == null)
             {
-                return;
+                continue;
             }
 
             int[] newindex = new int[newtri.Count];
@@ -564,6 +564,11 @@ public class ModelTool : MonoBehaviour
             case KeyCode.KeypadMinus:
             case KeyCode.KeypadPlus:
 
+                if (selectedModelGO == null)
+                {
+                    break;
+                }
+
                 int selectionStartIndex_nonmod = selectionStartIndex;
                 int selectionEndIndex_nonmod = selectionEndIndex;
 
@@ -605,7 +610,7 @@ public class ModelTool : MonoBehaviour
                 lineIndex_start %= (route.pointAreaSize * 2 + 2);
                 lineIndex_end %= (route.pointAreaSize * 2 + 2);
 
-                if (selectionStartIndex_nonmod < 0)
+                if (selectionStartIndex_nonmod < 0 || lineIndex_start < 0)
                 {
                     return;
                 }
