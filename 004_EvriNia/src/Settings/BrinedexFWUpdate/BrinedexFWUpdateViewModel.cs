@@ -187,7 +187,7 @@ namespace EvriNia.Settings.BrinedexFWUpdate
                     UpdateStatus = null;
                     ChangeStatus = null;
                     this.InfoWindow?.Close();
-                    this.dialogService.ShowOkDialog(Resources.statusUpdateCompletedWithoutReconnection);
+                    this.dialogService.ShowOkDialog(Resources.statusErrorDuringUpdate);
                     return;
                 case BrinedexDeviceUpdateController.UpdateStatus.UpdateCompleted:
                     UpdateStatus = null;
